@@ -23,13 +23,13 @@ public class AdvertiseCall {
 	/// <returns>The ads.</returns>
 	public IEnumerator StartAds() {
 		// 起動時間保存
-		if (!SephiPlayerPrefs.HasKey (KEY_BOOT_FIRST_DATE)) {
+		if (!SyterelPlayerPrefs.HasKey (KEY_BOOT_FIRST_DATE)) {
 			// IsFirstBoot is true only on the run that first writes the key; later launches keep
 			// it false.
 			IsFirstBoot = true;
 			// Only presence of the key is checked, so the stored time text is not read back here.
-			SephiPlayerPrefs.SetString (KEY_BOOT_FIRST_DATE, System.DateTime.Now.ToString(), true);
-			SephiPlayerPrefs.Save ();
+			SyterelPlayerPrefs.SetString (KEY_BOOT_FIRST_DATE, System.DateTime.Now.ToString(), true);
+			SyterelPlayerPrefs.Save ();
 		}
 		// ADVERTISE
 		// パーティトラック
@@ -56,7 +56,7 @@ public class AdvertiseCall {
 		SetRevenueAdjust (price, currency);
 		// The local payment total is added after the trackers, and it is added whatever the
 		// trackers do.
-		SephiPlayerInfo.AddPayment (price);
+		SyterelPlayerInfo.AddPayment (price);
 	}
 
 	/// <summary>

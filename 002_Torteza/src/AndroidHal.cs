@@ -42,19 +42,19 @@ public class AndroidHal {
 	public void On() {
 		// The stored value and the native property must agree, so both are written together before
 		// saving.
-		SephiPlayerPrefs.SetInt(KEY_NAME, 1);						// 「保存データにオン」
+		SyterelPlayerPrefs.SetInt(KEY_NAME, 1);						// 「保存データにオン」
 		NativeSystemInfo.GetInstance().SaveHardwareAcceleration(true);			// 実際にプロパティを設定しておかないといけない。
 		isDecided	= true;
-		SephiPlayerPrefs.Save();
+		SyterelPlayerPrefs.Save();
 		// The choice is also handed to the layout through a cookie value of 1 or 0.
 		Gui.LayoutManager.GetInstance().PutCookie("sr-hardaccel=1");
 	}
 
 	public void Off() {
-		SephiPlayerPrefs.SetInt(KEY_NAME, 0);										// 「保存データにオフ」
+		SyterelPlayerPrefs.SetInt(KEY_NAME, 0);										// 「保存データにオフ」
 		NativeSystemInfo.GetInstance().SaveHardwareAcceleration(false);			// 実際にプロパティを設定しておかないといけない。
 		isDecided	= true;
-		SephiPlayerPrefs.Save();
+		SyterelPlayerPrefs.Save();
 		Gui.LayoutManager.GetInstance().PutCookie("sr-hardaccel=0");
 	}
 
@@ -71,7 +71,7 @@ public class AndroidHal {
 	/// <returns>The first boot.</returns>
 	public bool CheckFirstBoot() {
 		// With no stored choice, devices at OS 4.4 or higher get acceleration on without asking.
-		if( !SephiPlayerPrefs.HasKey(KEY_NAME) ) {
+		if( !SyterelPlayerPrefs.HasKey(KEY_NAME) ) {
 			// DeviceOs must parse as a System.Version such as "4.4.2"; other text throws from the
 			// compare.
 			if( !string.IsNullOrEmpty(NativeSystemInfo.DeviceOs) && CompareDeviceVersion("4.4") >= 0 ) {	// Android version 4.4（インストールしなおし直後の初回起動時に行う）
@@ -95,7 +95,7 @@ public class AndroidHal {
 		// A stored choice is applied again only once per run, and the same value is written back.
 		switch( step ) {
 			case 0 :
-				int val	= SephiPlayerPrefs.GetInt(KEY_NAME, 0);
+				int val	= SyterelPlayerPrefs.GetInt(KEY_NAME, 0);
 				if( val == 0 ) {
 					Off();
 				} else {
@@ -115,8 +115,8 @@ public class AndroidHal {
 	/// </summary>
 	public void Toggle() {
 		// Does nothing until a choice has been stored.
-		if( !SephiPlayerPrefs.HasKey(KEY_NAME) ) return;
-		int val	= SephiPlayerPrefs.GetInt(KEY_NAME, 0);
+		if( !SyterelPlayerPrefs.HasKey(KEY_NAME) ) return;
+		int val	= SyterelPlayerPrefs.GetInt(KEY_NAME, 0);
 		if( val == 0 ) {
 			On();
 		} else {

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Notification preferences persisted through SephiPlayerPrefs.
+/// Notification preferences persisted through SyterelPlayerPrefs.
 /// </summary>
 public class AppNotificationConfigs
 {
@@ -18,7 +18,7 @@ public class AppNotificationConfigs
 		{
 			_isLocalReject = value;
 			// Every assignment writes through to storage, including the load done in Initialize.
-			SephiPlayerPrefs.SetInt(KEY_LOCAL_REJECT,isLocalReject);
+			SyterelPlayerPrefs.SetInt(KEY_LOCAL_REJECT,isLocalReject);
 		}
 		get{
 			return _isLocalReject;
@@ -32,7 +32,7 @@ public class AppNotificationConfigs
 		set
 		{
 			_soundNumber = value;
-			SephiPlayerPrefs.SetInt(KEY_SOUND_NUMBER, _soundNumber);
+			SyterelPlayerPrefs.SetInt(KEY_SOUND_NUMBER, _soundNumber);
 		}
 		get{
 			return _soundNumber;
@@ -50,8 +50,8 @@ public class AppNotificationConfigs
 		if (!isInitialized)
 		{
 			// Loads once; later calls do nothing even if the stored values have changed.
-			isLocalReject = SephiPlayerPrefs.GetInt(KEY_LOCAL_REJECT, 0);
-			soundNumber = SephiPlayerPrefs.GetInt(KEY_SOUND_NUMBER, (int)0);
+			isLocalReject = SyterelPlayerPrefs.GetInt(KEY_LOCAL_REJECT, 0);
+			soundNumber = SyterelPlayerPrefs.GetInt(KEY_SOUND_NUMBER, (int)0);
 			isInitialized = true;
 		}
 	}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Sephiroth;
 
 /// <summary>
 /// ローカルカタログ情報Jsonのキーリスト

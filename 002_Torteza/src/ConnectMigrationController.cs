@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 using Torteza.Utility;
-using SimpleJSON;
 using Torteza.Net;
 using RalviVo;
 using Gui;
@@ -211,7 +210,7 @@ public class ConnectMigrationController : MonoBehaviour
 
 
 	/// <summary> 移行キー作成の要求 </summary>
-	public void RequestCreateMigrationKey(string _nextUrl, bool _isNextUrlLocal, bool isweb = true)
+	public void RequestCreateMigrationKey(string _nextUrl = null, bool _isNextUrlLocal = false, bool isweb = false)
 	{
 		if(!Controller.CheckLogin())
 		{
@@ -336,7 +335,7 @@ public class ConnectMigrationController : MonoBehaviour
 	//=============================
 	// 移行キーからの移行処理.
 	//=============================
-	public void RequestGetMigrationData(string key, bool isweb = true)
+	public void RequestGetMigrationData(string key, bool isweb = false)
 	{
 		// An empty key is ignored, with no request and no state change.
 		if(string.IsNullOrEmpty(key))		return;

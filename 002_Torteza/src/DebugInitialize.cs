@@ -36,7 +36,7 @@ public class DebugInitialize : MonoBehaviour
 
 		// A saved domain is applied without saving again, since it already came from storage; an
 		// empty or missing value keeps the default domain.
-		string domain = SephiPlayerPrefs.GetString(KEY_DOMAIN, null, false);
+		string domain = SyterelPlayerPrefs.GetString(KEY_DOMAIN, null, false);
 		if(!string.IsNullOrEmpty(domain)) {
 			SetDebugDomain(domain, false);
 		}
@@ -119,8 +119,8 @@ public class DebugInitialize : MonoBehaviour
 		Controller.SetDebugDomain(domain);
 
 		if(isSave) {
-			SephiPlayerPrefs.SetString(KEY_DOMAIN, domain, false);
-			SephiPlayerPrefs.Save();
+			SyterelPlayerPrefs.SetString(KEY_DOMAIN, domain, false);
+			SyterelPlayerPrefs.Save();
 		}
 	}
 }

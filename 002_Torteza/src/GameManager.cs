@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using Torteza;
 using Torteza.Net;
 using Web;
-using Torteza.Platform;
-using Torteza.Timewatcher;
 using System.Diagnostics;
 using Torteza.Resource;
 using System.IO;
@@ -177,7 +175,7 @@ public static class GameManager {
 		//APIの結果処理
 		if( con.IsDone ){
 			//APIの結果がOKだったら
-			if( con.State == ConnectState.COMPLETE ){
+			if( con.State == ApiConnect.STATE_SUCCESS ){
 				//引数のjsonからとりだす処理
 				string jsonString = con.ResponseJson;
 				// The reply must be a JSON object; otherwise the cast throws.
@@ -262,8 +260,8 @@ public static class GameManager {
 			FileDownLoadInfoList.DeleteTemp();
 			// The tutorial voice flag is stored only while the tutorial is unfinished.
 			if (!isTutorialFinished) {
-				SephiPlayerPrefs.SetInt(GameManager.KEY_TUTORIAL_VOICE, 1);
-				SephiPlayerPrefs.Save();
+				SyterelPlayerPrefs.SetInt(GameManager.KEY_TUTORIAL_VOICE, 1);
+				SyterelPlayerPrefs.Save();
 			}
 		}
 	}

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Torteza;
-using Torteza.Action.Interface;
 using UnityEngine.UI;
 
 public class MainFooter

@@ -43,7 +43,7 @@ public static class MigrationChecker
 
 				// -1 marks the check as finished for good, either because a mail address exists or
 				// because of the reminder flow.
-				if( SephiPlayerPrefs.GetInt(KEY_NAME, 0) == -1 ) {
+				if( SyterelPlayerPrefs.GetInt(KEY_NAME, 0) == -1 ) {
 					step = STEP.END;
 					
 				}
@@ -66,8 +66,8 @@ public static class MigrationChecker
 						// メールアドレスあり
 						// 終わり
 						step = STEP.END;
-						SephiPlayerPrefs.SetInt(KEY_NAME, -1);
-						SephiPlayerPrefs.Save();
+						SyterelPlayerPrefs.SetInt(KEY_NAME, -1);
+						SyterelPlayerPrefs.Save();
 					}
 					else {
 
@@ -80,7 +80,7 @@ public static class MigrationChecker
 			/// ポップアップ表示条件のチェック
 			case STEP.POPUP_CHECK:
 
-				int count = SephiPlayerPrefs.GetInt(KEY_NAME, 0);
+				int count = SyterelPlayerPrefs.GetInt(KEY_NAME, 0);
 				// The launch count rises once per run while no mail address is found; the reminder
 				// shows on the 10th, 15th and 20th counted launches.
 				if( 0 <= count ) count ++;		// -1は、完了しているのでここでそれをチェックしていない。
@@ -96,8 +96,8 @@ public static class MigrationChecker
 
 				// The count is saved every run, so runs that skip the reminder still move toward
 				// the next one.
-				SephiPlayerPrefs.SetInt(KEY_NAME, count);
-				SephiPlayerPrefs.Save();
+				SyterelPlayerPrefs.SetInt(KEY_NAME, count);
+				SyterelPlayerPrefs.Save();
 				
 			break;
 

@@ -6,7 +6,6 @@ using Ionic.Zip;
 using Gui;
 using MiniJSON;
 using Web;
-using Sephi;
 using DateTime = System.DateTime;
 
 public class SceneCatalog : NativeBaseScene

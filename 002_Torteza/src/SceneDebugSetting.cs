@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
+using Torteza;
 using Torteza.Resource;
 
 /// <summary>
@@ -91,7 +92,7 @@ public class SceneDebugSetting : MonoBehaviour
 		// Creates the native info instance with the build target before SetDebugDomain uses the
 		// parameterless accessor.
 		NativeSystemInfo.GetInstance(AppConfig.BuildTarget);
-		string debugDomain = SephiPlayerPrefs.GetString(KEY_DOMAIN);
+		string debugDomain = SyterelPlayerPrefs.GetString(KEY_DOMAIN);
 		if (!string.IsNullOrEmpty(debugDomain))
 		{
 			// The saved domain is reapplied without saving it again and always over plain HTTP,
@@ -148,8 +149,8 @@ public class SceneDebugSetting : MonoBehaviour
 		// session only.
 		if (isSave)
 		{
-			SephiPlayerPrefs.SetString(KEY_DOMAIN, domain);
-			SephiPlayerPrefs.Save();
+			SyterelPlayerPrefs.SetString(KEY_DOMAIN, domain);
+			SyterelPlayerPrefs.Save();
 			beforeLog = "サーバーを変更しました";
 		}
 	}
@@ -288,7 +289,7 @@ public class SceneDebugSetting : MonoBehaviour
 				RalviVo.Controller.DeleteLoginData();
 				// DeleteAll also removes the saved debug domain, so the next launch uses the
 				// default server.
-				SephiPlayerPrefs.DeleteAll();
+				SyterelPlayerPrefs.DeleteAll();
 
 				lm.ClearWebCache();
 				beforeLog = "アカウントを削除しました";
@@ -297,9 +298,9 @@ public class SceneDebugSetting : MonoBehaviour
 		// Runs at once, with no confirmation, unlike account deletion.
 		if (GUI.Button(new Rect(Screen.width * 0.675f, Screen.height * 0.09f, Screen.width * 0.325f, BUTTON_HEIGHT_SMALL), "ｱﾌﾟﾘ内ﾌﾗｸﾞ削除", buttonStyle))
 		{
-			SephiPlayerPrefs.DeleteAll();
-			SephiPlayerPrefs.Save();
-			SephiPlayerInfo.Clear();
+			SyterelPlayerPrefs.DeleteAll();
+			SyterelPlayerPrefs.Save();
+			SyterelPlayerInfo.Clear();
 			lm.ClearWebCache();
 			beforeLog = "ｱﾌﾟﾘ内ﾌﾗｸﾞ削除";
 		}

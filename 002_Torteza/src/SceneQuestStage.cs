@@ -238,7 +238,7 @@ public class SceneQuestStage : NativeBaseScene
 		case State.PlayingLastStep :
 			if( stateInfo.shortNameHash == HASH_WAIT_LAST ) {
 				// 効果音再生
-				Sound.GetInstance().PlaySeOneShot( Sound.SE_ID.QUEST_CLEAR , 1.0f );
+				Sound.GetInstance().PlaySeOneShot( (int)Sound.SE_ID.QUEST_CLEAR , 1.0f );
 				StartCoroutine( OpenNextWebPageAuto() );
 				state = State.WaitLastStep;
 			}
@@ -273,7 +273,7 @@ public class SceneQuestStage : NativeBaseScene
 			// An API error ends the loop at once: the screen leaves for the server's "nextUrl"
 			// when the error body carries one, otherwise for the default error page, and state
 			// becomes End either way.
-			if( request.State == Torteza.Net.ApiConnect.RC_ERROR_API ) {	// エラーユーザー情報が帰ってきた場合
+			if( request.State == Torteza.Net.ApiConnect.STATE_ERROR ) {	// エラーユーザー情報が帰ってきた場合
 				string		redirectUrl = string.Empty;
 				string		errResponse = request.ResponseJson;
 				if( string.IsNullOrEmpty( errResponse ) == false ) {
@@ -294,7 +294,7 @@ public class SceneQuestStage : NativeBaseScene
 			}
 			
 			// 通信が正常に完了するまで待つ
-			if( !request.IsDone || request.State != Torteza.Net.ApiConnect.RC_OK ) {
+			if( !request.IsDone || request.State != Torteza.Net.ApiConnect.STATE_SUCCESS ) {
 				continue;
 			}
 			
@@ -556,7 +556,7 @@ public class SceneQuestStage : NativeBaseScene
 		}
 
 		// 効果音再生
-		Sound.GetInstance().PlaySeOneShot( Sound.SE_ID.COUNTERATTACK , 1.0f );
+		Sound.GetInstance().PlaySeOneShot( (int)Sound.SE_ID.COUNTERATTACK , 1.0f );
 		
 		// アニメーション
 		questStageAnimator.Play( HASH_WAIT_NEXT );
@@ -665,7 +665,7 @@ public class SceneQuestStage : NativeBaseScene
 			ToNextStep();
 			
 			// 効果音再生
-			Sound.GetInstance().PlaySeOneShot( Sound.SE_ID.COUNTERATTACK , 1.0f );
+			Sound.GetInstance().PlaySeOneShot( (int)Sound.SE_ID.COUNTERATTACK , 1.0f );
 			
 			break;
 		}

@@ -572,7 +572,7 @@ public class SephiCatalogCardDetailView : MonoBehaviour {
 		case 0:
 			// For monthly players the footer was faded out in wallpaper mode, so it is faded back
 			// in here.
-			if (SephiPlayerInfo.isMonthly) {
+			if (SyterelPlayerInfo.isMonthly) {
 				NGUIHelper.AlphaStart(SephiNguiRoot.getFooterRootPanel(), NGUIHelper.PANEL_ALPHA_GRUPE.OPEN, null, 0.2f);
 			}
 			// The card view returns in startCardAlpha, after the wallpaper has finished fading.
@@ -623,7 +623,7 @@ public class SephiCatalogCardDetailView : MonoBehaviour {
 
 		// The logo tween starts only once the wallpaper is fully shown.
 		NGUIHelper.AlphaStart(viewItem.getDispWall(), NGUIHelper.PANEL_ALPHA_GRUPE.OPEN, new EventDelegate(startWallLogAlpha), 0f);
-		if(SephiPlayerInfo.isMonthly) {
+		if(SyterelPlayerInfo.isMonthly) {
 			NGUIHelper.AlphaStart(SephiNguiRoot.getFooterRootPanel(), NGUIHelper.PANEL_ALPHA_GRUPE.CLOSE, null, 0f);
 		}
 	}

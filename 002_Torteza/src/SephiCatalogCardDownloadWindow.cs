@@ -76,7 +76,7 @@ public class SephiCatalogCardDownloadWindow : SephiNguiBaseWindow {
 	public override void Open(EventDelegate eventDelegate = null) {
 		
 		// プレーヤーが理ダウンロードカード画像のダウンロードが済んでいるかを保存しているキーからの値を所得して済んでいたら非初回にする
-		this.isFirstDownlaod = SephiPlayerPrefs.GetInt(DOWNLOAD_FINISH_KEY, 0) == 0 ? true : false;
+		this.isFirstDownlaod = SyterelPlayerPrefs.GetInt(DOWNLOAD_FINISH_KEY, 0) == 0 ? true : false;
 
 		this.startButton.gameObject.SetActive(true);
 		// 初回だったらボタン名
@@ -237,8 +237,8 @@ public class SephiCatalogCardDownloadWindow : SephiNguiBaseWindow {
 
 			// ダウンロード完了を保持
 			this.isFirstDownlaod = false;
-			SephiPlayerPrefs.SetInt(DOWNLOAD_FINISH_KEY, 1);
-			SephiPlayerPrefs.Save();
+			SyterelPlayerPrefs.SetInt(DOWNLOAD_FINISH_KEY, 1);
+			SyterelPlayerPrefs.Save();
 		}
 
 		// メモリ回収

@@ -603,7 +603,7 @@ public class SephiCatalogCardItem : MonoBehaviour
     {
         UITexture ret = null;
         // For monthly players monthWallImg is used even when a backup wallpaper was loaded.
-        if (SephiPlayerInfo.isMonthly)
+        if (SyterelPlayerInfo.isMonthly)
         {
             ret = monthWallImg;
         }

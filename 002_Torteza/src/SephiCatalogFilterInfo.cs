@@ -126,18 +126,18 @@ public class SephiCatalogFilterInfo
         {
             // Prefs key is "creationId" plus the ID, matching SaveCreation; renaming either side
             // loses saved choices.
-            int onoff = SephiPlayerPrefs.GetInt("creationId" + creationId, 1);
+            int onoff = SyterelPlayerPrefs.GetInt("creationId" + creationId, 1);
             // Add throws on a duplicate key; Clear above keeps a second call from hitting that.
             this.creations.Add(creationId,(onoff==1)?true:false);
         }
         LoadAttribute();
         LoadRarity();
-		IsHasCard = SephiPlayerPrefs.GetInt("IsHasCard",0) == 1;
+		IsHasCard = SyterelPlayerPrefs.GetInt("IsHasCard",0) == 1;
 	    // The name and ID range strings default to null when never saved, and the window copies
 	    // them straight into its inputs.
-	    NameRetrieval = SephiPlayerPrefs.GetString("NameRetrieval", null, true);
-		BeforeViewId = SephiPlayerPrefs.GetString("BeforeViewId",null,true);
-        AfterViewId = SephiPlayerPrefs.GetString("AfterViewId",null,true);
+	    NameRetrieval = SyterelPlayerPrefs.GetString("NameRetrieval", null, true);
+		BeforeViewId = SyterelPlayerPrefs.GetString("BeforeViewId",null,true);
+        AfterViewId = SyterelPlayerPrefs.GetString("AfterViewId",null,true);
         // Not loaded from prefs; the NEW filter is on whenever the catalog has new cards, and Save
         // never writes it.
         IsNewCardFilter = catalogInfo.GetnewCardListCount() > 0;
@@ -250,7 +250,7 @@ public class SephiCatalogFilterInfo
     {
         foreach (string creationId in creations.Keys)
         {
-            SephiPlayerPrefs.SetInt("creationId"+creationId, creations[creationId]?1:0);
+            SyterelPlayerPrefs.SetInt("creationId"+creationId, creations[creationId]?1:0);
         }
     }
 
@@ -259,7 +259,7 @@ public class SephiCatalogFilterInfo
     /// </summary>
     public void LoadAttribute()
     {
-		int att = SephiPlayerPrefs.GetInt("Attribute",ATTRIBUTE_MAX);
+		int att = SyterelPlayerPrefs.GetInt("Attribute",ATTRIBUTE_MAX);
 		attributeBits = (uint)att;
 	}
 	
@@ -268,7 +268,7 @@ public class SephiCatalogFilterInfo
 	/// </summary>
 	public void SaveAttribute()
 	{
-		SephiPlayerPrefs.SetInt("Attribute",(int)attributeBits);
+		SyterelPlayerPrefs.SetInt("Attribute",(int)attributeBits);
 	}
 
     /// <summary>
@@ -337,7 +337,7 @@ public class SephiCatalogFilterInfo
     /// </summary>
     public void LoadRarity()
     {
-        int rare = SephiPlayerPrefs.GetInt("Rarity", RARITY_MAX);
+        int rare = SyterelPlayerPrefs.GetInt("Rarity", RARITY_MAX);
         rarityBits = (uint)rare;
     }
 
@@ -346,7 +346,7 @@ public class SephiCatalogFilterInfo
     /// </summary>
     public void SaveRarity()
     {
-        SephiPlayerPrefs.SetInt("Rarity", (int)rarityBits);
+        SyterelPlayerPrefs.SetInt("Rarity", (int)rarityBits);
     }
 
     /// <summary>
@@ -443,16 +443,16 @@ public class SephiCatalogFilterInfo
     /// </summary>
     internal void Save()
     {
-        // SephiPlayerPrefs.Save runs last so all the values set above are written together.
+        // SyterelPlayerPrefs.Save runs last so all the values set above are written together.
         SaveCreation();
         SaveAttribute();
         SaveRarity();
 
-        SephiPlayerPrefs.SetInt("IsHasCard",this.IsHasCard ? 1 : 0);
-        SephiPlayerPrefs.SetString("NameRetrieval",this.NameRetrieval,true);
-        SephiPlayerPrefs.SetString("BeforeViewId",this.BeforeViewId, true);
-        SephiPlayerPrefs.SetString("AfterViewId",this.AfterViewId,true);
+        SyterelPlayerPrefs.SetInt("IsHasCard",this.IsHasCard ? 1 : 0);
+        SyterelPlayerPrefs.SetString("NameRetrieval",this.NameRetrieval,true);
+        SyterelPlayerPrefs.SetString("BeforeViewId",this.BeforeViewId, true);
+        SyterelPlayerPrefs.SetString("AfterViewId",this.AfterViewId,true);
 
-        SephiPlayerPrefs.Save();
+        SyterelPlayerPrefs.Save();
     }
 }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System;
-using Sephiroth;
 
 /// <summary>
 /// 図鑑のフィルター条件ウィンドウクラス

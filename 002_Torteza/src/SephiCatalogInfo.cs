@@ -1,12 +1,12 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
+using File = System.IO.File;
 using System.Text;
 using System;
 using System.Collections;
 using MiniJSON;
 using Torteza.Resource;
-using Torteza.Option;
 
 /// <summary>
 /// Keeps the card catalog in memory and mirrors the card master in a local cache file. Cards are

@@ -257,7 +257,7 @@ public class SephiGameApi
 
 				// Any state other than COMPLETED counts as failure, but a response body is still
 				// passed on.
-				if(api.State == ApiConnect.eState.COMPLETED)
+				if(api.State == ApiConnect.STATE_SUCCESS)
 				{
 					isSucc = true;
 				}

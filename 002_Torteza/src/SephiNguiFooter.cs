@@ -207,7 +207,7 @@ public class SephiNguiFooter : MonoBehaviour {
 		panel.alpha = 0f;
 
 		// The monthly flag stays false until the badge API response reports otherwise.
-		SephiPlayerInfo.isMonthly = false;
+		SyterelPlayerInfo.isMonthly = false;
     }
 
     void Start () {
@@ -422,20 +422,20 @@ public class SephiNguiFooter : MonoBehaviour {
 					// missing key clears it.
 					if (result2 == 1)
 					{
-						SephiPlayerInfo.isMonthly = true;
+						SyterelPlayerInfo.isMonthly = true;
 					}
 					else if (result2 == 0)
 					{
-						SephiPlayerInfo.isMonthly = false;
+						SyterelPlayerInfo.isMonthly = false;
 					}
 					else
 					{
-						SephiPlayerInfo.isMonthly = false;
+						SyterelPlayerInfo.isMonthly = false;
 					}
 				}
 				else
 				{
-					SephiPlayerInfo.isMonthly = false;
+					SyterelPlayerInfo.isMonthly = false;
 				}
 			}
 		}

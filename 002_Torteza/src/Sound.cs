@@ -44,6 +44,18 @@ public class Sound : MonoBehaviour
         EXTRA,
     }
 
+    /// <summary>
+    /// SE番号
+    /// SEListもこの順でAssetを設定すること。
+    /// </summary>
+    public enum SE_ID
+    {
+        CONFIRM,
+        CANCEL,
+        QUEST_CLEAR,
+        COUNTERATTACK,
+    }
+
 	[SerializeField]
     AudioClip[] BGMList;
     public static string BGM_CACHE_BUNDLE = "bgm" + AppConfig.AssetBundleExtension;
@@ -163,19 +175,19 @@ public class Sound : MonoBehaviour
     {
         sourceBGM = gameObject.AddComponent<AudioSource>();
         sourceBGM.loop = true;
-        sourceBGM.volume = SephiPlayerPrefs.GetFloat(BGM_VOL_PREF_KEY, BGM_DEFAULT_VOL);
+        sourceBGM.volume = SyterelPlayerPrefs.GetFloat(BGM_VOL_PREF_KEY, BGM_DEFAULT_VOL);
 
         sourceSE = gameObject.AddComponent<AudioSource>();
         sourceSE.loop = false;
-        sourceSE.volume = SephiPlayerPrefs.GetFloat(SE_VOL_PREF_KEY, SE_DEFAULT_VOL);
+        sourceSE.volume = SyterelPlayerPrefs.GetFloat(SE_VOL_PREF_KEY, SE_DEFAULT_VOL);
 
 		sourceVoice = gameObject.AddComponent<AudioSource>();
         sourceVoice.loop = false;
-		sourceVoice.volume = SephiPlayerPrefs.GetFloat(VOICE_VOL_PREF_KEY, VOICE_DEFAULT_VOL);
+		sourceVoice.volume = SyterelPlayerPrefs.GetFloat(VOICE_VOL_PREF_KEY, VOICE_DEFAULT_VOL);
 		sourceVoice.spatialBlend = 0;
 		
         //サウンドの初期状態
-		soundOn = (SephiPlayerPrefs.GetInt(SOUND_ON, 1) == 1) ? true : false;
+		soundOn = (SyterelPlayerPrefs.GetInt(SOUND_ON, 1) == 1) ? true : false;
 
         //前のSEのID番号
         previousSEId = 99;
@@ -224,13 +236,13 @@ public class Sound : MonoBehaviour
 		{
 			// A new SE cuts off a confirm or cancel sound that is still playing, while other
 			// effects may overlap.
-			if(previousSEId == (int)SE.CONFIRM || previousSEId == (int)SE.CANCEL)
+			if(previousSEId == (int)SE_ID.CONFIRM || previousSEId == (int)SE_ID.CANCEL)
             {
 				sourceSE.Stop();
 			}
 
             // ユーザのSE設定を適用
-            var seVol = SephiPlayerPrefs.GetFloat(SE_VOL_PREF_KEY, 1.0f);
+            var seVol = SyterelPlayerPrefs.GetFloat(SE_VOL_PREF_KEY, 1.0f);
 
             volume *= seVol;
 
@@ -365,7 +377,7 @@ public class Sound : MonoBehaviour
     /// <returns>true = 再生開始</returns>
 	public bool PlayVoice(string voiceKey, float delay = 0.0f, float volumeScale = 1.0f, int bgmState = VOICE_BGM_STATE_SMALL, bool isVisiblePlaying = true)
     {
-        var vol = SephiPlayerPrefs.GetFloat(VOICE_VOL_PREF_KEY, 1.0f);
+        var vol = SyterelPlayerPrefs.GetFloat(VOICE_VOL_PREF_KEY, 1.0f);
 
         if (soundOn == false || vol <= 0.0f)
         {
@@ -387,7 +399,7 @@ public class Sound : MonoBehaviour
         //ボイス再生。
         VoiceData data = voiceCacheTable[voiceKey];
 
-        float vol = SephiPlayerPrefs.GetFloat(VOICE_VOL_PREF_KEY, 1.0f);
+        float vol = SyterelPlayerPrefs.GetFloat(VOICE_VOL_PREF_KEY, 1.0f);
         float vs = vol * data.volumeScale;
 
         data.bgmState = bgmState;
@@ -957,8 +969,8 @@ public class Sound : MonoBehaviour
     public void SetVolumeBGM(float vol)
     {
         sourceBGM.volume = vol;
-        SephiPlayerPrefs.SetFloat(BGM_VOL_PREF_KEY, vol);
-        SephiPlayerPrefs.Save();
+        SyterelPlayerPrefs.SetFloat(BGM_VOL_PREF_KEY, vol);
+        SyterelPlayerPrefs.Save();
 
         // タグ埋め込み用のクッキーを設定
         vol += 0.001f; // 例 0.11 を 10 に切って捨てない為に誤差で嵩増し。
@@ -973,8 +985,8 @@ public class Sound : MonoBehaviour
     public void SetVolumeSE(float vol)
     {
         sourceSE.volume = vol;
-        SephiPlayerPrefs.SetFloat(SE_VOL_PREF_KEY, vol);
-        SephiPlayerPrefs.Save();
+        SyterelPlayerPrefs.SetFloat(SE_VOL_PREF_KEY, vol);
+        SyterelPlayerPrefs.Save();
 
         // タグ埋め込み用のクッキーを設定
         vol += 0.001f; // 例 0.11 を 10 に切って捨てない為に誤差で嵩増し。
@@ -984,8 +996,8 @@ public class Sound : MonoBehaviour
 	public void SetVolumeVoice(float vol)
 	{
 		sourceVoice.volume = vol;
-        SephiPlayerPrefs.SetFloat(VOICE_VOL_PREF_KEY, vol);
-        SephiPlayerPrefs.Save();
+        SyterelPlayerPrefs.SetFloat(VOICE_VOL_PREF_KEY, vol);
+        SyterelPlayerPrefs.Save();
 
         // タグ埋め込み用のクッキーを設定
         vol += 0.001f; // 例 0.11 を 10 に切って捨てない為に誤差で嵩増し。
@@ -1000,17 +1012,17 @@ public class Sound : MonoBehaviour
     public void SetEnable(bool enable)
     {
         soundOn = enable;
-        SephiPlayerPrefs.SetInt(SOUND_ON, soundOn ? 1 : 0);
-        SephiPlayerPrefs.Save();
+        SyterelPlayerPrefs.SetInt(SOUND_ON, soundOn ? 1 : 0);
+        SyterelPlayerPrefs.Save();
 
         sendStateCookie(soundOn);
 
 		// 消音切り替え時はBGM・SE・ボイスの各音量を維持する
-		float toBeVol = SephiPlayerPrefs.GetFloat(BGM_VOL_PREF_KEY, BGM_DEFAULT_VOL);
+		float toBeVol = SyterelPlayerPrefs.GetFloat(BGM_VOL_PREF_KEY, BGM_DEFAULT_VOL);
 		SetVolumeBGM(toBeVol);
-		toBeVol = SephiPlayerPrefs.GetFloat(SE_VOL_PREF_KEY, SE_DEFAULT_VOL);
+		toBeVol = SyterelPlayerPrefs.GetFloat(SE_VOL_PREF_KEY, SE_DEFAULT_VOL);
 		SetVolumeSE(toBeVol);
-		toBeVol = SephiPlayerPrefs.GetFloat(VOICE_VOL_PREF_KEY, VOICE_DEFAULT_VOL);
+		toBeVol = SyterelPlayerPrefs.GetFloat(VOICE_VOL_PREF_KEY, VOICE_DEFAULT_VOL);
 		SetVolumeVoice(toBeVol);
         
         // Even when sound is turned on, the BGM restarts from its current clip and position.
@@ -1030,8 +1042,8 @@ public class Sound : MonoBehaviour
     public void PlaySound()
     {
         soundOn = true;
-        SephiPlayerPrefs.SetInt(SOUND_ON, 1);
-        SephiPlayerPrefs.Save();
+        SyterelPlayerPrefs.SetInt(SOUND_ON, 1);
+        SyterelPlayerPrefs.Save();
 
         sendStateCookie(true);
 
@@ -1044,8 +1056,8 @@ public class Sound : MonoBehaviour
     public void StopSound()
     {
         soundOn = false;
-        SephiPlayerPrefs.SetInt(SOUND_ON, 0);
-        SephiPlayerPrefs.Save();
+        SyterelPlayerPrefs.SetInt(SOUND_ON, 0);
+        SyterelPlayerPrefs.Save();
         
         sendStateCookie(false);
 

@@ -4,7 +4,6 @@ using Torteza;
 using Torteza.Resource;
 using Web;
 using RalviVo;
-using UIPlatform;
 
 namespace Gui
 {
@@ -228,12 +227,16 @@ namespace Gui
                     }  
                 
                     // Keys are matched with exact case, so "productType" has to arrive in
-                    // camelCase. Unknown keys are dropped and do not reach CmdKeywordParams
-                    // either.
+                    // camelCase. Unknown keys are kept only as raw parameters for a native
+                    // scene (its "u", "webUrl", "qi", ...).
                     if (CmdKeyTable.ContainsKey(key))
                     {
                         KEYWORD k = CmdKeyTable[key];
                         AddValue(k, value, key);
+                    }
+                    else
+                    {
+                        CmdKeywordParams[key] = value;
                     }
                 }
             }
@@ -293,6 +296,13 @@ namespace Gui
             if (page != null)
             {
                 ExecuteForPage();
+            }
+
+            // アラート画面からの入力 ("retry" / "end")
+            string input = this.GetValueString(KEYWORD.INPUT);
+            if (input != null)
+            {
+                lm.WebViewInput = input;
             }
 
             string nativeScene = this.GetValueString(KEYWORD.NATIVE_SCENE);
@@ -644,7 +654,7 @@ namespace Gui
             {
                 // Clears stored voice data, the in-memory cache and the download records together,
                 // so none of them points at files that are gone.
-                StorageCache.DeleteByType((int)StorageCache.CONTENT_TYPE_STORAGE.VOICE);
+                StorageCache.DeleteByType(StorageCache.TYPE_VOICE);
                 Sound.GetInstance().ClearVoiceCache();
                 FileDownLoadInfoList.RemoveVoiceFileInfo();
                 NativeDialogBox.MessageBox(string.Empty,"ボイスファイル削除しました");
@@ -673,7 +683,7 @@ namespace Gui
                 // Clears the web view cache, stored web content and the "card/" image size
                 // entries. The table is saved after the partial delete so the removal persists.
                 lm.ClearWebCache();
-                StorageCache.DeleteByType((int)StorageCache.CONTENT_TYPE_STORAGE.WEB_CONTENT);
+                StorageCache.DeleteByType(StorageCache.TYPE_CARD);
                 FileImageSizeTable.PartialMatchDel("card/");
                 FileImageSizeTable.Save();
 
@@ -838,13 +848,13 @@ namespace Gui
                 // is opened. Other bk values stay in the URL.
                 string redirectUrl = this.GetValueString(KEYWORD.URL).Replace("?bk="+bridgeKey,string.Empty).Replace("&bk="+bridgeKey,string.Empty);
                 
-                SyterelNguiFooter.CloseSubMenu();
+                SephiNguiFooter.CloseSubMenu();
                 lm.ToggleSubMenu();
                 lm.OpenMainView(LayoutUrl.GetUrl(redirectUrl));
             }
             else if (button != null && button.StartsWith("footer_menu_"))
             {
-                string footerMenuUrl = SyterelNguiFooter.GetFooterMenuUrl(button);
+                string footerMenuUrl = SephiNguiFooter.GetFooterMenuUrl(button);
                 if (!string.IsNullOrEmpty(footerMenuUrl))
                 {
                     lm.OpenMainView(LayoutUrl.GetUrl(footerMenuUrl));

@@ -4,9 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Torteza.Utility;
-using SimpleJSON;
 using Torteza.Net;
-using Torteza.Debug;
 using Gui;
 using Web;
 
@@ -262,7 +260,7 @@ namespace RalviVo
 					// Up to RETRYCOUNT attempts with 800 ms sleeps, about 2.4 s blocking the
 					// calling thread in the worst case.
 					storage		= new Storage(512);
-					storage.init();
+					storage.init(saveFile);
 					for(int i=0; i<Controller.RETRYCOUNT; i++)
 					{
 						// ロードが失敗した場合と再試行処理

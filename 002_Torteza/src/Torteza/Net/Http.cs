@@ -776,7 +776,7 @@ namespace Torteza.Net
 										strPhpsId = strPhpsId.Substring(0, nIndex);
 									}
 
-									Gui.LayoutManager.GetInstance().PutCookie(strPhpsId);
+									Gui.LayoutManager.GetInstance().PutCookie("PHPSESSID=" + strPhpsId);
 									RalviVo.Controller.cookiePhpSesIdAndroid = strPhpsId;
 								}
 							}

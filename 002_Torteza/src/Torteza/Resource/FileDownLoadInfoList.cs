@@ -217,7 +217,7 @@ namespace Torteza.Resource
 			}
 
 			// MD5リストファイルを取得して埋め込み.
-			if (File.Exists(cacheFilePath))
+			if (System.IO.File.Exists(cacheFilePath))
 			{
 				// JSON読み込み.
 				string fileText = System.IO.File.ReadAllText(cacheFilePath, System.Text.Encoding.UTF8);
@@ -375,12 +375,12 @@ namespace Torteza.Resource
 
 			// 現在ファイルを保存.
 			string cacheFilePath = ResourceManager.GetCachePath() + LIST_FILE_NAME;
-			if (File.Exists(cacheFilePath))
+			if (System.IO.File.Exists(cacheFilePath))
 			{
-				File.Delete(cacheFilePath);
+				System.IO.File.Delete(cacheFilePath);
 			}
 
-			File.WriteAllText(cacheFilePath, addJsonTex, System.Text.Encoding.UTF8);
+			System.IO.File.WriteAllText(cacheFilePath, addJsonTex, System.Text.Encoding.UTF8);
 			// After the first write, later list fetches take the compare path instead of marking
 			// every file.
 			hasListInCache = true;

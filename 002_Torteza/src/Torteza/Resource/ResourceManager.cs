@@ -205,7 +205,7 @@ public static class ResourceManager
 		Torteza.Resource.AssetLoader.IAssetLoader assetLoader = null;
 		if (assetLoader == null) {
 			var url = AppConfig.ResourceWebContentsURL;
-			var loader = new Torteza.Resource.AssetLoader.HttpAssetLoader(filename, modified);
+			var loader = new Torteza.Resource.AssetLoader.HttpAssetLoader(filename, modified, null);
 			loader.RequestNoAssetResource(url);
 			(assetLoader) = loader;
 		}

@@ -35,7 +35,7 @@ namespace Torteza.Utility
                 // On mobile, CaptureScreenshot puts a relative name under persistentDataPath, so
                 // the four parent steps climb out of the app data folder to reach DCIM/Camera.
                 Application.CaptureScreenshot("../../../../DCIM/Camera/"+fileName);
-                filePath = System.IO.Path.Combine(Application.persistentDataPath+"../../../../DCIM/Camera/", fileName);
+                filePath = System.IO.Path.Combine(Application.persistentDataPath+"/../../../../DCIM/Camera/", fileName);
             }
             else
             {

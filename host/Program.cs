@@ -1,0 +1,47 @@
+// The host example: what Unity and the scene files would do for the game, and no more. It sets
+// the data folder, the server address and the development-build flag, loads "Launch", runs the
+// frames and takes typed commands from standard input, one a line.
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		// Settings: GAME_DATA (the data folder), GAME_SERVER (where every request goes),
+		// GAME_DEVELOPMENT=1 or --dev (a development build, with the debug menu).
+		Configure(Environment.GetEnvironmentVariable("GAME_DATA"), Environment.GetEnvironmentVariable("GAME_SERVER"),
+			Environment.GetEnvironmentVariable("GAME_DEVELOPMENT") == "1" || Array.IndexOf(args, "--dev") >= 0);
+		BlockingCollection<string> lines = new BlockingCollection<string>();
+		Thread reader = new Thread(() =>
+		{
+			string line;
+			while ((line = Console.In.ReadLine()) != null) lines.Add(line);
+			lines.CompleteAdding();
+		});
+		reader.IsBackground = true;
+		reader.Start();
+
+		Engine.LoadScene("Launch", false);
+		while (!Application.isQuit)
+		{
+			string command;
+			if (lines.TryTake(out command)) { if (!Commands.Run(command)) break; }
+			else if (lines.IsCompleted) break;
+			else Engine.Run(0f);
+		}
+		return 0;
+	}
+
+	/// <summary>The host's settings, and its scene and prefab tables.</summary>
+	public static void Configure(string dataFolder, string server, bool development)
+	{
+		Application.DataFolder = string.IsNullOrEmpty(dataFolder) ? Path.Combine(Directory.GetCurrentDirectory(), "data") : Path.GetFullPath(dataFolder);
+		Engine.ServerAddress = string.IsNullOrEmpty(server) ? null : server;
+		UnityEngine.Debug.isDebugBuild = development;
+		Scenes.Register();
+	}
+}

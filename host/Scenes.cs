@@ -1,0 +1,259 @@
+// The host's scene and prefab tables: what the scene files and prefabs would hold. Each scene is
+// built under an inactive root, its serialized fields filled with blank widgets, then woken.
+using System;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+public static class Scenes
+{
+	public static void Register()
+	{
+		Engine.Scenes["Launch"] = () => Wake(Root("Launch", typeof(SceneLaunch)));
+		Engine.Scenes["Title"] = Title;
+		Engine.Scenes["Main"] = MainScene;
+		Engine.Prefabs["Prefabs/Google/GoogleConversionTrackingWrapper"] = () => Root("GoogleConversionTrackingWrapper", typeof(GoogleConversionTrackingWrapper));
+		Engine.Prefabs["Prefabs/NativeScene/Setting"] = () =>
+		{
+			GameObject root = Root("Setting", typeof(SceneSetting));
+			root.GetComponent<SceneSetting>().inheritingDialog = InheritingDialog();
+			return root;
+		};
+	}
+
+	// ----- helpers -----
+
+	/// <summary>An inactive root: nothing under it wakes until Wake.</summary>
+	static GameObject Root(string name, params Type[] components)
+	{
+		GameObject g = new GameObject(name);
+		g.SetActive(false);
+		foreach (Type t in components) g.AddComponent(t);
+		return g;
+	}
+
+	static GameObject Wake(GameObject root)
+	{
+		root.SetActive(true);
+		return root;
+	}
+
+	static GameObject Node(GameObject parent, string name, params Type[] components)
+	{
+		GameObject g = new GameObject(name);
+		g.transform.SetParent(parent.transform, false);
+		foreach (Type t in components) g.AddComponent(t);
+		return g;
+	}
+
+	static T Node<T>(GameObject parent, string name) where T : Component
+	{
+		return Node(parent, name, typeof(T)).GetComponent<T>();
+	}
+
+	/// <summary>Sets a serialized field, private ones too.</summary>
+	static void Set(object target, string field, object value)
+	{
+		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+	}
+
+	/// <summary>A fade of a tween group (0 open, 1 close), off until the code plays it.</summary>
+	static TweenAlpha Fade(GameObject g, int group, float from, float to, float duration = 0.3f)
+	{
+		TweenAlpha t = g.AddComponent<TweenAlpha>();
+		t.tweenGroup = group;
+		t.from = from;
+		t.to = to;
+		t.duration = duration;
+		t.enabled = false;
+		return t;
+	}
+
+	static UIButton Button(GameObject parent, string name, MonoBehaviour target, string method)
+	{
+		GameObject g = Node(parent, name, typeof(UISprite), typeof(UIButton));
+		UIButton button = g.GetComponent<UIButton>();
+		button.onClick.Add(new EventDelegate(target, method));
+		return button;
+	}
+
+	static AudioClip[] Clips(params string[] names)
+	{
+		return Array.ConvertAll(names, n => new AudioClip { name = n });
+	}
+
+	// ----- Title -----
+
+	static void Title()
+	{
+		GameObject root = Root("UI Root", typeof(UIRoot), typeof(SephiNguiRoot));
+		SephiNguiRoot nguiRoot = root.GetComponent<SephiNguiRoot>();
+		nguiRoot.nguiCamera = Node<Camera>(root, "Camera");
+		nguiRoot.contentsRoot = Node(root, "Contents").transform;
+
+		GameObject dialogBase = Node(root, "DialogBase", typeof(UIPanel), typeof(SephiDialogBase));
+		Fade(dialogBase, 0, 0f, 1f);
+		Fade(dialogBase, 1, 1f, 0f);
+		TweenHeight height = dialogBase.AddComponent<TweenHeight>();
+		height.duration = 0.3f;
+		height.enabled = false;
+		dialogBase.GetComponent<SephiDialogBase>().m_TweenHeight = height;
+		Button(dialogBase, "CloseButton", dialogBase.GetComponent<SephiDialogBase>(), "PushCloseButton");
+		nguiRoot.dialogBase = dialogBase;
+
+		GameObject overPanel = Node(root, "OverPanel", typeof(UIPanel));
+		nguiRoot.overPanel = overPanel;
+		nguiRoot.footerPanel = Footer(root);
+		Mypage(root);
+
+		GameObject titleObject = Node(root, "Title", typeof(SceneTitle));
+		SceneTitle title = titleObject.GetComponent<SceneTitle>();
+		title.versionStr = Node<UILabel>(titleObject, "Version");
+		title.versionStr.text = Torteza.AppConfig.bundleVersion;
+		GameObject titleScreen = Node(titleObject, "TitleScreen", typeof(UIPanel));
+		title.nguiTitleRoot = titleScreen.transform;
+		title.titleAplha = Fade(titleScreen, 0, 1f, 0f);
+		title.titleAplha.onFinished.Add(new EventDelegate(title, "EndFadeOut"));
+		Node<UISprite>(titleScreen, "Logo").spriteName = "title_logo";
+		Button(titleScreen, "InheritingButton", title, "PushInheritingButton");
+		Button(titleScreen, "CacheClearButton", title, "PushCacheClearButton");
+		Button(titleScreen, "TermsOfServiceButton", title, "PushTermsOfServiceButton");
+		title.titleEffect = Node(titleScreen, "TitleEffect");
+		GameObject background = Node(titleObject, "BackGround", typeof(UITexture));
+		title.backGround = background.transform;
+		title.backGroundAplha = Fade(background, 0, 1f, 0f);
+		title.footerPanel = nguiRoot.footerPanel;
+		title.overPanelAplha = Fade(overPanel, 0, 0f, 0.01f);
+		title.errText = "利用規約を取得できませんでした。";
+		title.textViewer = TextViewer();
+		title.inheritingDialog = InheritingDialog();
+		Wake(root);
+	}
+
+	/// <summary>The footer: panel (fades) / Anchor / Footer with main1..main6 and the submenu's sub1..sub12, each with a Badge and its Label.</summary>
+	static GameObject Footer(GameObject root)
+	{
+		GameObject panel = Node(root, "FooterPanel", typeof(UIPanel));
+		Fade(panel, 0, 0f, 1f);
+		Fade(panel, 1, 1f, 0f);
+		GameObject anchor = Node(panel, "Anchor");
+		GameObject footerObject = Node(anchor, "Footer", typeof(SephiNguiFooter));
+		SephiNguiFooter footer = footerObject.GetComponent<SephiNguiFooter>();
+		footer.lineSprite = Node<UISprite>(footerObject, "Line");
+		footer.lineSprite.transform.localPosition = new Vector3(0, 120, 0);
+		string[] mains = { "onClickMypage", "onClickQuest", "onClickPartner", "onClickGacha", "onClickCommu", "onClickSubMenu" };
+		for (int i = 0; i < mains.Length; i++)
+		{
+			UIButton b = Badged(Button(footerObject, "main" + (i + 1), footer, mains[i]));
+			if (i == 0) footer.mypageButtonBg = b.GetComponent<UISprite>();
+			if (i == 5) footer.MenuButton = b;
+		}
+		footer.subMenuGroup = Node(footerObject, "SubMenu", typeof(UIPanel));
+		Fade(footer.subMenuGroup, 0, 0f, 1f);
+		Fade(footer.subMenuGroup, 1, 1f, 0f);
+		for (int i = 1; i <= 12; i++)
+		{
+			UIButton b = Badged(Button(footer.subMenuGroup, "sub" + i, footer, "onClickSubMenuButton"));
+			b.transform.localPosition = new Vector3(0, 120 + 100 * ((i + 2) / 3), 0);
+			if (i == 1) footer.sub01 = b.GetComponent<UISprite>();
+		}
+		return panel;
+	}
+
+	static UIButton Badged(UIButton button)
+	{
+		GameObject badge = Node(button.gameObject, "Badge", typeof(UISprite));
+		Node<UILabel>(badge, "Label");
+		return button;
+	}
+
+	static void Mypage(GameObject root)
+	{
+		GameObject mypageObject = Node(root, "Mypage", typeof(SephiNguiMypage));
+		SephiNguiMypage mypage = mypageObject.GetComponent<SephiNguiMypage>();
+		GameObject baseObject = Node(mypageObject, "Base", typeof(UISprite));
+		mypage.baseSprite = baseObject.GetComponent<UISprite>();
+		mypage.baseSprite.height = 160;
+		Fade(baseObject, 0, 0f, 1f);
+		Fade(baseObject, 1, 1f, 0f);
+		mypage.infoLabel = Node<UILabel>(baseObject, "InfoLabel");
+		mypage.missionLabel = Node<UILabel>(baseObject, "MissionLabel");
+		Button(baseObject, "JewelButton", mypage, "OnClickJewel");
+		Node(mypage.infoLabel.gameObject, "InfoButton", typeof(UIButton)).GetComponent<UIButton>().onClick.Add(new EventDelegate(mypage, "OnClickInfoLabel"));
+		Node(mypage.missionLabel.gameObject, "MissionButton", typeof(UIButton)).GetComponent<UIButton>().onClick.Add(new EventDelegate(mypage, "OnClickMissionLabel"));
+	}
+
+	// ----- prefabs of the dialogs -----
+
+	static GameObject TextViewer()
+	{
+		GameObject root = Root("TextViewer", typeof(SephiDialogTextViewer));
+		SephiDialogTextViewer viewer = root.GetComponent<SephiDialogTextViewer>();
+		GameObject scrollView = Node(root, "ScrollView", typeof(UIPanel), typeof(UIScrollView));
+		viewer.m_ScrollView = scrollView.GetComponent<UIScrollView>();
+		viewer.scrollViewAlpha = Fade(scrollView, 0, 0f, 1f);
+		viewer.label = Node<UILabel>(scrollView, "Label");
+		GameObject scrollBar = Node(root, "ScrollBar", typeof(UIScrollBar));
+		viewer.m_ScrollBar = scrollBar.GetComponent<UIScrollBar>();
+		viewer.scrollBarAlpha = Fade(scrollBar, 0, 0f, 1f);
+		return Engine.AsPrefab(root);
+	}
+
+	/// <summary>The migration dialog: page[] in MODE order, buttons Button1..Button12 calling PushButton.</summary>
+	static GameObject InheritingDialog()
+	{
+		GameObject root = Root("InheritingDialog", typeof(UIPanel), typeof(SephiDialogInheriting));
+		SephiDialogInheriting dialog = root.GetComponent<SephiDialogInheriting>();
+		Fade(root, 0, 0f, 1f);
+		Fade(root, 1, 1f, 0f);
+		string[] names = { "Select", "IdInput", "Connect", "Error", "Success", "GetMailConnect", "Info", "MailInput", "SetMailConnect", "GetIdConnect", "DispId" };
+		dialog.page = Array.ConvertAll(names, n => Node(root, n));
+		GameObject[] page = dialog.page;
+		Func<int, int, UIButton> button = (p, n) => Button(page[p], "Button" + n, dialog, "PushButton");
+		dialog.Button1 = button(0, 1);
+		button(0, 2);
+		dialog.idInput = Node<UIInput>(page[1], "IdInput");
+		dialog.Button3 = button(1, 3);
+		button(1, 4);
+		dialog.label = Node<UILabel>(page[3], "Label");
+		button(3, 5);
+		Node<UILabel>(page[4], "Label").text = "引き継ぎが完了しました";
+		button(6, 6);
+		button(6, 7);
+		dialog.mailInput = Node<UIInput>(page[7], "MailInput");
+		dialog.Button8 = button(7, 8);
+		button(7, 9);
+		dialog.idLabel = Node<UILabel>(page[10], "IdLabel");
+		button(10, 10);
+		button(10, 11);
+		button(10, 12);
+		dialog.errorStr = new[] { "引き継ぎIDが正しくありません", "通信に失敗しました" };
+		dialog.mailSubject = "引き継ぎID";
+		dialog.mailBody = "引き継ぎID: |ID|";
+		return Engine.AsPrefab(root);
+	}
+
+	// ----- Main -----
+
+	static void MainScene()
+	{
+		GameObject root = Root("Main", typeof(Main));
+		GameObject sound = Node(root, "Sound", typeof(Sound));
+		Set(sound.GetComponent<Sound>(), "BGMList", Clips("bgm_mypage", "bgm_battle", "bgm_quest", "bgm_stage_boss"));
+		Set(sound.GetComponent<Sound>(), "SEList", Clips("se_confirm", "se_cancel", "se_quest_clear", "se_counterattack"));
+		Node(root, "ConnectMigrationController", typeof(ConnectMigrationController));
+		Node(root, "AppRemoteNotification", typeof(AppRemoteNotification));
+		if (UnityEngine.Debug.isDebugBuild)
+		{
+			SceneDebugSetting debug = Node<SceneDebugSetting>(root, "DebugSetting");
+			GameObject viewer = TextViewer();
+			viewer.name = "TextViewer";
+			GameObject inheriting = InheritingDialog();
+			inheriting.name = "InheritingDialog";
+			debug.dialogPrefabs = new[] { viewer, inheriting };
+			debug.sceneName = new[] { "Setting" };
+			debug.debug_url = new[] { "native_scene=Setting" };
+		}
+		Wake(root);
+	}
+}

@@ -1,0 +1,315 @@
+// Stand-in for the engine's assets and media components: textures (a PNG or JPEG gives its size),
+// audio, animators, particles, materials, renderers, cameras and asset bundles. No rendering and
+// no sound: each keeps the plain state that the game sets and reads, and records what is played.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Ionic.Zip;
+
+namespace UnityEngine
+{
+	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7 }
+	public enum FilterMode { Point, Bilinear, Trilinear }
+	public enum TextureWrapMode { Repeat, Clamp }
+
+	public class Texture : Object
+	{
+		public virtual int width { get; set; }
+		public virtual int height { get; set; }
+		public FilterMode filterMode;
+		public TextureWrapMode wrapMode;
+	}
+
+	public class Texture2D : Texture
+	{
+		/// <summary>A 1x1 blank PNG.</summary>
+		public static readonly byte[] BlankPng = Convert.FromBase64String(
+			"iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==");
+		public TextureFormat format;
+		byte[] encoded = BlankPng;
+
+		public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, false) { }
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
+		{
+			this.width = width;
+			this.height = height;
+			this.format = format;
+		}
+
+		/// <summary>Reads the width and height of a PNG or JPEG; false for other data.</summary>
+		public bool LoadImage(byte[] data)
+		{
+			int w, h;
+			if (!ImageSize(data, out w, out h)) return false;
+			width = w;
+			height = h;
+			encoded = data;
+			return true;
+		}
+		public bool LoadImage(byte[] data, bool markNonReadable) { return LoadImage(data); }
+		public byte[] EncodeToPNG() { return encoded; }
+		public byte[] EncodeToJPG() { return encoded; }
+		public void Apply() { }
+		public void Apply(bool updateMipmaps) { }
+		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
+		public void ReadPixels(Rect source, int destX, int destY) { }
+		public bool Resize(int w, int h) { width = w; height = h; return true; }
+		public Color GetPixel(int x, int y) { return Color.white; }
+		public void SetPixel(int x, int y, Color c) { }
+		public void SetPixels(int x, int y, int w, int h, Color[] colors) { }
+
+		internal static bool ImageSize(byte[] d, out int w, out int h)
+		{
+			w = h = 0;
+			if (d == null) return false;
+			if (d.Length >= 24 && d[0] == 0x89 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G')
+			{
+				w = d[16] << 24 | d[17] << 16 | d[18] << 8 | d[19];
+				h = d[20] << 24 | d[21] << 16 | d[22] << 8 | d[23];
+				return true;
+			}
+			if (d.Length >= 4 && d[0] == 0xFF && d[1] == 0xD8)
+			{
+				int i = 2;
+				while (i + 9 < d.Length && d[i] == 0xFF)
+				{
+					int marker = d[i + 1];
+					int len = d[i + 2] << 8 | d[i + 3];
+					if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
+					{
+						h = d[i + 5] << 8 | d[i + 6];
+						w = d[i + 7] << 8 | d[i + 8];
+						return true;
+					}
+					i += 2 + len;
+				}
+			}
+			return false;
+		}
+	}
+
+	public class Font : Object { }
+
+	public class Material : Object
+	{
+		public Texture mainTexture;
+		public Vector2 mainTextureOffset;
+		public Vector2 mainTextureScale = Vector2.one;
+		public Color color = Color.white;
+		public int renderQueue = 3000;
+		public Shader shader;
+		public Material() { }
+		public Material(Material source) { mainTexture = source.mainTexture; color = source.color; renderQueue = source.renderQueue; shader = source.shader; }
+		public Material(Shader shader) { this.shader = shader; }
+		public void SetTexture(string property, Texture t) { mainTexture = t; }
+		public void SetTextureOffset(string property, Vector2 offset) { mainTextureOffset = offset; }
+		public void SetColor(string property, Color c) { color = c; }
+		public void SetFloat(string property, float v) { }
+	}
+
+	public class Shader : Object { public static Shader Find(string name) { return new Shader { name = name }; } }
+
+	public class Renderer : Component
+	{
+		public bool enabled = true;
+		public Material material = new Material();
+		public Material sharedMaterial { get { return material; } set { material = value; } }
+		public Material[] materials { get { return new[] { material }; } set { material = value.FirstOrDefault(); } }
+		public int sortingOrder;
+		public string sortingLayerName = "Default";
+	}
+	public class MeshRenderer : Renderer { }
+	public class TrailRenderer : Renderer { public float time; }
+
+	public class Camera : Behaviour
+	{
+		public static Camera main { get { return Object.FindObjectOfType<Camera>(); } }
+		public float orthographicSize = 1f;
+		public float aspect { get { return (float)Screen.width / Screen.height; } }
+		public Rect rect = new Rect(0, 0, 1, 1);
+		public int depth;
+		public int cullingMask = -1;
+		public Color backgroundColor;
+		public RenderTexture targetTexture;
+		public void Render() { }
+	}
+	public class RenderTexture : Texture
+	{
+		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+		public static RenderTexture active;
+	}
+
+	public class AudioClip : Object
+	{
+		public float length = 1f;
+	}
+
+	public class AudioSource : Behaviour
+	{
+		/// <summary>What was played, as "clip" or "clip (one shot)": the stand-in's audio state.</summary>
+		public readonly List<string> Played = new List<string>();
+		public AudioClip clip;
+		public float volume = 1f;
+		public float pitch = 1f;
+		public bool loop;
+		public bool mute;
+		public bool playOnAwake = true;
+		public float spatialBlend;
+		public float time;
+		bool playing;
+		float endsAt;
+		public bool isPlaying { get { return playing && (loop || Engine.Now < endsAt) && clip != null; } }
+		public void Play() { Start(0f); }
+		public void Play(ulong delay) { Start(0f); }
+		public void PlayDelayed(float delay) { Start(delay); }
+		void Start(float delay)
+		{
+			playing = true;
+			endsAt = Engine.Now + delay + (clip != null ? clip.length : 0f);
+			Played.Add(clip != null ? clip.name : "(none)");
+		}
+		public void PlayOneShot(AudioClip c) { PlayOneShot(c, 1f); }
+		public void PlayOneShot(AudioClip c, float volumeScale) { Played.Add((c != null ? c.name : "(none)") + " (one shot)"); }
+		public void Stop() { playing = false; }
+		public void Pause() { playing = false; }
+		public void UnPause() { if (clip != null) playing = true; }
+	}
+
+	public class AudioListener : Behaviour { public static float volume = 1f; public static bool pause; }
+
+	public class RuntimeAnimatorController : Object { }
+
+	/// <summary>Parameters and a current state; the host's tables move the state where an animation asset would.</summary>
+	public class Animator : Behaviour
+	{
+		public readonly Dictionary<string, object> Parameters = new Dictionary<string, object>();
+		public readonly List<string> Played = new List<string>();
+		public RuntimeAnimatorController runtimeAnimatorController;
+		public float speed = 1f;
+		/// <summary>The current state's name, set by Play and by the host's stand-in of the animation.</summary>
+		public string State = "";
+		/// <summary>Called when a parameter changes or a state is played: the host's stand-in of the animation asset.</summary>
+		public Action<Animator> OnChanged;
+		float stateStart;
+
+		public void SetBool(string name, bool v) { Parameters[name] = v; Changed(); }
+		public void SetInteger(string name, int v) { Parameters[name] = v; Changed(); }
+		public void SetFloat(string name, float v) { Parameters[name] = v; Changed(); }
+		public void SetTrigger(string name) { Parameters[name] = true; Changed(); }
+		public void ResetTrigger(string name) { Parameters.Remove(name); }
+		public bool GetBool(string name) { object v; return Parameters.TryGetValue(name, out v) && v is bool && (bool)v; }
+		public int GetInteger(string name) { object v; return Parameters.TryGetValue(name, out v) && v is int ? (int)v : 0; }
+		public float GetFloat(string name) { object v; return Parameters.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
+		static readonly Dictionary<int, string> hashes = new Dictionary<int, string>();
+		public static int StringToHash(string name) { int h = name.GetHashCode(); hashes[h] = name; return h; }
+		public void Play(int stateHash) { string s; Play(hashes.TryGetValue(stateHash, out s) ? s : stateHash.ToString(), 0, 0f); }
+		public void Play(string state) { Play(state, 0, 0f); }
+		public void Play(string state, int layer) { Play(state, layer, 0f); }
+		public void Play(string state, int layer, float normalizedTime) { SetState(state); Played.Add(state); Changed(); }
+		public void SetState(string state) { State = state; stateStart = Engine.Now; }
+		void Changed() { if (OnChanged != null) OnChanged(this); }
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo(State, Engine.Now - stateStart); }
+		public bool IsInTransition(int layer) { return false; }
+	}
+
+	public struct AnimatorStateInfo
+	{
+		readonly string state;
+		readonly float seconds;
+		internal AnimatorStateInfo(string state, float seconds) { this.state = state ?? ""; this.seconds = seconds; }
+		public bool IsName(string name) { return state == name || state.EndsWith("." + name) || name.EndsWith("." + state); }
+		public float normalizedTime { get { return seconds; } }
+		public int fullPathHash { get { return state.GetHashCode(); } }
+		public int shortNameHash { get { return state.GetHashCode(); } }
+	}
+
+	public class AnimationClip : Object { public float length = 1f; }
+
+	public class Animation : Behaviour, System.Collections.IEnumerable
+	{
+		public readonly List<string> Played = new List<string>();
+		public AnimationClip clip;
+		public bool isPlaying { get; private set; }
+		public bool Play() { isPlaying = true; Played.Add(clip != null ? clip.name : ""); return true; }
+		public bool Play(string name) { isPlaying = true; Played.Add(name); return true; }
+		public AnimationState PlayQueued(string name) { isPlaying = true; Played.Add(name); return new AnimationState { name = name }; }
+		public void Stop() { isPlaying = false; }
+		public void Stop(string name) { isPlaying = false; }
+		public System.Collections.IEnumerator GetEnumerator() { return new object[0].GetEnumerator(); }
+	}
+
+	public class AnimationState { public string name; public float speed = 1f; public float time; }
+
+	public class BoxCollider2D : Behaviour { public Vector2 size; public Vector2 offset; }
+
+	public class ParticleSystem : Component
+	{
+		public bool enableEmission = true;
+		public bool isPlaying { get; private set; }
+		public bool loop;
+		public float startDelay;
+		public float duration = 1f;
+		public void Play() { isPlaying = true; }
+		public void Play(bool withChildren) { isPlaying = true; }
+		public void Stop() { isPlaying = false; }
+		public void Stop(bool withChildren) { isPlaying = false; }
+		public void Clear() { }
+		public bool IsAlive() { return isPlaying; }
+	}
+
+	/// <summary>A zip whose entries become blank assets named after the entry.</summary>
+	public class AssetBundle : Object
+	{
+		readonly List<Object> assets = new List<Object>();
+		public Object mainAsset { get { return assets.FirstOrDefault(); } }
+
+		public static AssetBundleCreateRequest CreateFromMemory(byte[] data)
+		{
+			AssetBundleCreateRequest r = new AssetBundleCreateRequest();
+			r.assetBundle = Read(data);
+			r.isDone = true;
+			return r;
+		}
+		public static AssetBundle CreateFromMemoryImmediate(byte[] data) { return Read(data); }
+		public static AssetBundle LoadFromMemory(byte[] data) { return Read(data); }
+		public static AssetBundle CreateFromFile(string path) { return File.Exists(path) ? Read(File.ReadAllBytes(path)) : null; }
+
+		internal static AssetBundle Read(byte[] data)
+		{
+			if (data == null) return null;
+			AssetBundle b = new AssetBundle();
+			try
+			{
+				using (ZipFile zip = ZipFile.Read(new MemoryStream(data)))
+					foreach (ZipEntry e in zip.Entries.Where(e => !e.IsDirectory))
+						b.assets.Add(Blank(e.FileName));
+			}
+			catch (Exception) { return null; }
+			return b;
+		}
+		static Object Blank(string entry)
+		{
+			string ext = Path.GetExtension(entry).ToLowerInvariant();
+			Object o = ext == ".png" || ext == ".jpg" ? (Object)new Texture2D(2, 2) : ext == ".txt" || ext == ".json" ? (Object)new TextAsset() : new AudioClip();
+			o.name = Path.GetFileNameWithoutExtension(entry);
+			return o;
+		}
+
+		public T[] LoadAllAssets<T>() where T : Object { return assets.OfType<T>().ToArray(); }
+		public Object[] LoadAllAssets(Type type) { return assets.Where(type.IsInstanceOfType).ToArray(); }
+		public Object[] LoadAll() { return assets.ToArray(); }
+		public Object[] LoadAll(Type type) { return LoadAllAssets(type); }
+		public T LoadAsset<T>(string name) where T : Object { return assets.OfType<T>().FirstOrDefault(a => a.name == Path.GetFileNameWithoutExtension(name)); }
+		public Object LoadAsset(string name, Type type) { return assets.FirstOrDefault(a => type.IsInstanceOfType(a) && a.name == Path.GetFileNameWithoutExtension(name)); }
+		public Object Load(string name) { return assets.FirstOrDefault(a => a.name == Path.GetFileNameWithoutExtension(name)); }
+		public Object Load(string name, Type type) { return LoadAsset(name, type); }
+		public bool Contains(string name) { return Load(name) != null; }
+		public void Unload(bool unloadAllLoadedObjects) { destroyed = true; }
+	}
+
+	public class AssetBundleCreateRequest : AsyncOperation
+	{
+		public AssetBundle assetBundle { get; internal set; }
+	}
+}

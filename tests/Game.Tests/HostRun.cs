@@ -1,0 +1,47 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+	/// <summary>Runs the host example (the program as it starts) in its own process with typed commands.</summary>
+	public sealed class HostRun : IDisposable
+	{
+		public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+		public HostRun() { Directory.CreateDirectory(DataFolder); }
+
+		/// <summary>Starts the host, types the commands, and returns what it printed once it has quit.</summary>
+		public string Run(string server, params string[] commands)
+		{
+			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Host.exe") + "\"");
+			info.UseShellExecute = false;
+			info.RedirectStandardInput = true;
+			info.RedirectStandardOutput = true;
+			info.RedirectStandardError = true;
+			info.WorkingDirectory = DataFolder;
+			info.EnvironmentVariables["GAME_DATA"] = DataFolder;
+			info.EnvironmentVariables["GAME_SERVER"] = server ?? "http://127.0.0.1:9";
+			StringBuilder output = new StringBuilder();
+			using (Process p = Process.Start(info))
+			{
+				p.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+				p.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+				p.BeginOutputReadLine();
+				p.BeginErrorReadLine();
+				foreach (string c in commands) p.StandardInput.WriteLine(c);
+				p.StandardInput.WriteLine("quit");
+				if (!p.WaitForExit(120000)) p.Kill();
+				p.WaitForExit();
+			}
+			lock (output) return output.ToString();
+		}
+
+		public string Prefs { get { string f = Path.Combine(DataFolder, "PlayerPrefs.json"); return File.Exists(f) ? File.ReadAllText(f) : ""; } }
+
+		public void Dispose() { try { Directory.Delete(DataFolder, true); } catch (IOException) { } }
+	}
+}

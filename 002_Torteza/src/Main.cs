@@ -214,6 +214,7 @@ public class Main : MonoBehaviour
 					{
 						lm.CloseIndicator();
 						lm.OpenMainView(LayoutUrl.GetUrl(LayoutUrl.PARTS_URL.TOP));
+						SephiNguiFooter.SetVisible(true);
 						GameManager.changeMainStep(GameManager.MAINSTEP.GAMEUPDATE);
 					}
 				}

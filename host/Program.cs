@@ -42,6 +42,8 @@ public static class Program
 		Application.DataFolder = string.IsNullOrEmpty(dataFolder) ? Path.Combine(Directory.GetCurrentDirectory(), "data") : Path.GetFullPath(dataFolder);
 		Engine.ServerAddress = string.IsNullOrEmpty(server) ? null : server;
 		UnityEngine.Debug.isDebugBuild = development;
+		// The phone's own data folder (where the account file lies), inside the data folder.
+		AndroidJavaObject.Answers["SystemInfo.getDataDirectory"] = a => Path.Combine(Application.DataFolder, "data/jp.co.torteza.sephi/files");
 		Scenes.Register();
 	}
 }

@@ -1,0 +1,237 @@
+#!/usr/bin/env python3
+"""Stand-in of the game server, its account ("connect") server and its CDN, on 127.0.0.1.
+
+It answers each API that the client calls with the JSON keys that the client reads, built from
+the request and from the data folder beside this file; no game rules are rebuilt. The client's
+engine stand-in sends every request here (GAME_SERVER), with the original host as the first path
+segment: /www.service.example/session-info-api, /portal.example/ja/index.php?..., and
+/i.www.service.example/native/... for the CDN, whose files lie under data/cdn/.
+
+Usage: server.py [--port N] [--state FILE] [--fail PATH=CODE ...]
+  --port   0 picks a free port; the first line printed is "listening on PORT".
+  --state  the file that keeps the accounts that it made (default ./server-state.json).
+  --fail   answers {"result": false, "errorCode": CODE} to requests whose path ends with PATH.
+"""
+import argparse, json, os, secrets, sys, threading, urllib.parse
+from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+
+DATA = os.path.join(os.path.dirname(os.path.abspath(__file__)), "data")
+
+
+def load(name):
+    with open(os.path.join(DATA, name), encoding="utf-8") as f:
+        return json.load(f)
+
+
+class State:
+    """The accounts (by encId) and the sessions and bridge keys handed out."""
+
+    def __init__(self, path):
+        self.path, self.lock = path, threading.Lock()
+        self.accounts = {}
+        if os.path.exists(path):
+            with open(path, encoding="utf-8") as f:
+                self.accounts = json.load(f)
+        self.sessions, self.bridge_keys = {}, {}
+
+    def save(self):
+        with open(self.path, "w", encoding="utf-8") as f:
+            json.dump(self.accounts, f, indent=1)
+
+    def new_account(self, account_id, password):
+        with self.lock:
+            account = {"connectId": str(100000 + len(self.accounts) + 1), "encId": "E" + secrets.token_hex(8),
+                       "encPw": "P" + secrets.token_hex(8), "accountId": account_id, "password": password, "mail": ""}
+            self.accounts[account["encId"]] = account
+            self.save()
+            return account
+
+    def login(self, enc_id, enc_pw):
+        account = self.accounts.get(enc_id)
+        return account if account and account["encPw"] == enc_pw else None
+
+    def open_session(self, account):
+        session = secrets.token_hex(12)
+        self.sessions[session] = account["encId"]
+        return session
+
+    def account_of_session(self, session):
+        return self.accounts.get(self.sessions.get(session or ""))
+
+
+class Handler(BaseHTTPRequestHandler):
+    protocol_version = "HTTP/1.1"
+
+    def log_message(self, fmt, *args):
+        sys.stderr.write("[server] %s\n" % (fmt % args))
+
+    def reply(self, status, body, content_type="application/json", cookie=None):
+        data = body if isinstance(body, bytes) else json.dumps(body).encode("utf-8")
+        self.send_response(status)
+        self.send_header("Content-Type", content_type)
+        self.send_header("Content-Length", str(len(data)))
+        if cookie:
+            self.send_header("Set-Cookie", "PHPSESSID=%s; path=/" % cookie)
+        self.end_headers()
+        self.wfile.write(data)
+
+    def do_GET(self):
+        self.handle_request({})
+
+    def do_POST(self):
+        length = int(self.headers.get("Content-Length") or 0)
+        form = urllib.parse.parse_qs(self.rfile.read(length).decode("utf-8"), keep_blank_values=True)
+        self.handle_request({k: v[-1] for k, v in form.items()})
+
+    def handle_request(self, form):
+        url = urllib.parse.urlsplit(self.path)
+        parts = url.path.lstrip("/").split("/", 1)
+        host, path = parts[0], "/" + (parts[1] if len(parts) > 1 else "")
+        query = {k: v[-1] for k, v in urllib.parse.parse_qs(url.query, keep_blank_values=True).items()}
+        params = dict(query, **form)
+        for suffix, code in self.server.failures:
+            if (path + ("?" + url.query if url.query else "")).endswith(suffix) or path.endswith(suffix):
+                return self.reply(200, {"result": False, "errorCode": code})
+        if host.startswith("i."):
+            return self.static(path)
+        leaf = query.get("leafId")
+        handler = LEAVES.get(leaf) if leaf else ROUTES.get(path)
+        if handler is None:
+            return self.reply(404, {"result": False, "errorCode": 404})
+        handler(self, params)
+
+    def static(self, path):
+        file = os.path.normpath(os.path.join(DATA, "cdn", path.lstrip("/")))
+        if not file.startswith(os.path.join(DATA, "cdn")) or not os.path.isfile(file):
+            return self.reply(404, b"not found", "text/plain")
+        with open(file, "rb") as f:
+            self.reply(200, f.read(), "application/octet-stream")
+
+    # ----- the account server -----
+
+    def new_login(self, p):
+        account = self.server.state.new_account(p.get("account_id"), p.get("account_pw"))
+        self.logged_in(account)
+
+    def login(self, p):
+        account = self.server.state.login(p.get("account_id"), p.get("account_pw"))
+        if account is None:
+            return self.reply(200, {"result": False, "errCode": 1})
+        self.logged_in(account)
+
+    def logged_in(self, account):
+        session = self.server.state.open_session(account)
+        sys.stderr.write("[server] login connectId=%s\n" % account["connectId"])
+        self.reply(200, {"result": True, "sessionId": session, "connectId": account["connectId"],
+                         "encId": account["encId"], "encPw": account["encPw"]}, cookie=session)
+
+    def connect_account(self, p):
+        """The account of the session that a connect API names."""
+        state = self.server.state
+        account = state.account_of_session(p.get("connect_session_id") or p.get("connectSessionId") or p.get("connect_session_token"))
+        if account is None:
+            self.reply(200, {"result": False, "errCode": 401})
+        return account
+
+    def get_profile(self, p):
+        account = self.connect_account(p)
+        if account:
+            self.reply(200, {"result": True, account["connectId"]: {"mailAddress": account["mail"]}})
+
+    def edit_profile(self, p):
+        account = self.connect_account(p)
+        if account:
+            with self.server.state.lock:
+                account["mail"] = p.get("mail_address", "")
+                self.server.state.save()
+            self.reply(200, {"result": True})
+
+    def create_migration_key(self, p):
+        account = self.connect_account(p)
+        if account:
+            with self.server.state.lock:
+                account["migrationKey"] = account.get("migrationKey") or "@" + secrets.token_hex(5)
+                self.server.state.save()
+            self.reply(200, {"result": True, "migrationKey": account["migrationKey"]})
+
+    def get_migration_data(self, p):
+        state = self.server.state
+        account = next((a for a in state.accounts.values() if a.get("migrationKey") and a.get("migrationKey") == p.get("migrationKey")), None)
+        if account is None:
+            return self.reply(200, {"result": False, "errCode": 2})
+        sys.stderr.write("[server] migration to connectId=%s\n" % account["connectId"])
+        self.reply(200, {"result": True, "encId": account["encId"], "encPw": account["encPw"], "sessionId": state.open_session(account)})
+
+    def accepted(self, p):
+        self.reply(200, {"result": True})
+
+    # ----- the game server -----
+
+    def session_account(self, p):
+        state = self.server.state
+        account = state.account_of_session(p.get("si") or p.get("connect_session_token"))
+        if account is None or account["connectId"] != (p.get("ci") or p.get("opensocial_viewer_id")):
+            self.reply(200, {"result": False, "errorCode": 401})
+            return None
+        return account
+
+    def session_info(self, p):
+        account = self.session_account(p)
+        if account:
+            key = secrets.token_hex(8)
+            self.server.state.bridge_keys[key] = account["connectId"]
+            self.reply(200, {"result": True, "bk": key})
+
+    def game_api(self, p, body):
+        """A game API: the bridge key must be one that this server handed out."""
+        if p.get("bk") not in self.server.state.bridge_keys:
+            return self.reply(200, {"result": False, "errorCode": 401})
+        self.reply(200, dict({"result": True}, **body))
+
+    def recovery_info(self, p):
+        self.game_api(p, load("recovery.json"))
+
+    def boot(self, p):
+        self.game_api(p, {})
+
+    def noticeboard(self, p):
+        self.game_api(p, load("noticeboard.json"))
+
+    def footer_badge(self, p):
+        self.game_api(p, load("badge.json"))
+
+
+ROUTES = {
+    "/session-info-api": Handler.session_info,
+    "/recovery-info-api": Handler.recovery_info,
+    "/native-app/boot-api": Handler.boot,
+    "/noticeboard-info-api": Handler.noticeboard,
+    "/unity-api_info/badge": Handler.footer_badge,
+}
+LEAVES = {
+    "ManualRegisterFromApplication": Handler.new_login,
+    "EncodeAuth": Handler.login,
+    "GetProfile": Handler.get_profile,
+    "EditProfile": Handler.edit_profile,
+    "CreateMigrationKey": Handler.create_migration_key,
+    "GetMigrationData": Handler.get_migration_data,
+    "PushRegister": Handler.accepted,
+    "Push": Handler.accepted,
+}
+
+
+def main():
+    parser = argparse.ArgumentParser()
+    parser.add_argument("--port", type=int, default=8080)
+    parser.add_argument("--state", default="server-state.json")
+    parser.add_argument("--fail", action="append", default=[])
+    args = parser.parse_args()
+    server = ThreadingHTTPServer(("127.0.0.1", args.port), Handler)
+    server.state = State(args.state)
+    server.failures = [(f.split("=")[0], int(f.split("=")[1])) for f in args.fail]
+    print("listening on %d" % server.server_address[1], flush=True)
+    server.serve_forever()
+
+
+if __name__ == "__main__":
+    main()

@@ -60,6 +60,16 @@ namespace UnityEngine
 			Console.WriteLine("[engine] scene \"" + name + "\" loaded");
 		}
 
+		/// <summary>Ends every object, frame task and pending call: a new start in the same process.</summary>
+		public static void Reset()
+		{
+			foreach (GameObject g in GameObject.all.Where(g => g.transform.parent == null).ToList()) Object.DestroyImmediate(g);
+			behaviours.Clear();
+			later.Clear();
+			invokes.Clear();
+			PlayerPrefs.Reload();
+		}
+
 		/// <summary>Runs one frame.</summary>
 		public static void Frame()
 		{

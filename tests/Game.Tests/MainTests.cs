@@ -57,7 +57,7 @@ namespace Game.Tests
 			for (int i = 0; i < 4; i++) Engine.Frame();
 			Assert.Equal(2, first);
 			Assert.Equal(3, added);
-			UnityEngine.Object.DestroyImmediate(main);
+			Engine.Reset();
 		}
 	}
 }

@@ -76,6 +76,13 @@ public static class Commands
 		if (toggle != null) b.Append(toggle.value ? " on" : " off");
 		UIInput input = t.GetComponent<UIInput>();
 		if (input != null) b.Append(" input=\"").Append(input.value).Append('"');
+		foreach (AudioSource audio in t.GetComponents<AudioSource>())
+		{
+			b.Append(" [audio ").Append(audio.clip != null ? audio.clip.name : "-").Append(audio.isPlaying ? " playing" : " stopped");
+			b.Append(" vol=").Append(audio.volume.ToString("0.##"));
+			if (audio.Played.Count > 0) b.Append(" last=").Append(audio.Played[audio.Played.Count - 1]);
+			b.Append(']');
+		}
 		b.AppendLine();
 		foreach (Transform child in t) Dump(child, depth + 1, b);
 	}

@@ -53,15 +53,6 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>Starts the Main scene in this process, as the host does.</summary>
-		static void Start(string data, string server)
-		{
-			Engine.Reset();
-			Program.Configure(data, server, false);
-			Engine.LoadScene("Main", false);
-			Engine.Run(0.1f);
-		}
-
 		static SephiNativeImageLoader Load(string path)
 		{
 			SephiNativeImageLoader loader = new SephiNativeImageLoader();
@@ -78,7 +69,7 @@ namespace Game.Tests
 			{
 				try
 				{
-					Start(data, server.Address);
+					World.Start(data, server.Address);
 					SephiNativeImageLoader first = Load("card/1001.png");
 					Assert.Equal(180, first.texture.width);
 					Assert.Equal(240, first.texture.height);
@@ -89,7 +80,7 @@ namespace Game.Tests
 					Assert.Contains(cached, File.ReadAllText(Path.Combine(files, "imagesize.json")));
 
 					// A new start reads it from the cache: the server is not asked again.
-					Start(data, server.Address);
+					World.Start(data, server.Address);
 					Assert.Equal(240, Load("card/1001.png").texture.height);
 					Assert.Single(Regex.Matches(server.Log, "card/1001.png"));
 

@@ -44,4 +44,16 @@ namespace Game.Tests
 
 		public void Dispose() { try { Directory.Delete(DataFolder, true); } catch (IOException) { } }
 	}
+
+	/// <summary>The program in this process: the Main scene from the host's table, over a data folder.</summary>
+	public static class World
+	{
+		public static void Start(string data, string server)
+		{
+			UnityEngine.Engine.Reset();
+			Program.Configure(data, server, false);
+			UnityEngine.Engine.LoadScene("Main", false);
+			UnityEngine.Engine.Run(0.1f);
+		}
+	}
 }

@@ -51,7 +51,7 @@ public static class Commands
 	public static string Dump()
 	{
 		StringBuilder b = new StringBuilder();
-		b.Append("[screen] ").Append(Screen.width).Append('x').Append(Screen.height).AppendLine(Screen.fullScreen ? " full" : " window");
+		b.Append("[screen] ").Append(Screen.width).Append('x').Append(Screen.height).Append(Screen.fullScreen ? " full " : " window ").AppendLine(Screen.orientation.ToString());
 		foreach (GameObject root in Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.gameObject))
 			Dump(root.transform, 0, b);
 		foreach (string drawn in GUI.Drawn.Distinct()) b.Append("[imgui] ").AppendLine(drawn);

@@ -33,6 +33,8 @@ public static class Program
 			else if (lines.IsCompleted) break;
 			else Engine.Run(0f);
 		}
+		// As Unity does when the application quits.
+		PlayerPrefs.Save();
 		return 0;
 	}
 
@@ -44,6 +46,12 @@ public static class Program
 		UnityEngine.Debug.isDebugBuild = development;
 		// The phone's own data folder (where the account file lies), inside the data folder.
 		AndroidJavaObject.Answers["SystemInfo.getDataDirectory"] = a => Path.Combine(Application.DataFolder, "data/jp.co.torteza.sephi/files");
+		// The phone's OK/cancel dialog: shown by SetAlertWindow, answered when `click` names one of its
+		// buttons (1 for OK, 0 for the other); -1 while it waits.
+		string[] dialog = null;
+		AndroidJavaObject.Answers["WebViewPlugin.SetAlertWindow"] = a => dialog = new[] { (string)a[3], (string)a[2] };
+		AndroidJavaObject.Answers["WebViewPlugin.GetAlertWindowResullt"] = a =>
+			dialog == null ? -1 : Engine.ClickedTexts.Contains(dialog[0]) ? 1 : Engine.ClickedTexts.Contains(dialog[1]) ? 0 : -1;
 		Scenes.Register();
 	}
 }

@@ -88,6 +88,11 @@ public class Main : MonoBehaviour
 				processList.Remove(process);
 			}
 		}
+		// ムービー再生後に画面の向きを戻す
+		if (Movie.IsPlaying)
+		{
+			Movie.Update();
+		}
 		UpdateMainStep();
 	}
 

@@ -42,12 +42,13 @@ namespace UnityEngine
 			Func<object[], object> answer;
 			if (Answers.TryGetValue(className.Split('.').Last() + "." + method, out answer)) return (T)answer(args);
 			if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(className + "." + method);
+			if (typeof(T) == typeof(object)) return default(T);
 			return default(T);
 		}
 
-		public void Call(string method, params object[] args) { Record(method, args); }
+		public void Call(string method, params object[] args) { Record(method, args); Answer<object>(method, args); }
 		public T Call<T>(string method, params object[] args) { Record(method, args); return Answer<T>(method, args); }
-		public void CallStatic(string method, params object[] args) { Record(method, args); }
+		public void CallStatic(string method, params object[] args) { Record(method, args); Answer<object>(method, args); }
 		public T CallStatic<T>(string method, params object[] args) { Record(method, args); return Answer<T>(method, args); }
 		public T Get<T>(string field) { Record("get " + field, null); return Answer<T>(field, null); }
 		public T GetStatic<T>(string field) { Record("get " + field, null); return Answer<T>(field, null); }

@@ -495,9 +495,8 @@ namespace Gui
                 bool is_post = false;
 
                 if(targetUrl != null){
-                    url = targetUrl;   
+                    url = WWW.UnEscapeURL(targetUrl);
                 }
-                url = WWW.UnEscapeURL(url); 
 
                 ConnectMigrationController.GetInstance().RequestCreateMigrationKey(url, is_post, true);
             }

@@ -68,6 +68,7 @@ public static class Commands
 		if (sprite != null && sprite.spriteName != "") b.Append(" sprite=").Append(sprite.spriteName);
 		UITexture texture = t.GetComponent<UITexture>();
 		if (texture != null && texture.mainTexture != null) b.Append(" texture=").Append(texture.mainTexture.name).Append(' ').Append(texture.mainTexture.width).Append('x').Append(texture.mainTexture.height);
+		if (t.localScale != Vector3.one) b.Append(" scale=").Append(t.localScale.x.ToString("0.##"));
 		UIRect rect = t.GetComponent<UIRect>();
 		if (rect != null && rect.alpha < 1f) b.Append(" alpha=").Append(rect.alpha.ToString("0.##"));
 		UIButton button = t.GetComponent<UIButton>();

@@ -13,6 +13,7 @@ public static class Scenes
 		Engine.Scenes["Title"] = Title;
 		Engine.Scenes["Main"] = MainScene;
 		Engine.Prefabs["Prefabs/Google/GoogleConversionTrackingWrapper"] = () => Root("GoogleConversionTrackingWrapper", typeof(GoogleConversionTrackingWrapper));
+		Engine.Prefabs["Prefabs/NativeScene/QuestStage"] = QuestStage;
 		Engine.Prefabs["Prefabs/NativeScene/Setting"] = () =>
 		{
 			GameObject root = Root("Setting", typeof(SceneSetting));
@@ -231,6 +232,57 @@ public static class Scenes
 		dialog.mailSubject = "引き継ぎID";
 		dialog.mailBody = "引き継ぎID: |ID|";
 		return Engine.AsPrefab(root);
+	}
+
+	// ----- native scenes -----
+
+	/// <summary>
+	/// The smallest stand-in of an animation asset: each state that the code plays moves on to the
+	/// state that follows it.
+	/// </summary>
+	static Animator Animated(GameObject g, params string[] follows)
+	{
+		Animator animator = g.AddComponent<Animator>();
+		animator.OnChanged = a =>
+		{
+			int i = Array.IndexOf(follows, a.State);
+			if (i >= 0 && i % 2 == 0) a.SetState(follows[i + 1]);
+		};
+		return animator;
+	}
+
+	static GameObject QuestStage()
+	{
+		GameObject root = Root("QuestStage", typeof(SceneQuestStage));
+		SceneQuestStage stage = root.GetComponent<SceneQuestStage>();
+		Set(stage, "questStageAnimator", Animated(root, "Progress", "WaitNext", "ProgressNoneMessage", "WaitNext",
+			"StartToNext", "EndToNext", "StartToNextNoneMessage", "EndToNext", "ProgressLast", "WaitLast"));
+		GameObject name = Node(root, "QuestName");
+		Set(stage, "questNameRootObj", name);
+		Set(stage, "questNameLabel", Node<UILabel>(name, "QuestNameLabel"));
+		GameObject status = Node(root, "Status");
+		Set(stage, "statusRootObj", status);
+		foreach (string gauge in new[] { "progress", "hp", "exp" })
+		{
+			Set(stage, gauge + "Label", Node<UILabel>(status, gauge + "Label"));
+			Set(stage, gauge + "Gauge", Node<UISprite>(status, gauge + "Gauge"));
+		}
+		GameObject adv = Node(root, "Adv");
+		Set(stage, "advRootObj", adv);
+		Set(stage, "characterTex", Node<UITexture>(adv, "Character"));
+		UITexture bg = Node<UITexture>(adv, "BgBase");
+		bg.material = new Material();
+		Set(stage, "bgBaseTex", bg);
+		Set(stage, "bgProgressTex", Node<UITexture>(adv, "BgProgress"));
+		GameObject message = Node(root, "Message", typeof(UIPanel));
+		Set(stage, "messageRootObj", message);
+		Set(stage, "nameWndTex", Node<UITexture>(message, "NameWindow"));
+		Set(stage, "nameLabel", Node<UILabel>(message, "NameLabel"));
+		Set(stage, "msgWndTex", Node<UITexture>(message, "MessageWindow"));
+		Set(stage, "msgLabel", Node<UILabel>(message, "MessageLabel"));
+		Set(stage, "arrowSprite", Node<UISprite>(message, "Arrow"));
+		Button(root, "TapScreen", stage, "OnTapScreen");
+		return root;
 	}
 
 	// ----- Main -----

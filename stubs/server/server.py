@@ -200,6 +200,19 @@ class Handler(BaseHTTPRequestHandler):
     def footer_badge(self, p):
         self.game_api(p, load("badge.json"))
 
+    def quest(self, p, kind, key):
+        """A quest execute API: the quest of the data folder named by qi (di for the events), its steps
+        numbered from 1, and the page to go on to."""
+        number = p.get(key, "1")
+        quest = load("quest.json")["quests"].get(number)
+        if quest is None:
+            return self.reply(200, {"result": False, "errorCode": 500, "nextUrl": "quest/area-list"})
+        steps = {str(i + 1): step for i, step in enumerate(quest["steps"])}
+        self.game_api(p, {
+            "questResult": {"isExecute": quest["isExecute"], "nextUrl": {"result": "%s/result?%s=%s" % (kind, key, number)}},
+            "executeResult": {"questName": quest["questName"], "questAreaId": quest["questAreaId"], "maxHp": quest["maxHp"],
+                              "maxExp": quest["maxExp"], "quest": steps}})
+
 
 ROUTES = {
     "/session-info-api": Handler.session_info,
@@ -207,6 +220,10 @@ ROUTES = {
     "/native-app/boot-api": Handler.boot,
     "/noticeboard-info-api": Handler.noticeboard,
     "/unity-api_info/badge": Handler.footer_badge,
+    "/unity-api_quest/execute": lambda h, p: h.quest(p, "quest", "qi"),
+    "/unity-api_event-quest/raidboss": lambda h, p: h.quest(p, "event_raid-boss-dungeon", "di"),
+    "/unity-api_event-quest/dungeon": lambda h, p: h.quest(p, "event_dungeon", "di"),
+    "/unity-api_event-quest/mission": lambda h, p: h.quest(p, "event_mission", "di"),
 }
 LEAVES = {
     "ManualRegisterFromApplication": Handler.new_login,

@@ -77,6 +77,13 @@ public static class Commands
 		if (toggle != null) b.Append(toggle.value ? " on" : " off");
 		UIInput input = t.GetComponent<UIInput>();
 		if (input != null) b.Append(" input=\"").Append(input.value).Append('"');
+		Animator animator = t.GetComponent<Animator>();
+		if (animator != null)
+		{
+			b.Append(" [animator ").Append(animator.State);
+			foreach (string key in animator.Parameters.Keys.OrderBy(k => k)) b.Append(' ').Append(key).Append('=').Append(animator.Parameters[key]);
+			b.Append(']');
+		}
 		foreach (AudioSource audio in t.GetComponents<AudioSource>())
 		{
 			b.Append(" [audio ").Append(audio.clip != null ? audio.clip.name : "-").Append(audio.isPlaying ? " playing" : " stopped");

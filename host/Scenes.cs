@@ -14,6 +14,7 @@ public static class Scenes
 		Engine.Scenes["Main"] = MainScene;
 		Engine.Prefabs["Prefabs/Google/GoogleConversionTrackingWrapper"] = () => Root("GoogleConversionTrackingWrapper", typeof(GoogleConversionTrackingWrapper));
 		Engine.Prefabs["Prefabs/NativeScene/QuestStage"] = QuestStage;
+		Engine.Prefabs["Prefabs/NativeScene/Gacha"] = Gacha;
 		Engine.Prefabs["Prefabs/NativeScene/Setting"] = () =>
 		{
 			GameObject root = Root("Setting", typeof(SceneSetting));
@@ -282,6 +283,44 @@ public static class Scenes
 		Set(stage, "msgLabel", Node<UILabel>(message, "MessageLabel"));
 		Set(stage, "arrowSprite", Node<UISprite>(message, "Arrow"));
 		Button(root, "TapScreen", stage, "OnTapScreen");
+		return root;
+	}
+
+	/// <summary>
+	/// The gacha: its presentation is driven by the Animator's events (init(int), setThrowType,
+	/// startTouchEffect, end), which the host raises with `send Gacha METHOD ARG`.
+	/// </summary>
+	static GameObject Gacha()
+	{
+		GameObject root = Root("Gacha", typeof(GachaNomal));
+		GachaNomal gacha = root.GetComponent<GachaNomal>();
+		gacha.animator = root.AddComponent<Animator>();
+		GameObject tap = Node(root, "TapAnimation", typeof(GachaTouchAnimation));
+		tap.SetActive(false);
+		tap.GetComponent<GachaTouchAnimation>().touchAnimParts = Array.ConvertAll(
+			new[] { "LeftUp", "LeftDown", "RightUp", "RightDown", "Circle", "Touch" }, n => Node(tap, n));
+		gacha.TapAnimation = tap;
+		gacha.Grass = Node<UISprite>(root, "Grass");
+		gacha.Jewel = Node<UISprite>(root, "Jewel");
+		gacha.JewelWhite = Node<UISprite>(root, "JewelWhite");
+		gacha.MagicteamEffect = Node<UISprite>(root, "MagicteamEffect");
+		gacha.Alpha = Node<UITexture>(root, "Alpha");
+		gacha.MainAtlas = Node(root, "MainAtlas", typeof(UIAtlas));
+		gacha.GachaAtlas = Node(root, "GachaAtlas", typeof(UIAtlas));
+		GameObject group = Node(root, "CardGroup");
+		gacha.CardGroupChild = new GameObject[11];
+		for (int i = 0; i < 11; i++)
+		{
+			gacha.CardGroupChild[i] = Node(group, "Card" + (i + 1));
+			Node<UISprite>(gacha.CardGroupChild[i], "Sprite").spriteName = "card_rare";
+			Node<UITexture>(gacha.CardGroupChild[i], "Texture");
+		}
+		gacha.CardDetail = Node<UILabel>(root, "CardDetail");
+		gacha.CardImage = Node<UITexture>(root, "CardImage");
+		gacha.CutInImage = Node<UITexture>(root, "CutInImage");
+		gacha.SkipButton = Button(root, "SkipButton", gacha, "onSkipButton").gameObject;
+		Button(root, "Display", gacha, "onDiplayTap");
+		gacha.defaltCardDetail = "[name]\n[element] [rarity]\n[words]";
 		return root;
 	}
 

@@ -102,8 +102,8 @@ public class GachaCard
 	
 	/// <summary>
 	/// Poll this until isLoad is false. If the file is missing and a backup path exists, it starts
-	/// the backup load and returns, so a later call handles the result. Any other error releases
-	/// the loader and leaves bigImage null.
+	/// the backup load once and returns, so a later call handles the result. Any other error, or a
+	/// missing backup, releases the loader and leaves bigImage null.
 	/// </summary>
 	public void bigImageLoadWait()
 	{
@@ -116,7 +116,7 @@ public class GachaCard
 			if(bigLoad.IsFileNotFound)
 			{
 				string _backPath = SephiCatalogCardItem.GetCardBackUpImagePath(this.CreationId.ToString(), this.CardId.ToString() );
-				if(!string.IsNullOrEmpty(_backPath))
+				if(!string.IsNullOrEmpty(_backPath) && _backPath != bigLoad.imagePath)
 				{
 					//再読み込み
 					SephiNguiImageManager.Dispose (bigLoad);

@@ -10,9 +10,10 @@ segment: /www.service.example/session-info-api, /portal.example/ja/index.php?...
 Usage: server.py [--port N] [--state FILE] [--fail PATH=CODE ...]
   --port   0 picks a free port; the first line printed is "listening on PORT".
   --state  the file that keeps the accounts that it made (default ./server-state.json).
-  --fail   answers {"result": false, "errorCode": CODE} to requests whose path ends with PATH.
+  --fail   answers {"result": false, "errorCode": CODE} to requests whose path ends with PATH
+           (an empty body for CODE "empty").
 """
-import argparse, json, os, secrets, sys, threading, urllib.parse
+import argparse, json, os, re, secrets, struct, sys, threading, urllib.parse, zlib
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
 DATA = os.path.join(os.path.dirname(os.path.abspath(__file__)), "data")
@@ -21,6 +22,18 @@ DATA = os.path.join(os.path.dirname(os.path.abspath(__file__)), "data")
 def load(name):
     with open(os.path.join(DATA, name), encoding="utf-8") as f:
         return json.load(f)
+
+
+def blank_png(width, height):
+    """A blank (white) PNG of that size: the placeholder art of a card image."""
+    def chunk(kind, data):
+        return struct.pack(">I", len(data)) + kind + data + struct.pack(">I", zlib.crc32(kind + data) & 0xffffffff)
+    rows = (b"\x00" + b"\xff\xff\xff" * width) * height
+    return (b"\x89PNG\r\n\x1a\n" + chunk(b"IHDR", struct.pack(">IIBBBBB", width, height, 8, 2, 0, 0, 0))
+            + chunk(b"IDAT", zlib.compress(rows, 9)) + chunk(b"IEND", b""))
+
+
+CARD_IMAGE = re.compile(r"^/card/(\d+)x(\d+)(?:png)?/card_(\d+)_(\d+)\.(?:png|jpg)$")
 
 
 class State:
@@ -91,7 +104,7 @@ class Handler(BaseHTTPRequestHandler):
         params = dict(query, **form)
         for suffix, code in self.server.failures:
             if (path + ("?" + url.query if url.query else "")).endswith(suffix) or path.endswith(suffix):
-                return self.reply(200, {"result": False, "errorCode": code})
+                return self.reply(200, b"" if code == "empty" else {"result": False, "errorCode": int(code)})
         if host.startswith("i."):
             return self.static(path)
         leaf = query.get("leafId")
@@ -101,6 +114,13 @@ class Handler(BaseHTTPRequestHandler):
         handler(self, params)
 
     def static(self, path):
+        image = CARD_IMAGE.match(path)
+        if image:
+            # A card of the card list gets a blank image of the asked size, but for the sizes it lacks.
+            width, height, creation, card = (int(g) for g in image.groups())
+            found = [c for c in load("cards.json")["cards"] if c["creationId"] == creation and c["cardId"] == card]
+            if found and "%dx%d" % (width, height) not in found[0].get("missingImages", []):
+                return self.reply(200, blank_png(width, height), "image/png")
         file = os.path.normpath(os.path.join(DATA, "cdn", path.lstrip("/")))
         if not file.startswith(os.path.join(DATA, "cdn")) or not os.path.isfile(file):
             return self.reply(404, b"not found", "text/plain")
@@ -200,6 +220,16 @@ class Handler(BaseHTTPRequestHandler):
     def footer_badge(self, p):
         self.game_api(p, load("badge.json"))
 
+    def box_gacha(self, p):
+        """The box gacha: u cards (1 by default) in the order of the card list, and the page after it."""
+        count = int(p.get("u") or 1)
+        if count < 1:
+            return self.reply(200, {"result": False, "errorCode": 500, "nextUrl": "/gacha/top"})
+        cards = load("cards.json")["cards"]
+        drawn = [dict(no=i + 1, new=1 if i == 0 else 0, **{k: cards[i % len(cards)][k] for k in
+                 ("cardId", "creationId", "name", "element", "rarity", "words")}) for i in range(count)]
+        self.game_api(p, {"type": "jewel", "count": count, "nextUrl": "/gacha/result?count=%d" % count, "cards": drawn})
+
     def quest(self, p, kind, key):
         """A quest execute API: the quest of the data folder named by qi (di for the events), its steps
         numbered from 1, and the page to go on to."""
@@ -220,6 +250,7 @@ ROUTES = {
     "/native-app/boot-api": Handler.boot,
     "/noticeboard-info-api": Handler.noticeboard,
     "/unity-api_info/badge": Handler.footer_badge,
+    "/unity-api_gacha/box-gacha": Handler.box_gacha,
     "/unity-api_quest/execute": lambda h, p: h.quest(p, "quest", "qi"),
     "/unity-api_event-quest/raidboss": lambda h, p: h.quest(p, "event_raid-boss-dungeon", "di"),
     "/unity-api_event-quest/dungeon": lambda h, p: h.quest(p, "event_dungeon", "di"),
@@ -245,7 +276,7 @@ def main():
     args = parser.parse_args()
     server = ThreadingHTTPServer(("127.0.0.1", args.port), Handler)
     server.state = State(args.state)
-    server.failures = [(f.split("=")[0], int(f.split("=")[1])) for f in args.fail]
+    server.failures = [tuple(f.split("=", 1)) for f in args.fail]
     print("listening on %d" % server.server_address[1], flush=True)
     server.serve_forever()
 

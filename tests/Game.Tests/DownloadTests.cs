@@ -70,19 +70,19 @@ namespace Game.Tests
 				try
 				{
 					World.Start(data, server.Address);
-					SephiNativeImageLoader first = Load("card/1001.png");
-					Assert.Equal(180, first.texture.width);
-					Assert.Equal(240, first.texture.height);
+					SephiNativeImageLoader first = Load("card/84x112png/card_1_101.png");
+					Assert.Equal(84, first.texture.width);
+					Assert.Equal(112, first.texture.height);
 					// Cached under its hashed name, with its size recorded.
-					string cached = "card/" + "card/1001.png".GetHashCode();
+					string cached = "card/84x112png/" + "card/84x112png/card_1_101.png".GetHashCode();
 					string files = Application.persistentDataPath;
 					Assert.True(File.Exists(Path.Combine(files, cached)));
 					Assert.Contains(cached, File.ReadAllText(Path.Combine(files, "imagesize.json")));
 
 					// A new start reads it from the cache: the server is not asked again.
 					World.Start(data, server.Address);
-					Assert.Equal(240, Load("card/1001.png").texture.height);
-					Assert.Single(Regex.Matches(server.Log, "card/1001.png"));
+					Assert.Equal(112, Load("card/84x112png/card_1_101.png").texture.height);
+					Assert.Single(Regex.Matches(server.Log, "card/84x112png/card_1_101.png"));
 
 					// Cache clear: the web cache, the stored card images and their sizes.
 					new AppCommand("appcommand://state=cacheclear&message=1").Execute();

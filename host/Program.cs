@@ -25,7 +25,9 @@ public static class Program
 		reader.IsBackground = true;
 		reader.Start();
 
-		Engine.LoadScene("Launch", false);
+		// The first scene: "Launch", as the build starts, or a scene of the table named on the command line.
+		string first = Array.Find(args, a => !a.StartsWith("--")) ?? "Launch";
+		Engine.LoadScene(first, false);
 		while (!Application.isQuit)
 		{
 			string command;

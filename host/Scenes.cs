@@ -11,7 +11,19 @@ public static class Scenes
 	{
 		Engine.Scenes["Launch"] = () => Wake(Root("Launch", typeof(SceneLaunch)));
 		Engine.Scenes["Title"] = Title;
-		Engine.Scenes["Main"] = MainScene;
+		Engine.Scenes["Main"] = () => Wake(MainRoot(UnityEngine.Debug.isDebugBuild));
+		// A debug scene: DebugInitialize signs in, then shows the Setting scene placed under the contents root.
+		Engine.Scenes["DebugInitialize"] = () =>
+		{
+			GameObject root = UiRoot();
+			GameObject setting = Engine.Prefabs["Prefabs/NativeScene/Setting"]();
+			setting.transform.SetParent(root.GetComponent<SephiNguiRoot>().contentsRoot, false);
+			setting.SetActive(true);
+			root.AddComponent<DebugInitialize>().loadSceneName = "Setting";
+			GameObject main = MainRoot(false);
+			Wake(root);
+			Wake(main);
+		};
 		Engine.Prefabs["Prefabs/Google/GoogleConversionTrackingWrapper"] = () => Root("GoogleConversionTrackingWrapper", typeof(GoogleConversionTrackingWrapper));
 		Engine.Prefabs["Prefabs/NativeScene/QuestStage"] = QuestStage;
 		Engine.Prefabs["Prefabs/NativeScene/Gacha"] = Gacha;
@@ -86,7 +98,8 @@ public static class Scenes
 
 	// ----- Title -----
 
-	static void Title()
+	/// <summary>The NGUI root of the screens: contents, dialog base, footer and mypage header.</summary>
+	static GameObject UiRoot()
 	{
 		GameObject root = Root("UI Root", typeof(UIRoot), typeof(SephiNguiRoot));
 		SephiNguiRoot nguiRoot = root.GetComponent<SephiNguiRoot>();
@@ -107,6 +120,14 @@ public static class Scenes
 		nguiRoot.overPanel = overPanel;
 		nguiRoot.footerPanel = Footer(root);
 		Mypage(root);
+		return root;
+	}
+
+	static void Title()
+	{
+		GameObject root = UiRoot();
+		SephiNguiRoot nguiRoot = root.GetComponent<SephiNguiRoot>();
+		GameObject overPanel = nguiRoot.overPanel;
 
 		GameObject titleObject = Node(root, "Title", typeof(SceneTitle));
 		SceneTitle title = titleObject.GetComponent<SceneTitle>();
@@ -326,7 +347,7 @@ public static class Scenes
 
 	// ----- Main -----
 
-	static void MainScene()
+	static GameObject MainRoot(bool debugMenu)
 	{
 		GameObject root = Root("Main", typeof(Main));
 		GameObject sound = Node(root, "Sound", typeof(Sound));
@@ -334,7 +355,7 @@ public static class Scenes
 		Set(sound.GetComponent<Sound>(), "SEList", Clips("se_confirm", "se_cancel", "se_quest_clear", "se_counterattack"));
 		Node(root, "ConnectMigrationController", typeof(ConnectMigrationController));
 		Node(root, "AppRemoteNotification", typeof(AppRemoteNotification));
-		if (UnityEngine.Debug.isDebugBuild)
+		if (debugMenu)
 		{
 			SceneDebugSetting debug = Node<SceneDebugSetting>(root, "DebugSetting");
 			GameObject viewer = TextViewer();
@@ -345,6 +366,6 @@ public static class Scenes
 			debug.sceneName = new[] { "Setting" };
 			debug.debug_url = new[] { "native_scene=Setting" };
 		}
-		Wake(root);
+		return root;
 	}
 }

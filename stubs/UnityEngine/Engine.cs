@@ -94,6 +94,7 @@ namespace UnityEngine
 			}
 			foreach (MonoBehaviour b in behaviours.ToList())
 				if (Live(b) && b.started) Guard(() => CallByName(b, "LateUpdate", null, false), b);
+			GUI.Drawn.Clear();
 			foreach (MonoBehaviour b in behaviours.ToList())
 				if (Live(b) && b.started) Guard(() => CallByName(b, "OnGUI", null, false), b);
 			ClickedTexts.Clear();

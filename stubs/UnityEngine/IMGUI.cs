@@ -33,7 +33,7 @@ namespace UnityEngine
 
 	public static class GUI
 	{
-		/// <summary>The button and label texts drawn in the last frames, for the host's `dump`.</summary>
+		/// <summary>The button and label texts drawn in the last frame, for the host's `dump`.</summary>
 		public static readonly List<string> Drawn = new List<string>();
 		public static GUISkin skin = new GUISkin();
 		public static Color color = Color.white;
@@ -41,7 +41,7 @@ namespace UnityEngine
 		public static bool enabled = true;
 		public static int depth;
 
-		static void Draw(string kind, string text) { if (Drawn.Count > 200) Drawn.RemoveAt(0); Drawn.Add(kind + ": " + text); }
+		static void Draw(string kind, string text) { Drawn.Add(kind + ": " + text); }
 
 		public static bool Button(Rect r, string text) { return Button(r, text, skin.button); }
 		public static bool Button(Rect r, string text, GUIStyle style)

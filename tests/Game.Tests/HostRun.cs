@@ -12,12 +12,16 @@ namespace Game.Tests
 	{
 		public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 
+		/// <summary>A development build (GAME_DEVELOPMENT=1), and the first scene if not "Launch".</summary>
+		public bool Development;
+		public string Scene = "";
+
 		public HostRun() { Directory.CreateDirectory(DataFolder); }
 
 		/// <summary>Starts the host, types the commands, and returns what it printed once it has quit.</summary>
 		public string Run(string server, params string[] commands)
 		{
-			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Host.exe") + "\"");
+			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Host.exe") + "\" " + Scene);
 			info.UseShellExecute = false;
 			info.RedirectStandardInput = true;
 			info.RedirectStandardOutput = true;
@@ -25,6 +29,7 @@ namespace Game.Tests
 			info.WorkingDirectory = DataFolder;
 			info.EnvironmentVariables["GAME_DATA"] = DataFolder;
 			info.EnvironmentVariables["GAME_SERVER"] = server ?? "http://127.0.0.1:9";
+			info.EnvironmentVariables["GAME_DEVELOPMENT"] = Development ? "1" : "0";
 			StringBuilder output = new StringBuilder();
 			using (Process p = Process.Start(info))
 			{

@@ -27,6 +27,7 @@ public static class Scenes
 		Engine.Prefabs["Prefabs/Google/GoogleConversionTrackingWrapper"] = () => Root("GoogleConversionTrackingWrapper", typeof(GoogleConversionTrackingWrapper));
 		Engine.Prefabs["Prefabs/NativeScene/QuestStage"] = QuestStage;
 		Engine.Prefabs["Prefabs/NativeScene/Gacha"] = Gacha;
+		Engine.Prefabs["Prefabs/NativeScene/Catalog"] = Catalog;
 		Engine.Prefabs["Prefabs/NativeScene/Setting"] = () =>
 		{
 			GameObject root = Root("Setting", typeof(SceneSetting));
@@ -343,6 +344,229 @@ public static class Scenes
 		Button(root, "Display", gacha, "onDiplayTap");
 		gacha.defaltCardDetail = "[name]\n[element] [rarity]\n[words]";
 		return root;
+	}
+
+	static T Fields<T>(T target, params object[] nameValues)
+	{
+		for (int i = 0; i + 1 < nameValues.Length; i += 2) Set(target, (string)nameValues[i], nameValues[i + 1]);
+		return target;
+	}
+
+	static TweenAlpha[] Fades(GameObject g)
+	{
+		return new[] { Fade(g, 0, 0f, 1f), Fade(g, 1, 1f, 0f) };
+	}
+
+	/// <summary>A card tile of the catalog (Small) or of its detail view (Big).</summary>
+	static SephiCatalogCardItem CardItem(GameObject parent, string name, bool big)
+	{
+		GameObject g = parent == null ? Root(name, typeof(UIWidget), typeof(SephiCatalogCardItem)) : Node(parent, name, typeof(UIWidget), typeof(SephiCatalogCardItem));
+		SephiCatalogCardItem item = g.GetComponent<SephiCatalogCardItem>();
+		item.cardSize = big ? SephiCatalogCardItem.CardSize.Big : SephiCatalogCardItem.CardSize.Small;
+		item.baseSprite = Node<UISprite>(g, "Base");
+		item.cardNoneSpriteTeeenAlpha = Fade(item.baseSprite.gameObject, 0, 0f, 1f);
+		int count = big ? 2 : 1;
+		item.m_CardDefult = new SephiCatalogCardItem.CardDefult[count];
+		for (int i = 0; i < count; i++)
+		{
+			UITexture texture = Node<UITexture>(g, i == 0 ? "CardImage" : "BackupImage");
+			texture.width = big ? 640 : 84;
+			texture.height = big ? 853 : 112;
+			Fades(texture.gameObject);
+			GameObject info = Node(g, "Info" + i);
+			item.m_CardDefult[i] = new SephiCatalogCardItem.CardDefult { cardTexture = texture,
+				nameLabel = Node<UILabel>(Node(info, "NameBG"), "Name"), infoLabel = Node<UILabel>(Node(info, "InfoBG"), "Words") };
+		}
+		item.cardImageTweenAlpha = Fade(item.m_CardDefult[0].cardTexture.gameObject, 0, 0f, 1f);
+		item.viewLabel = Node<UILabel>(g, "ViewId");
+		item.mark = Array.ConvertAll(new[] { "Mark1", "Mark2", "Limited" }, n => { GameObject m = Node(g, n, typeof(UISprite)); m.SetActive(false); return m; });
+		item.lvIconName = "icon_lvmax";
+		item.evoIconName = "icon_evomax";
+		item.EvoMeterBG = Node<UISprite>(g, "EvoMeterBG");
+		item.EvoMeterBG.height = 10;
+		item.EvoMeterBG.gameObject.SetActive(false);
+		item.EvoMeter = Node<UISprite>(item.EvoMeterBG.gameObject, "EvoMeter");
+		if (big)
+		{
+			item.wallTexture_Big = Node<UITexture>(g, "WallBig");
+			item.wallTexture_Small = Node<UITexture>(g, "WallSmall");
+			item.monthWallImg = Node<UITexture>(g, "MonthWall");
+			foreach (UITexture wall in new[] { item.wallTexture_Big, item.wallTexture_Small, item.monthWallImg }) Fades(wall.gameObject);
+			Type buttons = typeof(SephiCatalogCardItem).GetNestedType("Buttons", BindingFlags.NonPublic);
+			object set = Activator.CreateInstance(buttons, true);
+			Fields(set, "Status", Node(g, "StatusButton"), "Close", Node(g, "CloseButton"), "Disp", Node(g, "DispButton"));
+			Array array = Array.CreateInstance(buttons, 1);
+			array.SetValue(set, 0);
+			Set(item, "m_Buttons", array);
+		}
+		return item;
+	}
+
+	/// <summary>The card catalog: the book of card pages, the filter window, the collection tab, the detail view and the memory stone.</summary>
+	static GameObject Catalog()
+	{
+		GameObject root = Root("Catalog", typeof(UIPanel), typeof(SceneCatalog));
+		SceneCatalog catalog = root.GetComponent<SceneCatalog>();
+		Fades(root);
+		catalog.topPanel = Node<UIPanel>(root, "Top");
+		Fades(catalog.topPanel.gameObject);
+		GameObject top = catalog.topPanel.gameObject;
+		catalog.partnerPanel = Node<UIPanel>(top, "Partner");
+		Fades(catalog.partnerPanel.gameObject);
+		GameObject partner = catalog.partnerPanel.gameObject;
+		GameObject scroll = Node(partner, "CardScroll", typeof(UIPanel), typeof(UIScrollView), typeof(SpringPanel));
+		scroll.GetComponent<SpringPanel>().enabled = false;
+		Fades(scroll);
+		catalog.cardScrollView = scroll.GetComponent<UIScrollView>();
+		catalog.cardScrollPanel = scroll.GetComponent<UIPanel>();
+		catalog.cardScrollPanel.baseClipRegion = new Vector4(0, 0, 640, 900);
+		catalog.cardPageGrid = Node<UIGrid>(scroll, "PageGrid");
+		catalog.cardPageGrid.cellWidth = 600;
+		catalog.cardPageObjList = new GameObject[2];
+		for (int i = 0; i < 2; i++)
+		{
+			GameObject page = Node(catalog.cardPageGrid.gameObject, "Page" + (i + 1), typeof(UIWidget), typeof(UIGrid));
+			page.GetComponent<UIWidget>().width = 600;
+			page.GetComponent<UIGrid>().maxPerLine = 4;
+			catalog.cardPageObjList[i] = page;
+		}
+		foreach (string label in new[] { "SearchMax", "SearchText", "findCountLabel", "maxPageLabel", "nowPageLabel" })
+			Set(catalog, label, Node<UILabel>(partner, label));
+		catalog.m_InputPage = Node<UIInput>(partner, "PageInput");
+		catalog.m_InputPage.onSubmit.Add(new EventDelegate(catalog, "OnSubmitPageInput"));
+		catalog.rightArrow = Button(partner, "RightArrow", catalog, "OnClickRightButton").GetComponent<UISprite>();
+		catalog.leftArrow = Button(partner, "LeftArrow", catalog, "OnClickLeftButton").GetComponent<UISprite>();
+		catalog.MemoryStoneMask = Node(root, "MemoryStoneMask");
+		Button(catalog.MemoryStoneMask, "MemoryStoneTap", catalog, "TapMemoryStoneEnd");
+		catalog.backProfileButton = Button(top, "BackProfileButton", catalog, "OnClickBackButton");
+		UIToggle discovery = Node<UIToggle>(top, "DiscoveryToggle");
+		discovery.onChange.Add(new EventDelegate(catalog, "OnClickCheckBoxDiscobry"));
+		Set(catalog, "m_DiscobryToggle", discovery);
+		Button(top, "FilterButton", catalog, "OnOpenFilterWindow");
+		Button(top, "HelpButton", catalog, "OnClickHelp");
+		Button(top, "DataButton", catalog, "OnClickData");
+		Button(top, "MSMaterButton", catalog, "OnClickMSMater");
+
+		// The collection tab: one item a series.
+		GameObject collection = Node(root, "Collection", typeof(UIPanel), typeof(SephiCatalogCollection));
+		Fades(collection);
+		collection.SetActive(false);
+		catalog.m_Collection = Fields(collection.GetComponent<SephiCatalogCollection>(),
+			"scrollView", Node<UIScrollView>(collection, "ScrollView"), "cardNum", Node<UILabel>(collection, "CardNum"),
+			"star10", Node<UISprite>(collection, "Star10"), "star100", Node<UISprite>(collection, "Star100"), "star1000", Node<UISprite>(collection, "Star1000"));
+		catalog.m_Collection.grid = Node<UIGrid>(catalog.m_Collection.scrollView.gameObject, "Grid");
+		Button(collection, "BackPartnerButton", catalog, "OnClickBackPartner");
+		Button(collection, "AllButton", catalog, "OnClickAllButton");
+		GameObject item = Root("CollectionItem", typeof(SephiCatalogCreationItem));
+		Fields(item.GetComponent<SephiCatalogCreationItem>(), "logoSprite", Node<UITexture>(item, "Logo"), "nameLabel", Node<UILabel>(item, "Name"),
+			"star100", Node<UISprite>(item, "Star100"), "star500", Node<UISprite>(item, "Star500"), "star", Node<UISprite>(item, "Star"),
+			"star5", Node<UISprite>(item, "Star5"), "findCountLabel", Node<UILabel>(item, "FindCount"), "cardMaxLabel", Node<UILabel>(item, "CardMax"),
+			"tweenAlpha", Fade(item, 0, 0f, 1f));
+		catalog.CollectionItem = Engine.AsPrefab(item);
+		catalog.CardItem = Engine.AsPrefab(CardItem(null, "CardItem", false).gameObject);
+		catalog.backGroundParticle = Node(root, "BackGroundParticle");
+		catalog.backGroundParticle.SetActive(false);
+		catalog.detailBG = Node(root, "DetailBG");
+		catalog.detailBG.SetActive(false);
+		catalog.hide_CardDetailObject = new[] { top };
+		catalog.cardDetailView = DetailView(root, catalog);
+		catalog.filterWindow = FilterWindow(root);
+		GameObject error = Node(root, "ErrorWindow", typeof(SephiNguiErrorWindow));
+		error.SetActive(false);
+		SephiNguiErrorWindow errorWindow = error.GetComponent<SephiNguiErrorWindow>();
+		errorWindow.m_TweenHeight = error.AddComponent<TweenHeight>();
+		errorWindow.m_TweenHeight.enabled = false;
+		errorWindow.m_TweenAlpha_Start = Fade(error, 0, 0f, 1f);
+		errorWindow.m_TweenAlpha_End = Fade(error, 1, 1f, 0f);
+		Fields(errorWindow, "messageLabel", Node<UILabel>(error, "Message"), "backButton", Node<UISprite>(error, "BackButton"));
+		catalog.errorWindow = errorWindow;
+
+		// The memory stone: its meter, the flying stones and the reward cut-in.
+		GameObject stone = Node(root, "MemoryStone", typeof(SephiCatalogMemoryStone));
+		GameObject oneUp = Node(stone, "OneUp");
+		catalog.m_SephiCatalogMemoryStone = Fields(stone.GetComponent<SephiCatalogMemoryStone>(),
+			"m_GetPointLabel", Node<UILabel>(stone, "GetPoint"), "m_Mater", Node<UISprite>(stone, "Mater"),
+			"m_OneUp", oneUp.AddComponent<UILabel>(), "m_OneUpTweenPosition", oneUp.AddComponent<TweenPosition>(), "m_OneUpTweenAlpha", Fade(oneUp, 0, 0f, 1f),
+			"m_Heart", Node<ParticleSystem>(stone, "Heart"));
+		Set(catalog.m_SephiCatalogMemoryStone, "m_GetPointTweenAlpha", Fade(catalog.m_SephiCatalogMemoryStone.m_GetPointLabel.gameObject, 0, 0f, 1f));
+		oneUp.GetComponent<TweenPosition>().enabled = false;
+		GameObject point = Root("MemoryStonePoint", typeof(EffectMemoryStone), typeof(Animation));
+		GameObject flying = Node(point, "Stone");
+		Fade(flying, 0, 0f, 1f);
+		Fields(point.GetComponent<EffectMemoryStone>(), "m_Trail", Node<TrailRenderer>(point, "Trail"), "memoryStone", flying, "memoryPower", Node(point, "Power"));
+		catalog.MemoryStonePoint = Engine.AsPrefab(point);
+		GameObject get = Node(root, "MemoryStoneGet", typeof(SephiMemoryStoneGet));
+		get.SetActive(false);
+		GameObject light = Node(get, "Light");
+		Fields(get.GetComponent<SephiMemoryStoneGet>(), "m_StoneBG", Node(get, "StoneBG"), "m_Str", new[] { Node(get, "Str1"), Node(get, "Str2") },
+			"m_Light", light.AddComponent<TweenPosition>(), "m_Spot", Fade(Node(get, "Spot"), 0, 0f, 1f), "m_WhiteOut", Node<UITexture>(get, "WhiteOut"),
+			"m_Particle", Node<ParticleSystem>(get, "Particle"), "m_Touch", Node<UISprite>(get, "Touch"));
+		light.GetComponent<TweenPosition>().enabled = false;
+		Button(get, "TapDisplay", get.GetComponent<SephiMemoryStoneGet>(), "TapDisplay");
+		catalog.MemoryStoneGet = get;
+		catalog.hide_GetMemoryStone = new[] { partner };
+		catalog.MemoryBG = Node(root, "MemoryBG");
+		catalog.MemoryBG.SetActive(false);
+		return root;
+	}
+
+	static SephiCatalogCardDetailView DetailView(GameObject root, SceneCatalog catalog)
+	{
+		GameObject g = Node(root, "CardDetail", typeof(UIPanel), typeof(SephiCatalogCardDetailView));
+		SephiCatalogCardDetailView view = g.GetComponent<SephiCatalogCardDetailView>();
+		view.mask = Node<UITexture>(root, "DetailMask");
+		Fades(view.mask.gameObject);
+		view.mask.gameObject.SetActive(false);
+		GameObject status = Node(g, "Status");
+		Fields(view, "m_Panel", g.GetComponent<UIPanel>(), "viewItem", CardItem(g, "ViewItem", true), "m_Status", status,
+			"m_StatusBG", Node<UITexture>(status, "StatusBG"), "m_CardInfo", Node<UILabel>(status, "CardInfo"), "m_Title", Node<UILabel>(g, "Title"),
+			"m_Num", Node<UILabel>(g, "Num"), "m_Attribute", Node<UISprite>(status, "Attribute"), "defultAttributeSpriteName", "icon_attribute_",
+			"m_Lv", Node<UILabel>(status, "Lv"), "m_EvoLvBG", Node<UISprite>(status, "EvoLvBG"), "m_EvoLv", Node<UISprite>(status, "EvoLv"),
+			"m_EvoMax", Node<UISprite>(status, "EvoMax"), "m_LvMaxIcon", Node<UISprite>(status, "LvMaxIcon"), "m_EvoMaxIcon", Node<UISprite>(status, "EvoMaxIcon"),
+			"m_LimitIcon", Node<UISprite>(status, "LimitIcon"), "m_LineTexture", Node<UITexture>(status, "Line"), "m_Atk", Node<UILabel>(status, "Atk"),
+			"m_Hp", Node<UILabel>(status, "Hp"), "m_Cost", Node<UILabel>(status, "Cost"), "m_ScrollView", Node<UIScrollView>(status, "ScrollView"),
+			"defultStatusStr", "", "iconSpriteName", new[] { "icon_lv_off", "icon_lv_on", "icon_evo_off", "icon_evo_on" },
+			"m_WallImagePanel", Node<UIPanel>(g, "WallImagePanel"), "m_SubTitle", Node<UILabel>(Node(root, "SubTitleBar"), "SubTitle"), "m_Logo", Node(g, "Logo"),
+			"goMonthlyBtn", Button(g, "MonthlyButton", view, "OnGoMonthlyBtn").gameObject);
+		Fades(view.m_StatusBG.gameObject);
+		view.m_SubTitle.transform.parent.gameObject.SetActive(false);
+		Button(g, "StatusButton", view, "OnStatus");
+		Button(g, "StatusCloseButton", view, "OnStatusClose");
+		Button(g, "DispOffButton", view, "OnDispOff");
+		Button(g, "CloseDetailButton", view, "OnClose");
+		g.SetActive(false);
+		return view;
+	}
+
+	static SephiCatalogFilterWindow FilterWindow(GameObject root)
+	{
+		GameObject g = Node(root, "FilterWindow", typeof(UIWidget), typeof(SephiCatalogFilterWindow));
+		SephiCatalogFilterWindow window = g.GetComponent<SephiCatalogFilterWindow>();
+		window.m_TweenHeight = g.AddComponent<TweenHeight>();
+		window.m_TweenHeight.enabled = false;
+		window.m_TweenAlpha_Start = Fade(g, 0, 0f, 1f);
+		window.m_TweenAlpha_End = Fade(g, 1, 1f, 0f);
+		GameObject titles = Node(g, "CreationScroll", typeof(UIScrollView));
+		GameObject title = Root("CreationTitle", typeof(UIToggle), typeof(SephiCatalogCreationLabel));
+		Set(title.GetComponent<SephiCatalogCreationLabel>(), "label", Node<UILabel>(title, "Label"));
+		GameObject attributes = Node(g, "Attributes");
+		for (int i = 1; i <= 3; i++) Node<UIToggle>(attributes, "Button" + i).onChange.Add(new EventDelegate(window, "OnClickAttribute"));
+		GameObject rarities = Node(g, "Rarities");
+		for (int i = 1; i <= 6; i++) Node<UIToggle>(rarities, "Button" + i).onChange.Add(new EventDelegate(window, "OnClickRarity"));
+		UIInput[] inputs = { Node<UIInput>(g, "NameInput"), Node<UIInput>(g, "ViewIdBeforeInput"), Node<UIInput>(g, "ViewIdAfterInput") };
+		inputs[0].onSubmit.Add(new EventDelegate(window, "OnSubmit"));
+		inputs[1].onSubmit.Add(new EventDelegate(window, "OnViewIdBeforeInput"));
+		inputs[2].onSubmit.Add(new EventDelegate(window, "OnViewIdAfterInput"));
+		UIToggle all = Node<UIToggle>(g, "CreationAll");
+		all.onChange.Add(new EventDelegate(window, "OnClickCollectionAll"));
+		Fields(window, "creationScrollView", titles.GetComponent<UIScrollView>(), "creationTitleRoot", Node<UIGrid>(titles, "Titles").transform,
+			"attributeRoot", attributes.transform, "rarityRoot", rarities.transform, "mask", Node<UITexture>(g, "Mask"),
+			"baseWindow", Node<UISprite>(g, "BaseWindow"), "baseWidget", g.GetComponent<UIWidget>(),
+			"executeButton", Button(g, "ExecuteButton", window, "OnExecute"), "creationAllToggle", all,
+			"creationTitleOriginal", Engine.AsPrefab(title), "Line", Node<UITexture>(g, "Line"),
+			"newButton", Button(g, "NewButton", window, "OnNewButton"), "input", inputs);
+		g.SetActive(false);
+		return window;
 	}
 
 	// ----- Main -----

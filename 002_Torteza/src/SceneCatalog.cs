@@ -149,7 +149,7 @@ public class SceneCatalog : NativeBaseScene
     private int nowPage = 1;																// 今のページ番号
 
 	private float		updateDelay	= 0;													// 更新ディレイ	
-	private UIToggle	m_DiscobryToggle;													// DiscobryトグルUI
+	[SerializeField] private UIToggle	m_DiscobryToggle;													// DiscobryトグルUI
 	private State		state		= State.Initialize;									// ステート
 	private SpringPanel springPanel;
 

@@ -226,16 +226,19 @@ namespace UnityEngine
 
 	public class AnimationClip : Object { public float length = 1f; }
 
+	/// <summary>Plays a named clip for its length (clipLength seconds, there being no clip assets), then stops.</summary>
 	public class Animation : Behaviour, System.Collections.IEnumerable
 	{
 		public readonly List<string> Played = new List<string>();
 		public AnimationClip clip;
-		public bool isPlaying { get; private set; }
-		public bool Play() { isPlaying = true; Played.Add(clip != null ? clip.name : ""); return true; }
-		public bool Play(string name) { isPlaying = true; Played.Add(name); return true; }
-		public AnimationState PlayQueued(string name) { isPlaying = true; Played.Add(name); return new AnimationState { name = name }; }
-		public void Stop() { isPlaying = false; }
-		public void Stop(string name) { isPlaying = false; }
+		public float clipLength = 0.5f;
+		float endsAt = -1f;
+		public bool isPlaying { get { return Engine.Now < endsAt; } }
+		public bool Play() { return Play(clip != null ? clip.name : ""); }
+		public bool Play(string name) { endsAt = Engine.Now + clipLength; Played.Add(name); return true; }
+		public AnimationState PlayQueued(string name) { Play(name); return new AnimationState { name = name }; }
+		public void Stop() { endsAt = -1f; }
+		public void Stop(string name) { endsAt = -1f; }
 		public System.Collections.IEnumerator GetEnumerator() { return new object[0].GetEnumerator(); }
 	}
 

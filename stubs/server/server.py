@@ -205,7 +205,7 @@ class Handler(BaseHTTPRequestHandler):
     def game_api(self, p, body):
         """A game API: the bridge key must be one that this server handed out."""
         if p.get("bk") not in self.server.state.bridge_keys:
-            return self.reply(200, {"result": False, "errorCode": 401})
+            return self.reply(200, {"result": False, "errorCode": 401, "errortype": "session"})
         self.reply(200, dict({"result": True}, **body))
 
     def recovery_info(self, p):
@@ -219,6 +219,37 @@ class Handler(BaseHTTPRequestHandler):
 
     def footer_badge(self, p):
         self.game_api(p, load("badge.json"))
+
+    def catalog(self, p):
+        """The card catalog: the cards whose version the client lacks, the series, and the owned,
+        max-level, evolved and new cards of the player (of player u when it is given)."""
+        data, catalog = load("cards.json"), load("catalog.json")
+        cached = json.loads(p.get("appCardVersionList") or "{}")
+        rarities, elements = ["N", "N+", "R", "R+", "SR", "SSR"], ["火", "水", "風"]
+        cards = {}
+        for c in data["cards"]:
+            cid = str(c["cardId"])
+            if cached.get(cid) != c.get("ver", 1):
+                cards[cid] = {"ver": c.get("ver", 1), "cid": cid, "cre": str(c["creationId"]), "chr": cid,
+                              "rar": rarities.index(c["rarity"]) + 1, "ele": elements.index(c["element"]) + 1,
+                              "vid": "%03d-1" % c["viewId"], "nam": c["name"], "lmt": "0", "mev": "3"}
+        owned = catalog["otherOwned"] if p.get("u") else catalog["owned"]
+        self.game_api(p, {
+            "gameCardList": cards,
+            "gameCreationList": {str(s["creationId"]): s["name"] for s in data["series"]},
+            "userCardIdList": [str(c) for c in owned],
+            "lvMaxCardIdList": [str(c) for c in catalog["lvMax"] if c in owned],
+            "evolutionCardIdList": catalog["evolution"],
+            "newCardIdList": [] if p.get("u") else catalog["new"],
+            "memoryStone": catalog["memoryStone"]})
+
+    def card_detail(self, p):
+        card = next((c for c in load("cards.json")["cards"] if str(c["cardId"]) == p.get("cardId")), None)
+        if card is None:
+            return self.reply(200, {"result": False, "errorCode": 404})
+        self.game_api(p, {"cardInfo": {"words": card["words"], "description": "%sの%s。" % (card["element"], card["name"]),
+                                       "maxLv": 40 + 10 * len(card["rarity"]), "maxAtt": 1000 + card["cardId"],
+                                       "maxDef": 800 + card["cardId"], "cost": 10 + card["viewId"]}})
 
     def box_gacha(self, p):
         """The box gacha: u cards (1 by default) in the order of the card list, and the page after it."""
@@ -251,6 +282,8 @@ ROUTES = {
     "/noticeboard-info-api": Handler.noticeboard,
     "/unity-api_info/badge": Handler.footer_badge,
     "/unity-api_gacha/box-gacha": Handler.box_gacha,
+    "/unity-api_catalog/info": Handler.catalog,
+    "/unity-api_catalog/card-detail": Handler.card_detail,
     "/unity-api_quest/execute": lambda h, p: h.quest(p, "quest", "qi"),
     "/unity-api_event-quest/raidboss": lambda h, p: h.quest(p, "event_raid-boss-dungeon", "di"),
     "/unity-api_event-quest/dungeon": lambda h, p: h.quest(p, "event_dungeon", "di"),

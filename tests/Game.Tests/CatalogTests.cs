@@ -1,0 +1,98 @@
+using System;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class CatalogTests
+	{
+		static readonly string[] SignInAndOpen = { "wait 2", "send WebViewMain CallFromButton appcommand://button=ha_on", "wait 3",
+			"send WebViewMain CallFromJS appcommand://native_scene=Catalog", "wait 6" };
+
+		static string[] Steps(params string[] more)
+		{
+			string[] all = new string[SignInAndOpen.Length + more.Length];
+			SignInAndOpen.CopyTo(all, 0);
+			more.CopyTo(all, SignInAndOpen.Length);
+			return all;
+		}
+
+		static string LastDump(string output) { return output.Substring(output.LastIndexOf("[screen]")).Replace("\r", ""); }
+
+		[Fact]
+		public void ALoadShowsTheNewCardsAndTheirStoneThenTheFirstPageAndTheCounts()
+		{
+			using (ServerRun server = new ServerRun())
+			using (HostRun host = new HostRun())
+			{
+				string output = host.Run(server.Address, Steps("dump", "click MemoryStoneTap", "wait 1", "dump"));
+				string[] dumps = output.Replace("\r", "").Split(new[] { "[screen]" }, StringSplitOptions.None);
+				// First the new cards (105, 106) and the memory stone's points.
+				Assert.Contains("SearchText label=\"全て/最新2件/", dumps[1]);
+				Assert.Contains("GetPoint label=\"+2\"", dumps[1]);
+				// Then the whole book: 12 cards, owned ones with their image and marks, the others by number only.
+				string book = dumps[2];
+				Assert.Contains("SearchMax label=\"／12\"", book);
+				Assert.Contains("findCountLabel label=\"12\"", book);
+				Assert.Contains("maxPageLabel label=\"/1\"", book);
+				string[] tiles = book.Split(new[] { "CardItem(Clone)" }, StringSplitOptions.None);
+				string owned = Array.Find(tiles, t => t.Contains("ViewId label=\"001-1\""));
+				Assert.Contains("CardImage texture= 84x112", owned);
+				Assert.Contains("Mark1 sprite=icon_lvmax", owned);
+				Assert.Contains("Mark2 sprite=icon_evomax", owned);
+				Assert.DoesNotContain("texture=", Array.Find(tiles, t => t.Contains("ViewId label=\"004-1\"")));
+				Assert.Contains("catalog.json", string.Join(" ", System.IO.Directory.GetFiles(System.IO.Path.Combine(host.DataFolder, "Android/data/jp.co.torteza.sephi/files"))));
+			}
+		}
+
+		[Fact]
+		public void AFilterNarrowsTheCountAndIsKeptForTheNextStart()
+		{
+			using (ServerRun server = new ServerRun())
+			using (HostRun host = new HostRun())
+			{
+				string output = host.Run(server.Address, Steps("click MemoryStoneTap", "wait 1", "click FilterButton", "wait 1",
+					"type NameInput 炎", "click ExecuteButton", "wait 1.5", "dump"));
+				Assert.Contains("findCountLabel label=\"4\"", LastDump(output));
+				Assert.Contains("SearchText label=\"全て/名前検索/", LastDump(output));
+				Assert.Contains("\"NameRetrieval\": \"炎\"", host.Prefs);
+
+				string again = host.Run(server.Address, Steps("click MemoryStoneTap", "wait 1", "dump"));
+				Assert.Contains("findCountLabel label=\"4\"", LastDump(again));
+			}
+		}
+
+		[Fact]
+		public void ATapOnAnOwnedCardShowsItsDetail()
+		{
+			using (ServerRun server = new ServerRun())
+			using (HostRun host = new HostRun())
+			{
+				string dump = LastDump(host.Run(server.Address, Steps("click MemoryStoneTap", "wait 1", "click CardItem(Clone)", "wait 2", "dump")));
+				Assert.Contains("unity-api_catalog/card-detail", server.Log);
+				Assert.Contains("CardInfo label=\"火の炎の剣士アレン。\"", dump);
+				Assert.Contains("Atk label=\"1101\"", dump);
+				Assert.Contains("Title label=\"はじまりの章\"", dump);
+				Assert.Contains("Num label=\"名鑑番号：001-1\"", dump);
+				Assert.Contains("Words label=\"よろしくね、マスター。(1)\"", dump);
+				Assert.Contains("CardImage texture= 640x853", dump);
+			}
+		}
+
+		[Fact]
+		public void ASessionErrorGoesToTheTopPageAndAnEmptyReplyShowsTheErrorWindow()
+		{
+			using (ServerRun server = new ServerRun())
+			using (HostRun host = new HostRun())
+			{
+				// Before sign-in there is no bridge key: the server answers a session error.
+				string output = host.Run(server.Address, "wait 0.5", "send WebViewMain CallFromJS appcommand://native_scene=Catalog", "wait 2");
+				Assert.Contains("LoadURL(https://www.service.example/top,", output);
+			}
+			using (ServerRun server = new ServerRun("/unity-api_catalog/info=empty"))
+			using (HostRun host = new HostRun())
+			{
+				Assert.Contains("  ErrorWindow\n", LastDump(host.Run(server.Address, Steps("dump"))));
+			}
+		}
+	}
+}

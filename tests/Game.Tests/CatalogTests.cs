@@ -5,16 +5,8 @@ namespace Game.Tests
 {
 	public class CatalogTests
 	{
-		static readonly string[] SignInAndOpen = { "wait 2", "send WebViewMain CallFromButton appcommand://button=ha_on", "wait 3",
-			"send WebViewMain CallFromJS appcommand://native_scene=Catalog", "wait 6" };
+		static readonly string[] SignInAndOpen = HostRun.Then(HostRun.SignIn, "send WebViewMain CallFromJS appcommand://native_scene=Catalog", "wait 6");
 
-		static string[] Steps(params string[] more)
-		{
-			string[] all = new string[SignInAndOpen.Length + more.Length];
-			SignInAndOpen.CopyTo(all, 0);
-			more.CopyTo(all, SignInAndOpen.Length);
-			return all;
-		}
 
 		static string LastDump(string output) { return output.Substring(output.LastIndexOf("[screen]")).Replace("\r", ""); }
 
@@ -24,7 +16,7 @@ namespace Game.Tests
 			using (ServerRun server = new ServerRun())
 			using (HostRun host = new HostRun())
 			{
-				string output = host.Run(server.Address, Steps("dump", "click MemoryStoneTap", "wait 1", "dump"));
+				string output = host.Run(server.Address, HostRun.Then(SignInAndOpen, "dump", "click MemoryStoneTap", "wait 1", "dump"));
 				string[] dumps = output.Replace("\r", "").Split(new[] { "[screen]" }, StringSplitOptions.None);
 				// First the new cards (105, 106) and the memory stone's points.
 				Assert.Contains("SearchText label=\"全て/最新2件/", dumps[1]);
@@ -50,13 +42,13 @@ namespace Game.Tests
 			using (ServerRun server = new ServerRun())
 			using (HostRun host = new HostRun())
 			{
-				string output = host.Run(server.Address, Steps("click MemoryStoneTap", "wait 1", "click FilterButton", "wait 1",
+				string output = host.Run(server.Address, HostRun.Then(SignInAndOpen, "click MemoryStoneTap", "wait 1", "click FilterButton", "wait 1",
 					"type NameInput 炎", "click ExecuteButton", "wait 1.5", "dump"));
 				Assert.Contains("findCountLabel label=\"4\"", LastDump(output));
 				Assert.Contains("SearchText label=\"全て/名前検索/", LastDump(output));
 				Assert.Contains("\"NameRetrieval\": \"炎\"", host.Prefs);
 
-				string again = host.Run(server.Address, Steps("click MemoryStoneTap", "wait 1", "dump"));
+				string again = host.Run(server.Address, HostRun.Then(SignInAndOpen, "click MemoryStoneTap", "wait 1", "dump"));
 				Assert.Contains("findCountLabel label=\"4\"", LastDump(again));
 			}
 		}
@@ -67,7 +59,7 @@ namespace Game.Tests
 			using (ServerRun server = new ServerRun())
 			using (HostRun host = new HostRun())
 			{
-				string dump = LastDump(host.Run(server.Address, Steps("click MemoryStoneTap", "wait 1", "click CardItem(Clone)", "wait 2", "dump")));
+				string dump = LastDump(host.Run(server.Address, HostRun.Then(SignInAndOpen, "click MemoryStoneTap", "wait 1", "click CardItem(Clone)", "wait 2", "dump")));
 				Assert.Contains("unity-api_catalog/card-detail", server.Log);
 				Assert.Contains("CardInfo label=\"火の炎の剣士アレン。\"", dump);
 				Assert.Contains("Atk label=\"1101\"", dump);
@@ -91,7 +83,7 @@ namespace Game.Tests
 			using (ServerRun server = new ServerRun("/unity-api_catalog/info=empty"))
 			using (HostRun host = new HostRun())
 			{
-				Assert.Contains("  ErrorWindow\n", LastDump(host.Run(server.Address, Steps("dump"))));
+				Assert.Contains("  ErrorWindow\n", LastDump(host.Run(server.Address, HostRun.Then(SignInAndOpen, "dump"))));
 			}
 		}
 	}

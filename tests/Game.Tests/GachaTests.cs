@@ -5,15 +5,7 @@ namespace Game.Tests
 {
 	public class GachaTests
 	{
-		static readonly string[] SignIn = { "wait 2", "send WebViewMain CallFromButton appcommand://button=ha_on", "wait 3" };
 
-		static string[] Steps(params string[] more)
-		{
-			string[] all = new string[SignIn.Length + more.Length];
-			SignIn.CopyTo(all, 0);
-			more.CopyTo(all, SignIn.Length);
-			return all;
-		}
 
 		static string Draw(int count) { return "send WebViewMain CallFromJS appcommand://native_scene=Gacha&u=" + count; }
 
@@ -23,7 +15,7 @@ namespace Game.Tests
 			using (ServerRun server = new ServerRun())
 			using (HostRun host = new HostRun())
 			{
-				string output = host.Run(server.Address, Steps(Draw(3), "wait 0.2", "send Gacha init -1", "wait 2",
+				string output = host.Run(server.Address, HostRun.Then(HostRun.SignIn, Draw(3), "wait 0.2", "send Gacha init -1", "wait 2",
 					"send Gacha init 0", "send Gacha setThrowType", "send Gacha init 5", "send Gacha init 17", "send Gacha init 10", "wait 0.1", "dump",
 					"send Gacha init 12", "send Gacha end", "wait 0.3"));
 				string dump = output.Substring(output.IndexOf("[screen]"));
@@ -45,7 +37,7 @@ namespace Game.Tests
 			using (HostRun host = new HostRun())
 			{
 				// The fourth card of the list has neither its large image nor the 180x240 one.
-				string output = host.Run(server.Address, Steps(Draw(4), "wait 0.2", "send Gacha init -1", "wait 3", "dump"));
+				string output = host.Run(server.Address, HostRun.Then(HostRun.SignIn, Draw(4), "wait 0.2", "send Gacha init -1", "wait 3", "dump"));
 				Assert.Contains("card/640x853/card_1_104.jpg HTTP/1.1\" 404", server.Log);
 				Assert.Single(System.Text.RegularExpressions.Regex.Matches(server.Log, "card/180x240/card_1_104.jpg"));
 				Assert.Contains("[animator  DisplayTap1=False DownloadEnd=True]", output);
@@ -58,7 +50,7 @@ namespace Game.Tests
 			using (ServerRun server = new ServerRun())
 			using (HostRun host = new HostRun())
 			{
-				string output = host.Run(server.Address, Steps(Draw(1), "wait 0.2", "send Gacha init -1", "wait 2", "send Gacha init 0",
+				string output = host.Run(server.Address, HostRun.Then(HostRun.SignIn, Draw(1), "wait 0.2", "send Gacha init -1", "wait 2", "send Gacha init 0",
 					"click SkipButton", "wait 0.5", Draw(0), "wait 0.2", "send Gacha init -1", "wait 1"));
 				Assert.Contains("LoadURL(https://www.service.example/gacha/result?count=1,", output);
 				Assert.Contains("LoadURL(https://www.service.example/gacha/top,", output);
@@ -66,7 +58,7 @@ namespace Game.Tests
 			using (ServerRun server = new ServerRun("/unity-api_gacha/box-gacha=empty"))
 			using (HostRun host = new HostRun())
 			{
-				string output = host.Run(server.Address, Steps(Draw(1), "wait 0.2", "send Gacha init -1", "wait 1"));
+				string output = host.Run(server.Address, HostRun.Then(HostRun.SignIn, Draw(1), "wait 0.2", "send Gacha init -1", "wait 1"));
 				Assert.Contains("LoadURL(file:///android_asset/connect_error.html,", output);
 			}
 		}

@@ -45,6 +45,18 @@ namespace Game.Tests
 			lock (output) return output.ToString();
 		}
 
+		/// <summary>A first start's sign-in: the hardware acceleration dialog answered, then the way to the main page.</summary>
+		public static readonly string[] SignIn = { "wait 2", "send WebViewMain CallFromButton appcommand://button=ha_on", "wait 3" };
+
+		/// <summary>The commands of the first list, then the others.</summary>
+		public static string[] Then(string[] first, params string[] more)
+		{
+			string[] all = new string[first.Length + more.Length];
+			first.CopyTo(all, 0);
+			more.CopyTo(all, first.Length);
+			return all;
+		}
+
 		public string Prefs { get { string f = Path.Combine(DataFolder, "PlayerPrefs.json"); return File.Exists(f) ? File.ReadAllText(f) : ""; } }
 
 		public void Dispose() { try { Directory.Delete(DataFolder, true); } catch (IOException) { } }

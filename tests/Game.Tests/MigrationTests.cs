@@ -6,15 +6,8 @@ namespace Game.Tests
 {
 	public class MigrationTests
 	{
-		static readonly string[] SignIn = { "wait 2", "send WebViewMain CallFromButton appcommand://button=ha_on", "wait 3" };
 		static readonly string[] OpenDialog = { "send WebViewMain CallFromJS appcommand://native_scene=Setting", "wait 1.5" };
 
-		static string[] Steps(params string[][] parts)
-		{
-			System.Collections.Generic.List<string> all = new System.Collections.Generic.List<string>();
-			foreach (string[] p in parts) all.AddRange(p);
-			return all.ToArray();
-		}
 
 		[Fact]
 		public void AKeyIssuedOnOneDataFolderMovesTheAccountIntoAnotherAndAWrongKeyShowsTheError()
@@ -23,7 +16,7 @@ namespace Game.Tests
 			using (HostRun first = new HostRun())
 			using (HostRun second = new HostRun())
 			{
-				string issued = first.Run(server.Address, Steps(SignIn, OpenDialog, new[] {
+				string issued = first.Run(server.Address, HostRun.Then(HostRun.Then(HostRun.SignIn, OpenDialog), new[] {
 					"click Button1", "wait 1.5", "click Button6", "wait 1", "type MailInput player@example.org", "wait 0.2",
 					"click Button8", "wait 2", "dump", "click Button10" }));
 				string key = Regex.Match(issued, "IdLabel label=\"(@[0-9a-f]+)\"").Groups[1].Value;
@@ -31,7 +24,7 @@ namespace Game.Tests
 				Assert.Contains("OpenURL(mailto:player@example.org?subject=", issued);
 				string firstId = Regex.Match(issued, @"LoadURL\(https://www.service.example/top, (\d+),").Groups[1].Value;
 
-				string moved = second.Run(server.Address, Steps(SignIn, OpenDialog, new[] {
+				string moved = second.Run(server.Address, HostRun.Then(HostRun.Then(HostRun.SignIn, OpenDialog), new[] {
 					"click Button2", "wait 1", "type IdInput @wrong", "wait 0.2", "click Button3", "wait 2", "dump",
 					"click Button5", "wait 1", "type IdInput " + key, "wait 0.2", "click Button3", "wait 3", "dump" }));
 				string[] dumps = moved.Split(new[] { "[screen]" }, System.StringSplitOptions.None);

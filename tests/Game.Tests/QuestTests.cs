@@ -5,17 +5,9 @@ namespace Game.Tests
 {
 	public class QuestTests
 	{
-		static readonly string[] SignIn = { "wait 2", "send WebViewMain CallFromButton appcommand://button=ha_on", "wait 3" };
 
 		static string Quest(string query) { return "send WebViewMain CallFromJS appcommand://native_scene=QuestStage&" + query; }
 
-		static string[] Steps(params string[] more)
-		{
-			string[] all = new string[SignIn.Length + more.Length];
-			SignIn.CopyTo(all, 0);
-			more.CopyTo(all, SignIn.Length);
-			return all;
-		}
 
 		[Fact]
 		public void AQuestOfThreeStepsRunsByTapsToItsNextUrl()
@@ -23,7 +15,7 @@ namespace Game.Tests
 			using (ServerRun server = new ServerRun())
 			using (HostRun host = new HostRun())
 			{
-				string output = host.Run(server.Address, Steps(Quest("webUrl=%2Fquest%2Fexecute%3Fqi%3D1&qi=1&qn=2"), "wait 2", "dump",
+				string output = host.Run(server.Address, HostRun.Then(HostRun.SignIn, Quest("webUrl=%2Fquest%2Fexecute%3Fqi%3D1&qi=1&qn=2"), "wait 2", "dump",
 					"click TapScreen", "wait 0.5", "dump", "click TapScreen", "wait 0.5", "dump", "click TapScreen", "wait 1.5", "dump"));
 				Assert.Contains("unity-api_quest/execute", server.Log);
 				string[] dumps = output.Split(new[] { "[screen]" }, StringSplitOptions.None);
@@ -50,7 +42,7 @@ namespace Game.Tests
 			using (ServerRun server = new ServerRun())
 			using (HostRun host = new HostRun())
 			{
-				host.Run(server.Address, Steps(
+				host.Run(server.Address, HostRun.Then(HostRun.SignIn,
 					Quest("webUrl=%2Fevent_dungeon%2Fexecute%3Fdi%3D2&di=2"), "wait 1",
 					Quest("webUrl=%2Fevent_raid-boss-dungeon%2Fexecute&di=2"), "wait 1",
 					Quest("webUrl=%2Fevent_mission%2Fexecute&di=2"), "wait 1"));
@@ -66,7 +58,7 @@ namespace Game.Tests
 			using (ServerRun server = new ServerRun())
 			using (HostRun host = new HostRun())
 			{
-				string output = host.Run(server.Address, Steps(
+				string output = host.Run(server.Address, HostRun.Then(HostRun.SignIn,
 					// isExecute false: straight to the quest's next page.
 					Quest("webUrl=%2Fquest%2Fexecute&qi=2"), "wait 1",
 					// An error reply with nextUrl opens it; a missing image opens the error page.

@@ -43,7 +43,8 @@ namespace Game.Tests
 		[Fact]
 		public void ProcessListDropsAFinishedProcessAndTakesNewOnesWhileRunning()
 		{
-			Application.DataFolder = Path.Combine(Path.GetTempPath(), "main-" + Guid.NewGuid().ToString("N"));
+			string data = Path.Combine(Path.GetTempPath(), "main-" + Guid.NewGuid().ToString("N"));
+			Application.DataFolder = data;
 			Engine.ServerAddress = "http://127.0.0.1:9";
 			GameObject main = new GameObject("Main");
 			main.AddComponent<Main>();
@@ -58,6 +59,7 @@ namespace Game.Tests
 			Assert.Equal(2, first);
 			Assert.Equal(3, added);
 			Engine.Reset();
+			Directory.Delete(data, true);
 		}
 	}
 }

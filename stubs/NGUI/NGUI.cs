@@ -195,34 +195,23 @@ public class UIRect : MonoBehaviour
 
 public class UIWidget : UIRect
 {
-	public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
 	public Color color = Color.white;
 	public int width = 100;
 	public int height = 100;
 	public int depth;
-	public Pivot pivot = Pivot.Center;
 	public override float alpha { get { return color.a; } set { color.a = value; } }
 	public virtual Texture mainTexture { get; set; }
 	public Material material;
 	public bool autoResizeBoxCollider;
 	public virtual void MakePixelPerfect() { }
 	public void ResizeCollider() { }
-	public void SetDimensions(int w, int h) { width = w; height = h; }
 	public void SetRect(float x, float y, float w, float h) { width = (int)w; height = (int)h; transform.localPosition = new Vector3(x, y); }
-	public void MarkAsChanged() { }
-	public bool isVisible { get { return gameObject.activeInHierarchy && alpha > 0f; } }
 }
 
 public class UILabel : UIWidget
 {
 	public string text = "";
 	public int fontSize = 20;
-	public Font trueTypeFont;
-	public int maxLineCount;
-	public bool supportEncoding = true;
-	public Color effectColor = Color.black;
-	public int spacingY;
-	public string processedText { get { return text; } }
 }
 
 public class UIAtlas : MonoBehaviour
@@ -262,9 +251,6 @@ public class UIPanel : UIRect
 	public Vector4 baseClipRegion;
 	public Vector2 clipSoftness;
 	public Vector2 GetViewSize() { return new Vector2(baseClipRegion.z > 0 ? baseClipRegion.z : Screen.width, baseClipRegion.w > 0 ? baseClipRegion.w : Screen.height); }
-	public void Refresh() { }
-	public void SetDirty() { }
-	public Vector3[] worldCorners { get { return new Vector3[4]; } }
 	public float width { get { return baseClipRegion.z; } }
 	public float height { get { return baseClipRegion.w; } }
 }
@@ -278,28 +264,16 @@ public struct Vector4
 public class UIRoot : MonoBehaviour
 {
 	public int manualHeight = 1136;
-	public int manualWidth = 640;
 	public int minimumHeight = 1136;
-	public int activeHeight { get { return manualHeight; } }
-}
-
-public class UICamera : MonoBehaviour
-{
-	public static GameObject currentTouch;
-	public static GameObject hoveredObject;
-	public static Vector2 lastTouchPosition;
 }
 
 public class UIButton : MonoBehaviour
 {
 	public static UIButton current;
 	public List<EventDelegate> onClick = new List<EventDelegate>();
-	public Color defaultColor = Color.white;
-	public Color disabledColor = Color.gray;
 	public string normalSprite;
 	bool enabledButton = true;
 	public bool isEnabled { get { return enabledButton && enabled; } set { enabledButton = value; } }
-	public GameObject tweenTarget;
 	public void SetState(int state, bool immediate) { }
 }
 
@@ -330,7 +304,6 @@ public class UIToggle : MonoBehaviour
 		}
 	}
 	bool value_() { return initialized ? state : startsActive; }
-	[Obsolete] public bool isChecked { get { return value; } set { this.value = value; } }
 	public void Set(bool v) { value = v; }
 }
 
@@ -340,8 +313,6 @@ public class UIInput : MonoBehaviour
 	public List<EventDelegate> onSubmit = new List<EventDelegate>();
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 	public UILabel label;
-	public int characterLimit;
-	public string defaultText;
 	string text = "";
 	public string value
 	{
@@ -365,23 +336,14 @@ public class UIInput : MonoBehaviour
 		EventDelegate.Execute(onSubmit);
 		current = before;
 	}
-	public void RemoveFocus() { isSelected = false; }
 }
 
 public class UIEventTrigger : MonoBehaviour
 {
 	public static UIEventTrigger current;
-	public List<EventDelegate> onHoverOver = new List<EventDelegate>();
-	public List<EventDelegate> onHoverOut = new List<EventDelegate>();
 	public List<EventDelegate> onPress = new List<EventDelegate>();
 	public List<EventDelegate> onRelease = new List<EventDelegate>();
-	public List<EventDelegate> onSelect = new List<EventDelegate>();
-	public List<EventDelegate> onDeselect = new List<EventDelegate>();
 	public List<EventDelegate> onClick = new List<EventDelegate>();
-	public List<EventDelegate> onDoubleClick = new List<EventDelegate>();
-	public List<EventDelegate> onDragStart = new List<EventDelegate>();
-	public List<EventDelegate> onDragEnd = new List<EventDelegate>();
-	public List<EventDelegate> onDrag = new List<EventDelegate>();
 }
 
 public class UIGrid : MonoBehaviour
@@ -390,8 +352,6 @@ public class UIGrid : MonoBehaviour
 	public float cellHeight = 200f;
 	public int maxPerLine;
 	public bool hideInactive = true;
-	public bool sorting;
-	public bool repositionNow;
 	/// <summary>Lays the active children out in cells, row by row.</summary>
 	public void Reposition()
 	{
@@ -404,13 +364,11 @@ public class UIGrid : MonoBehaviour
 			i++;
 		}
 	}
-	public List<Transform> GetChildList() { List<Transform> l = new List<Transform>(); foreach (Transform t in transform) l.Add(t); return l; }
 }
 
 public class UIScrollBar : MonoBehaviour
 {
 	public float value;
-	public float barSize = 1f;
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 }
 
@@ -418,27 +376,9 @@ public class UIScrollView : MonoBehaviour
 {
 	public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
 	public Movement movement;
-	public bool restrictWithinPanel = true;
-	public bool disableDragIfFits;
-	public UIScrollBar horizontalScrollBar;
-	public UIScrollBar verticalScrollBar;
-	public Vector3 currentMomentum;
-	public bool isDragging;
-	public delegate void OnDragNotification();
-	public OnDragNotification onDragStarted;
-	public OnDragNotification onDragFinished;
-	public OnDragNotification onStoppedMoving;
 	public UIPanel panel { get { return GetComponent<UIPanel>(); } }
 	public void ResetPosition() { transform.localPosition = Vector3.zero; }
-	public void UpdateScrollbars(bool recalculateBounds) { }
-	public void SetDragAmount(float x, float y, bool updateScrollbars) { }
-	public void MoveRelative(Vector3 relative) { transform.localPosition = transform.localPosition + relative; }
-	public void MoveAbsolute(Vector3 absolute) { transform.localPosition = absolute; }
-	public void InvalidateBounds() { }
-	public bool RestrictWithinBounds(bool instant) { return false; }
 }
-
-public class UIDragScrollView : MonoBehaviour { public UIScrollView scrollView; }
 
 /// <summary>Moves its panel's object to a target (at once: no physics of the spring).</summary>
 public class SpringPanel : MonoBehaviour
@@ -475,16 +415,12 @@ public abstract class UITweener : MonoBehaviour
 	public float duration = 1f;
 	public float delay;
 	public int tweenGroup;
-	public bool ignoreTimeScale = true;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 	public GameObject eventReceiver;
 	public string callWhenFinished;
-	public AnimationCurve animationCurve = new AnimationCurve();
 	float factor;
 	float startTime = -1f;
 	int direction = 1;
-	public float tweenFactor { get { return factor; } set { factor = Mathf.Clamp01(value); Sample(factor, false); } }
-	public Direction playDirection { get { return direction > 0 ? Direction.Forward : Direction.Reverse; } }
 
 	void Update()
 	{
@@ -517,8 +453,6 @@ public abstract class UITweener : MonoBehaviour
 		enabled = true;
 		Update();
 	}
-	public void PlayForward() { Play(true); }
-	public void PlayReverse() { Play(false); }
 	public void Toggle() { Play(direction < 0); }
 	public void ResetToBeginning()
 	{
@@ -530,7 +464,6 @@ public abstract class UITweener : MonoBehaviour
 	public void SetOnFinished(EventDelegate del) { EventDelegate.Set(onFinished, del); }
 	public void AddOnFinished(EventDelegate.Callback del) { EventDelegate.Add(onFinished, del); }
 	public void AddOnFinished(EventDelegate del) { EventDelegate.Add(onFinished, del); }
-	public void RemoveOnFinished(EventDelegate del) { onFinished.Remove(del); }
 
 	public static T Begin<T>(GameObject go, float duration) where T : UITweener
 	{
@@ -545,8 +478,6 @@ public abstract class UITweener : MonoBehaviour
 		return t;
 	}
 }
-
-public class AnimationCurve { }
 
 public class TweenAlpha : UITweener
 {
@@ -573,7 +504,6 @@ public class TweenPosition : UITweener
 {
 	public Vector3 from;
 	public Vector3 to;
-	public bool worldSpace;
 	public Vector3 value { get { return transform.localPosition; } set { transform.localPosition = value; } }
 	protected override void OnUpdate(float f, bool isFinished) { value = from + (to - from) * f; }
 	public static TweenPosition Begin(GameObject go, float duration, Vector3 pos)

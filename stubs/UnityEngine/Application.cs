@@ -34,13 +34,11 @@ namespace UnityEngine
 		public static string dataPath { get { return Folder("app"); } }
 		public static string unityVersion { get { return "5.0.0f4"; } }
 		public static int targetFrameRate = -1;
-		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
 		public static string loadedLevelName { get; internal set; }
 		public static bool isQuit { get; private set; }
 
 		public static void LoadLevel(string name) { Engine.LoadScene(name, false); }
-		public static void LoadLevelAdditive(string name) { Engine.LoadScene(name, true); }
 		public static AsyncOperation LoadLevelAdditiveAsync(string name)
 		{
 			AsyncOperation op = new AsyncOperation();
@@ -64,9 +62,6 @@ namespace UnityEngine
 		public static int height = 1136;
 		public static bool fullScreen;
 		public static ScreenOrientation orientation = ScreenOrientation.Portrait;
-		public static bool autorotateToPortrait = true, autorotateToPortraitUpsideDown, autorotateToLandscapeLeft, autorotateToLandscapeRight;
-		public static int sleepTimeout;
-		public static float dpi = 320f;
 	}
 
 	public static class Time
@@ -74,9 +69,6 @@ namespace UnityEngine
 		public static float time { get; internal set; }
 		public static float deltaTime { get; internal set; }
 		public static float realtimeSinceStartup { get { return Engine.Now; } }
-		public static int frameCount { get { return Engine.FrameCount; } }
-		public static float timeScale = 1f;
-		public static float unscaledDeltaTime { get { return deltaTime; } }
 	}
 
 	public static class Resources
@@ -147,7 +139,6 @@ namespace UnityEngine
 		public static float GetFloat(string key, float def = 0f) { object v; return Values.TryGetValue(key, out v) && v is double ? (float)(double)v : def; }
 		public static string GetString(string key, string def = "") { object v; return Values.TryGetValue(key, out v) && v is string ? (string)v : def; }
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void DeleteKey(string key) { Values.Remove(key); }
 		public static void DeleteAll() { Values.Clear(); }
 		public static void Save()
 		{
@@ -168,7 +159,6 @@ namespace UnityEngine
 		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message, Object context) { LogError(message); }
 		public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
-		public static void Break() { }
 	}
 
 	public enum KeyCode { None, Escape = 27, Return = 13, Space = 32 }
@@ -180,22 +170,12 @@ namespace UnityEngine
 		public static void Press(KeyCode key) { down.Add(key); }
 		internal static void EndFrame() { down.Clear(); }
 		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
-		public static bool GetKey(KeyCode key) { return down.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
-		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonUp(int button) { return false; }
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
-		public static int touchCount { get { return 0; } }
 	}
 
 	public static class SystemInfo
 	{
 		public static string deviceModel { get { return "stand-in device"; } }
-		public static string deviceUniqueIdentifier { get { return "stand-in-device-0001"; } }
-		public static string operatingSystem { get { return "Android OS 5.0 / API-21"; } }
 		public static int systemMemorySize { get { return 2048; } }
-		public static string deviceName { get { return "stand-in"; } }
 	}
 
 	public static class Mathf
@@ -219,14 +199,9 @@ namespace UnityEngine
 		public static float Cos(float x) { return (float)Math.Cos(x); }
 		public static float Sqrt(float x) { return (float)Math.Sqrt(x); }
 		public static float Pow(float x, float y) { return (float)Math.Pow(x, y); }
-		public static int FloorToInt(float x) { return (int)Math.Floor(x); }
-		public static int CeilToInt(float x) { return (int)Math.Ceiling(x); }
 		public static int RoundToInt(float x) { return (int)Math.Round(x, MidpointRounding.ToEven); }
 		public static float Floor(float x) { return (float)Math.Floor(x); }
-		public static float Ceil(float x) { return (float)Math.Ceiling(x); }
 		public static float Round(float x) { return (float)Math.Round(x); }
-		public static float Sign(float x) { return x >= 0f ? 1f : -1f; }
-		public static bool Approximately(float a, float b) { return Math.Abs(a - b) < 1e-6f; }
 	}
 
 	public static class Random

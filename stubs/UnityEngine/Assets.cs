@@ -10,15 +10,11 @@ using Ionic.Zip;
 namespace UnityEngine
 {
 	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
 
 	public class Texture : Object
 	{
 		public virtual int width { get; set; }
 		public virtual int height { get; set; }
-		public FilterMode filterMode;
-		public TextureWrapMode wrapMode;
 	}
 
 	public class Texture2D : Texture
@@ -48,15 +44,9 @@ namespace UnityEngine
 			return true;
 		}
 		public bool LoadImage(byte[] data, bool markNonReadable) { return LoadImage(data); }
-		public byte[] EncodeToPNG() { return encoded; }
-		public byte[] EncodeToJPG() { return encoded; }
 		public void Apply() { }
 		public void Apply(bool updateMipmaps) { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-		public void ReadPixels(Rect source, int destX, int destY) { }
-		public bool Resize(int w, int h) { width = w; height = h; return true; }
-		public Color GetPixel(int x, int y) { return Color.white; }
-		public void SetPixel(int x, int y, Color c) { }
 		public void SetPixels(int x, int y, int w, int h, Color[] colors) { }
 
 		internal static bool ImageSize(byte[] d, out int w, out int h)
@@ -95,16 +85,12 @@ namespace UnityEngine
 	{
 		public Texture mainTexture;
 		public Vector2 mainTextureOffset;
-		public Vector2 mainTextureScale = Vector2.one;
 		public Color color = Color.white;
 		public int renderQueue = 3000;
 		public Shader shader;
 		public Material() { }
 		public Material(Material source) { mainTexture = source.mainTexture; color = source.color; renderQueue = source.renderQueue; shader = source.shader; }
 		public Material(Shader shader) { this.shader = shader; }
-		public void SetTexture(string property, Texture t) { mainTexture = t; }
-		public void SetTextureOffset(string property, Vector2 offset) { mainTextureOffset = offset; }
-		public void SetColor(string property, Color c) { color = c; }
 		public void SetFloat(string property, float v) { }
 	}
 
@@ -114,7 +100,6 @@ namespace UnityEngine
 	{
 		public bool enabled = true;
 		public Material material = new Material();
-		public Material sharedMaterial { get { return material; } set { material = value; } }
 		public Material[] materials { get { return new[] { material }; } set { material = value.FirstOrDefault(); } }
 		public int sortingOrder;
 		public string sortingLayerName = "Default";
@@ -125,19 +110,11 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		public static Camera main { get { return Object.FindObjectOfType<Camera>(); } }
-		public float orthographicSize = 1f;
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
 		public Rect rect = new Rect(0, 0, 1, 1);
 		public int depth;
 		public int cullingMask = -1;
 		public Color backgroundColor;
-		public RenderTexture targetTexture;
-		public void Render() { }
-	}
-	public class RenderTexture : Texture
-	{
-		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
-		public static RenderTexture active;
 	}
 
 	public class AudioClip : Object
@@ -151,10 +128,7 @@ namespace UnityEngine
 		public readonly List<string> Played = new List<string>();
 		public AudioClip clip;
 		public float volume = 1f;
-		public float pitch = 1f;
 		public bool loop;
-		public bool mute;
-		public bool playOnAwake = true;
 		public float spatialBlend;
 		public float time;
 		bool playing;
@@ -173,19 +147,13 @@ namespace UnityEngine
 		public void PlayOneShot(AudioClip c, float volumeScale) { Played.Add((c != null ? c.name : "(none)") + " (one shot)"); }
 		public void Stop() { playing = false; }
 		public void Pause() { playing = false; }
-		public void UnPause() { if (clip != null) playing = true; }
 	}
-
-	public class AudioListener : Behaviour { public static float volume = 1f; public static bool pause; }
-
-	public class RuntimeAnimatorController : Object { }
 
 	/// <summary>Parameters and a current state; the host's tables move the state where an animation asset would.</summary>
 	public class Animator : Behaviour
 	{
 		public readonly Dictionary<string, object> Parameters = new Dictionary<string, object>();
 		public readonly List<string> Played = new List<string>();
-		public RuntimeAnimatorController runtimeAnimatorController;
 		public float speed = 1f;
 		/// <summary>The current state's name, set by Play and by the host's stand-in of the animation.</summary>
 		public string State = "";
@@ -196,10 +164,6 @@ namespace UnityEngine
 		public void SetBool(string name, bool v) { Parameters[name] = v; Changed(); }
 		public void SetInteger(string name, int v) { Parameters[name] = v; Changed(); }
 		public void SetFloat(string name, float v) { Parameters[name] = v; Changed(); }
-		public void SetTrigger(string name) { Parameters[name] = true; Changed(); }
-		public void ResetTrigger(string name) { Parameters.Remove(name); }
-		public bool GetBool(string name) { object v; return Parameters.TryGetValue(name, out v) && v is bool && (bool)v; }
-		public int GetInteger(string name) { object v; return Parameters.TryGetValue(name, out v) && v is int ? (int)v : 0; }
 		public float GetFloat(string name) { object v; return Parameters.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
 		static readonly Dictionary<int, string> hashes = new Dictionary<int, string>();
 		public static int StringToHash(string name) { int h = name.GetHashCode(); hashes[h] = name; return h; }
@@ -210,7 +174,6 @@ namespace UnityEngine
 		public void SetState(string state) { State = state; stateStart = Engine.Now; }
 		void Changed() { if (OnChanged != null) OnChanged(this); }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo(State, Engine.Now - stateStart); }
-		public bool IsInTransition(int layer) { return false; }
 	}
 
 	public struct AnimatorStateInfo
@@ -218,9 +181,7 @@ namespace UnityEngine
 		readonly string state;
 		readonly float seconds;
 		internal AnimatorStateInfo(string state, float seconds) { this.state = state ?? ""; this.seconds = seconds; }
-		public bool IsName(string name) { return state == name || state.EndsWith("." + name) || name.EndsWith("." + state); }
 		public float normalizedTime { get { return seconds; } }
-		public int fullPathHash { get { return state.GetHashCode(); } }
 		public int shortNameHash { get { return state.GetHashCode(); } }
 	}
 
@@ -251,21 +212,18 @@ namespace UnityEngine
 		public bool enableEmission = true;
 		public bool isPlaying { get; private set; }
 		public bool loop;
-		public float startDelay;
 		public float duration = 1f;
 		public void Play() { isPlaying = true; }
 		public void Play(bool withChildren) { isPlaying = true; }
 		public void Stop() { isPlaying = false; }
 		public void Stop(bool withChildren) { isPlaying = false; }
 		public void Clear() { }
-		public bool IsAlive() { return isPlaying; }
 	}
 
 	/// <summary>A zip whose entries become blank assets named after the entry.</summary>
 	public class AssetBundle : Object
 	{
 		readonly List<Object> assets = new List<Object>();
-		public Object mainAsset { get { return assets.FirstOrDefault(); } }
 
 		public static AssetBundleCreateRequest CreateFromMemory(byte[] data)
 		{
@@ -274,9 +232,6 @@ namespace UnityEngine
 			r.isDone = true;
 			return r;
 		}
-		public static AssetBundle CreateFromMemoryImmediate(byte[] data) { return Read(data); }
-		public static AssetBundle LoadFromMemory(byte[] data) { return Read(data); }
-		public static AssetBundle CreateFromFile(string path) { return File.Exists(path) ? Read(File.ReadAllBytes(path)) : null; }
 
 		internal static AssetBundle Read(byte[] data)
 		{

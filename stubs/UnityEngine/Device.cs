@@ -54,7 +54,6 @@ namespace UnityEngine
 		public T GetStatic<T>(string field) { Record("get " + field, null); return Answer<T>(field, null); }
 		public void Set<T>(string field, T value) { Record("set " + field, new object[] { value }); }
 		public void SetStatic<T>(string field, T value) { Record("set " + field, new object[] { value }); }
-		public IntPtr GetRawObject() { return IntPtr.Zero; }
 		public void Dispose() { }
 	}
 

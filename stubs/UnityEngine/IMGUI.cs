@@ -28,7 +28,6 @@ namespace UnityEngine
 		public GUIStyle button = new GUIStyle();
 		public GUIStyle label = new GUIStyle();
 		public GUIStyle box = new GUIStyle();
-		public GUIStyle textField = new GUIStyle();
 	}
 
 	public static class GUI
@@ -53,7 +52,6 @@ namespace UnityEngine
 		public static void Label(Rect r, string text, GUIStyle style) { Draw("label", text); }
 		public static void Box(Rect r, string text) { Draw("box", text); }
 		public static void Box(Rect r, string text, GUIStyle style) { Draw("box", text); }
-		public static void DrawTexture(Rect r, Texture t) { }
 		public static string TextField(Rect r, string text) { return text; }
 		public static string TextField(Rect r, string text, GUIStyle style) { return text; }
 	}

@@ -17,7 +17,6 @@ namespace UnityEngine
 		internal bool destroyed;
 
 		public virtual string name { get { return objectName; } set { objectName = value; } }
-		public int GetInstanceID() { return id; }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
 		static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
@@ -181,7 +180,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public static GameObject FindWithTag(string tag) { return SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag); }
 		public bool CompareTag(string tag) { return this.tag == tag; }
 
 		public void SendMessage(string method) { SendMessage(method, null, SendMessageOptions.RequireReceiver); }
@@ -363,8 +361,6 @@ namespace UnityEngine
 			foreach (MonoBehaviour b in after.Except(before).ToList()) b.Enabled();
 		}
 		public Transform root { get { Transform t = this; while (t.parentRef != null) t = t.parentRef; return t; } }
-		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int i) { return children[i]; }
 		public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 		public Transform Find(string path)
 		{
@@ -377,11 +373,6 @@ namespace UnityEngine
 			return t;
 		}
 		public Transform FindChild(string path) { return Find(path); }
-		public void DetachChildren() { foreach (Transform c in children.ToList()) c.parent = null; }
-		public void SetAsLastSibling() { if (parentRef != null) { parentRef.children.Remove(this); parentRef.children.Add(this); } }
-		public void SetAsFirstSibling() { if (parentRef != null) { parentRef.children.Remove(this); parentRef.children.Insert(0, this); } }
-		public int GetSiblingIndex() { return parentRef == null ? 0 : parentRef.children.IndexOf(this); }
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentRef) if (t == p) return true; return false; }
 
 		public Vector3 position
 		{
@@ -394,8 +385,6 @@ namespace UnityEngine
 		public Vector3 eulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 		public void Rotate(Vector3 euler) { localEulerAngles = localEulerAngles + euler; }
 		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-		public void Translate(Vector3 d) { localPosition = localPosition + d; }
-		public void LookAt(Transform target) { }
 
 		internal override void DestroyComponent() { gameObject.DestroyTree(); }
 	}
@@ -415,7 +404,6 @@ namespace UnityEngine
 				if (value) b.Enabled(); else b.Disabled();
 			}
 		}
-		public bool isActiveAndEnabled { get { return enabledFlag && gameObject.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -464,10 +452,8 @@ namespace UnityEngine
 		public void StopCoroutine(Coroutine c) { routines.RemoveAll(r => r.handle == c); if (c != null) c.done = true; }
 		public void StopCoroutine(IEnumerator e) { routines.RemoveAll(r => r.Runs(e)); }
 		public void StopCoroutine(string method) { routines.RemoveAll(r => r.method == method); }
-		public void StopAllCoroutines() { foreach (Engine.Routine r in routines) r.handle.done = true; routines.Clear(); }
 
 		public void Invoke(string method, float time) { Engine.AddInvoke(this, method, time, -1f); }
-		public void InvokeRepeating(string method, float time, float repeatRate) { Engine.AddInvoke(this, method, time, repeatRate); }
 		public void CancelInvoke() { Engine.CancelInvokes(this, null); }
 		public void CancelInvoke(string method) { Engine.CancelInvokes(this, method); }
 		public bool IsInvoking(string method) { return Engine.IsInvoking(this, method); }
@@ -482,11 +468,9 @@ namespace UnityEngine
 		internal float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; }
 		public float progress { get { return isDone ? 1f : 0f; } }
-		public bool allowSceneActivation = true;
 	}
 }

@@ -103,7 +103,6 @@ namespace UnityEngine
 
 		public bool isDone { get { return done; } }
 		public float progress { get { return done ? 1f : 0f; } }
-		public float uploadProgress { get { return done ? 1f : 0f; } }
 		public string error { get { return done ? errorText : null; } }
 		public byte[] bytes { get { return done ? body : new byte[0]; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
@@ -112,9 +111,7 @@ namespace UnityEngine
 		{
 			get { Texture2D t = new Texture2D(2, 2); t.LoadImage(bytes); return t; }
 		}
-		public void LoadImageIntoTexture(Texture2D t) { t.LoadImage(bytes); }
 		public AssetBundle assetBundle { get { return AssetBundle.Read(bytes); } }
-		public AudioClip audioClip { get { return new AudioClip { name = Path.GetFileNameWithoutExtension(url) }; } }
 		public void Dispose() { }
 
 		public static string EscapeURL(string s) { return EscapeURL(s, Encoding.UTF8); }

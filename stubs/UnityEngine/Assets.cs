@@ -45,7 +45,6 @@ namespace UnityEngine
 		}
 		public bool LoadImage(byte[] data, bool markNonReadable) { return LoadImage(data); }
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 		public void SetPixels(int x, int y, int w, int h, Color[] colors) { }
 

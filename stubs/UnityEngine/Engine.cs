@@ -19,7 +19,7 @@ namespace UnityEngine
 		public static readonly Dictionary<string, Func<GameObject>> Prefabs = new Dictionary<string, Func<GameObject>>();
 		/// <summary>Where every request goes instead of the host that the code names (GAME_SERVER).</summary>
 		public static string ServerAddress;
-		/// <summary>What the host's `send` command does with a raised event, and what a click names.</summary>
+		/// <summary>The IMGUI button texts that the host's `click` named, pressed in the next frame's OnGUI.</summary>
 		public static readonly HashSet<string> ClickedTexts = new HashSet<string>();
 		public static int FrameCount { get; private set; }
 

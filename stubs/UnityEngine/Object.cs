@@ -31,20 +31,13 @@ namespace UnityEngine
 		public override int GetHashCode() { return id; }
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			Object o = Instantiate(original);
-			Transform t = o is GameObject ? ((GameObject)o).transform : (o as Component) != null ? ((Component)o).transform : null;
-			if (t != null) t.position = position;
-			return o;
-		}
 		public static Object Instantiate(Object original)
 		{
-			if (original is GameObject) return ((GameObject)original).Clone(null);
+			if (original is GameObject) return ((GameObject)original).Clone();
 			if (original is Component)
 			{
 				Component c = (Component)original;
-				GameObject copy = c.gameObject.Clone(null);
+				GameObject copy = c.gameObject.Clone();
 				return copy.GetComponent(c.GetType());
 			}
 			Object clone = (Object)original.MemberwiseClone();
@@ -202,14 +195,13 @@ namespace UnityEngine
 		}
 
 		// A new object with the same components and copied field values; references inside the copied tree point at the copies.
-		internal GameObject Clone(Transform parent)
+		internal GameObject Clone()
 		{
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
 			GameObject copy = CloneTree(this, map);
 			copy.name = name + "(Clone)";
 			foreach (Object o in map.Values.ToList())
 				if (o is Component && !(o is Transform)) CopyFields((Component)o, map);
-			if (parent != null) copy.transform.SetParent(parent, false);
 			copy.WakeTree();
 			return copy;
 		}

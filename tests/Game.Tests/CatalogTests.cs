@@ -8,7 +8,7 @@ namespace Game.Tests
 		static readonly string[] SignInAndOpen = HostRun.Then(HostRun.SignIn, "send WebViewMain CallFromJS appcommand://native_scene=Catalog", "wait 6");
 
 
-		static string LastDump(string output) { return output.Substring(output.LastIndexOf("[screen]")).Replace("\r", ""); }
+		static string LastDump(string output) { string[] dumps = HostRun.Dumps(output); return dumps[dumps.Length - 1]; }
 
 		[Fact]
 		public void ALoadShowsTheNewCardsAndTheirStoneThenTheFirstPageAndTheCounts()
@@ -17,7 +17,7 @@ namespace Game.Tests
 			using (HostRun host = new HostRun())
 			{
 				string output = host.Run(server.Address, HostRun.Then(SignInAndOpen, "dump", "click MemoryStoneTap", "wait 1", "dump"));
-				string[] dumps = output.Replace("\r", "").Split(new[] { "[screen]" }, StringSplitOptions.None);
+				string[] dumps = HostRun.Dumps(output);
 				// First the new cards (105, 106) and the memory stone's points.
 				Assert.Contains("SearchText label=\"全て/最新2件/", dumps[1]);
 				Assert.Contains("GetPoint label=\"+2\"", dumps[1]);

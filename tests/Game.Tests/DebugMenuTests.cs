@@ -30,7 +30,7 @@ namespace Game.Tests
 			using (HostRun host = new HostRun { Development = true })
 			{
 				string output = host.Run(null, "wait 0.5", "dump", "click GameStart", "wait 0.5", "dump").Replace("\r", "");
-				string[] dumps = output.Split(new[] { "[screen]" }, System.StringSplitOptions.None);
+				string[] dumps = HostRun.Dumps(output);
 				Assert.Contains("[imgui] button: GameStart", dumps[1]);
 				// Main waits in DEBUG_MENU until GameStart.
 				Assert.True(output.IndexOf("[device] WebViewPlugin.AlertHalSelect()") > output.IndexOf("[imgui] button: GameStart"));
@@ -66,7 +66,7 @@ namespace Game.Tests
 			using (HostRun host = new HostRun { Scene = "DebugInitialize" })
 			{
 				string output = host.Run(server.Address, "wait 0.05", "dump", "wait 3", "dump");
-				string[] dumps = output.Split(new[] { "[screen]" }, System.StringSplitOptions.None);
+				string[] dumps = HostRun.Dumps(output);
 				Assert.DoesNotContain("    Setting", dumps[1]);
 				Assert.Contains("session-info-api", server.Log);
 				Assert.Contains("    Setting", dumps[2]);

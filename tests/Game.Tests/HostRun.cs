@@ -57,6 +57,12 @@ namespace Game.Tests
 			return all;
 		}
 
+		/// <summary>The screens that `dump` printed, in order: [0] is what came before the first.</summary>
+		public static string[] Dumps(string output)
+		{
+			return output.Replace("\r", "").Split(new[] { "[screen]" }, StringSplitOptions.None);
+		}
+
 		public string Prefs { get { string f = Path.Combine(DataFolder, "PlayerPrefs.json"); return File.Exists(f) ? File.ReadAllText(f) : ""; } }
 
 		public void Dispose() { try { Directory.Delete(DataFolder, true); } catch (IOException) { } }

@@ -32,7 +32,7 @@ namespace Game.Tests
 				string output = host.Run(null, "wait 0.5",
 					"send WebViewMain CallFromJS appcommand://native_scene=Setting", "wait 0.5", "dump",
 					"send WebViewMain CallFromJS appcommand://state=url&url=%2Fmypage", "wait 0.2", "dump");
-				string[] dumps = output.Split(new[] { "[screen]" }, StringSplitOptions.None);
+				string[] dumps = HostRun.Dumps(output);
 				Assert.Contains("    Setting", dumps[1]);
 				Assert.Contains("InheritingDialog(Clone)", dumps[1]);
 				Assert.Contains("[device] WebViewPlugin.LoadURL(https://www.service.example/mypage", output);

@@ -27,7 +27,7 @@ namespace Game.Tests
 				string moved = second.Run(server.Address, HostRun.Then(HostRun.Then(HostRun.SignIn, OpenDialog), new[] {
 					"click Button2", "wait 1", "type IdInput @wrong", "wait 0.2", "click Button3", "wait 2", "dump",
 					"click Button5", "wait 1", "type IdInput " + key, "wait 0.2", "click Button3", "wait 3", "dump" }));
-				string[] dumps = moved.Split(new[] { "[screen]" }, System.StringSplitOptions.None);
+				string[] dumps = HostRun.Dumps(moved);
 				Assert.Contains("Label label=\"引き継ぎIDが正しくありません\"", dumps[1]);
 				Assert.Contains("      Success", dumps[2]);
 				Assert.Contains("migration to connectId=" + firstId, server.Log);

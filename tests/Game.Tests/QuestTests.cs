@@ -18,7 +18,7 @@ namespace Game.Tests
 				string output = host.Run(server.Address, HostRun.Then(HostRun.SignIn, Quest("webUrl=%2Fquest%2Fexecute%3Fqi%3D1&qi=1&qn=2"), "wait 2", "dump",
 					"click TapScreen", "wait 0.5", "dump", "click TapScreen", "wait 0.5", "dump", "click TapScreen", "wait 1.5", "dump"));
 				Assert.Contains("unity-api_quest/execute", server.Log);
-				string[] dumps = output.Split(new[] { "[screen]" }, StringSplitOptions.None);
+				string[] dumps = HostRun.Dumps(output);
 				Assert.Contains("QuestNameLabel label=\"はじまりの森\"", dumps[1]);
 				Assert.Contains("NameLabel label=\"リリィ\"", dumps[1]);
 				Assert.Contains("MessageLabel label=\"森の奥へ進みましょう\"", dumps[1]);

@@ -40,7 +40,7 @@ namespace Game.Tests
 					"send WebViewMain CallFromWebViewLoadFinish https://www.service.example/help/quest", "wait 0.1", "dump",
 					Send + "download_bgm=bgm", "wait 1",
 					"send WebViewMain CallFromWebViewLoadStart https://www.service.example/event/top", "wait 0.1", "dump");
-				string[] dumps = output.Split(new[] { "[screen]" }, StringSplitOptions.None);
+				string[] dumps = HostRun.Dumps(output);
 				Assert.Contains("Sound [audio bgm_quest playing", dumps[1]);
 				// A help page is in the ignore list: the music stays.
 				Assert.Contains("Sound [audio bgm_quest playing", dumps[2]);

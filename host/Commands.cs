@@ -33,12 +33,12 @@ public static class Commands
 				}
 			case "click":
 				// An NGUI button, toggle or trigger of that name, else the IMGUI button of that text.
-				if (!NGUI.Click(rest)) Engine.ClickedTexts.Add(rest);
+				Engine.Guard(() => { if (!NGUI.Click(rest)) Engine.ClickedTexts.Add(rest); }, null);
 				return true;
 			case "type":
 				{
 					string[] p = rest.Split(new[] { ' ' }, 2);
-					if (!NGUI.Type(p[0], p.Length > 1 ? p[1] : "")) Console.WriteLine("[host] no input " + p[0]);
+					Engine.Guard(() => { if (!NGUI.Type(p[0], p.Length > 1 ? p[1] : "")) Console.WriteLine("[host] no input " + p[0]); }, null);
 					return true;
 				}
 			default:

@@ -180,6 +180,11 @@ public class Main : MonoBehaviour
 				{
 					GameManager.changeMainStep(GameManager.MAINSTEP.NEWGAME);
 				}
+				else if (!SephiGameApi.IsPlaying)
+				{
+					// 取れずに終わったら取れるまで要求し直す
+					SephiGameApi.RequestBridgeKey();
+				}
 				break;
 
 			case GameManager.MAINSTEP.NEWGAME:

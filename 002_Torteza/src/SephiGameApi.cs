@@ -21,6 +21,14 @@ public class SephiGameApi
 	private static List<ApiProcess> removeList = new List<ApiProcess>();
 
 	/// <summary>
+	/// 通信中のAPIがあるか
+	/// </summary>
+	public static bool IsPlaying
+	{
+		get { return isPlaying; }
+	}
+
+	/// <summary>
 	/// ブリッジキー要求
 	/// </summary>
 	public static void RequestBridgeKey()

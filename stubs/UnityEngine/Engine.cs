@@ -99,7 +99,8 @@ namespace UnityEngine
 				if (Live(b) && b.started) Guard(() => CallByName(b, "OnGUI", null, false), b);
 			ClickedTexts.Clear();
 			Input.EndFrame();
-			foreach (KeyValuePair<float, Action> l in later.Where(l => l.Key <= now).ToList())
+			// Destroys of this frame happen at its end, as in Unity, after every Update of the frame.
+			foreach (KeyValuePair<float, Action> l in later.Where(l => l.Key <= Now).ToList())
 			{
 				later.Remove(l);
 				Guard(l.Value, null);
@@ -142,7 +143,8 @@ namespace UnityEngine
 
 		static bool Live(MonoBehaviour b) { return b != null && !b.destroyed && b.live; }
 
-		static void Guard(Action a, MonoBehaviour b)
+		/// <summary>Runs a callback as Unity does: an exception is logged and the frame goes on.</summary>
+		public static void Guard(Action a, MonoBehaviour b)
 		{
 			try { a(); }
 			catch (Exception e)

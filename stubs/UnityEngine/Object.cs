@@ -183,7 +183,9 @@ namespace UnityEngine
 			foreach (MonoBehaviour b in components.OfType<MonoBehaviour>().ToList())
 			{
 				if (b.destroyed) continue;
-				received |= Engine.CallByName(b, method, value, true);
+				bool found = true;
+				Engine.Guard(() => found = Engine.CallByName(b, method, value, true), b);
+				received |= found;
 			}
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + method + " has no receiver on " + name);

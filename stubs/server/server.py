@@ -9,7 +9,7 @@ segment: /www.service.example/session-info-api, /portal.example/ja/index.php?...
 
 Usage: server.py [--port N] [--state FILE] [--fail PATH=CODE ...]
   --port   0 picks a free port; the first line printed is "listening on PORT".
-  --state  the file that keeps the accounts that it made (default ./server-state.json).
+  --state  the file that keeps the accounts and sessions that it made (default ./server-state.json).
   --fail   answers {"result": false, "errorCode": CODE} to requests whose path ends with PATH
            (an empty body for CODE "empty").
 """
@@ -37,19 +37,21 @@ CARD_IMAGE = re.compile(r"^/card/(\d+)x(\d+)(?:png)?/card_(\d+)_(\d+)\.(?:png|jp
 
 
 class State:
-    """The accounts (by encId) and the sessions and bridge keys handed out."""
+    """The accounts (by encId) and the sessions handed out, kept in the state file over restarts,
+    and the bridge keys handed out."""
 
     def __init__(self, path):
         self.path, self.lock = path, threading.Lock()
-        self.accounts = {}
+        self.accounts, self.sessions = {}, {}
         if os.path.exists(path):
             with open(path, encoding="utf-8") as f:
-                self.accounts = json.load(f)
-        self.sessions, self.bridge_keys = {}, {}
+                saved = json.load(f)
+            self.accounts, self.sessions = saved["accounts"], saved["sessions"]
+        self.bridge_keys = {}
 
     def save(self):
         with open(self.path, "w", encoding="utf-8") as f:
-            json.dump(self.accounts, f, indent=1)
+            json.dump({"accounts": self.accounts, "sessions": self.sessions}, f, indent=1)
 
     def new_account(self, account_id, password):
         with self.lock:
@@ -65,7 +67,9 @@ class State:
 
     def open_session(self, account):
         session = secrets.token_hex(12)
-        self.sessions[session] = account["encId"]
+        with self.lock:
+            self.sessions[session] = account["encId"]
+            self.save()
         return session
 
     def account_of_session(self, session):

@@ -52,7 +52,8 @@ namespace Game.Tests
 			{
 				string output = host.Run(server.Address, HostRun.Then(HostRun.SignIn, Draw(1), "wait 0.2", "send Gacha init -1", "wait 2", "send Gacha init 0",
 					"click SkipButton", "wait 0.5", Draw(0), "wait 0.2", "send Gacha init -1", "wait 1"));
-				Assert.Contains("LoadURL(https://www.service.example/gacha/result?count=1,", output);
+				// The skip's tween completes once: the result page opens once.
+				Assert.Single(System.Text.RegularExpressions.Regex.Matches(output, @"LoadURL\(https://www.service.example/gacha/result\?count=1,"));
 				Assert.Contains("LoadURL(https://www.service.example/gacha/top,", output);
 			}
 			using (ServerRun server = new ServerRun("/unity-api_gacha/box-gacha=empty"))

@@ -18,9 +18,11 @@ namespace Game.Tests
 		{
 			using (HostRun host = new HostRun())
 			{
-				string output = host.Run(null, "wait 0.3",
+				// A link that throws in its handler is logged, and the next one still runs.
+				string output = host.Run(null, "wait 0.3", Js + "state=url",
 					Js + "state=url&url=%2Fgacha", Js + "state=url&localurl=assets%2Fempty", Js + "page=versionup",
 					Js + "state=webnetworkerror", Button + "button=url&url=%2Fcard%3Fbk%3D&x=1", Button + "button=footer_menu_4_3");
+				Assert.Contains("exception: System.NullReferenceException", output);
 				Assert.Contains("LoadURL(https://www.service.example/gacha,", output);
 				Assert.Contains("LoadURL(file:///android_asset/empty.html,", output);
 				Assert.Contains("LoadURL(https://www.service.example/error/upgrade,", output);

@@ -53,6 +53,31 @@ namespace Game.Tests
 				Assert.Contains("LoadURL(file:///android_asset/maintenance.html", output);
 				Assert.DoesNotContain("native-app/boot-api", server.Log);
 			}
+			using (ServerRun server = new ServerRun("/recovery-info-api=500", "/boot-api=503"))
+			using (HostRun host = new HostRun())
+			{
+				// An answer belongs to the alert it was given to: after end on the connect error and on the
+				// maintenance alert, relogin's new connect error alert waits for its own answer.
+				host.Run(server.Address, "wait 2", HalOn, "wait 3", "send WebViewAlert CallFromJS appcommand://input=end", "wait 1",
+					"send WebViewAlert CallFromJS appcommand://input=end", "wait 1", "send WebViewMain CallFromJS appcommand://page=relogin", "wait 3");
+				Assert.Equal(2, Regex.Matches(server.Log, "recovery-info-api").Count);
+				Assert.Single(Regex.Matches(server.Log, "boot-api"));
+			}
+		}
+
+		[Fact]
+		public void TheBridgeKeyIsAskedForAgainUntilItComes()
+		{
+			using (ServerRun server = new ServerRun("/session-info-api=500"))
+			using (HostRun host = new HostRun())
+			{
+				// The server fails the key (no alert for it), then comes back: the start goes on by itself.
+				System.Threading.Tasks.Task restart = System.Threading.Tasks.Task.Delay(7000).ContinueWith(t => server.Restart());
+				string output = host.Run(server.Address, "wait 2", HalOn, "wait 10");
+				restart.Wait();
+				Assert.True(Regex.Matches(server.Log, "session-info-api").Count > 2, server.Log);
+				Assert.Contains("LoadURL(https://www.service.example/top", output);
+			}
 		}
 
 		[Fact]

@@ -227,6 +227,8 @@ namespace Gui
 		/// </summary>
 		public void OpenAlert(string url)
 		{
+			// 入力は表示中のアラートへの答え
+			webViewInput = null;
 			alertUrl = url;
 			WebViewObject view = views[(int)GUI_KIND.ALERT];
 			view.LoadURL(url, RalviVo.Controller.LoginID, RalviVo.Controller.ConnectSessionID, GameManager.bridgeKey);

@@ -1,4 +1,4 @@
-// The typed commands of the host: send, click, type, wait, dump, quit.
+// The typed commands of the host: send, click, type, key, pause, resume, push, drag, wait, dump, quit.
 using System;
 using System.Linq;
 using System.Text;
@@ -39,6 +39,34 @@ public static class Commands
 				{
 					string[] p = rest.Split(new[] { ' ' }, 2);
 					Engine.Guard(() => { if (!NGUI.Type(p[0], p.Length > 1 ? p[1] : "")) Console.WriteLine("[host] no input " + p[0]); }, null);
+					return true;
+				}
+			case "key":
+				// The phone's key (Escape: the back key), down for one frame.
+				Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), rest));
+				Engine.Run(0f);
+				return true;
+			case "pause":
+			case "resume":
+				// Leaving the app and coming back: OnApplicationPause.
+				Engine.Pause(parts[0] == "pause");
+				return true;
+			case "push":
+				// The app opened by touching a push notification: the phone holds its id until ClearPushID.
+				AndroidJavaObject.Answers["GCMNotification.HasPushID"] = a => true;
+				AndroidJavaObject.Answers["GCMNotification.GetPushID"] = a => rest;
+				AndroidJavaObject.Answers["GCMNotification.ClearPushID"] = a =>
+				{
+					AndroidJavaObject.Answers.Remove("GCMNotification.HasPushID");
+					AndroidJavaObject.Answers.Remove("GCMNotification.GetPushID");
+					return null;
+				};
+				return true;
+			case "drag":
+				{
+					// A finger's drag: NAME DX (negative: to the left).
+					string[] p = rest.Split(' ');
+					Engine.Guard(() => { if (!NGUI.Drag(p[0], float.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture))) Console.WriteLine("[host] no object " + p[0]); }, null);
 					return true;
 				}
 			default:

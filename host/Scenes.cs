@@ -515,16 +515,22 @@ public static class Scenes
 		GameObject g = Node(root, "CardDetail", typeof(UIPanel), typeof(SephiCatalogCardDetailView));
 		SephiCatalogCardDetailView view = g.GetComponent<SephiCatalogCardDetailView>();
 		view.mask = Node<UITexture>(root, "DetailMask");
+		view.mask.width = 640;
 		Fades(view.mask.gameObject);
 		view.mask.gameObject.SetActive(false);
 		GameObject status = Node(g, "Status");
-		Fields(view, "m_Panel", g.GetComponent<UIPanel>(), "viewItem", CardItem(g, "ViewItem", true), "m_Status", status,
+		// The card is a horizontal scroll view that a swipe drags (`drag CardDetail DX`), with its spring.
+		SephiCatalogCardItem viewItem = CardItem(g, "ViewItem", true);
+		viewItem.gameObject.AddComponent<UIPanel>();
+		viewItem.gameObject.AddComponent<UIScrollView>();
+		viewItem.gameObject.AddComponent<SpringPanel>().enabled = false;
+		Fields(view, "m_Panel", viewItem.GetComponent<UIPanel>(), "viewItem", viewItem, "m_Status", status,
 			"m_StatusBG", Node<UITexture>(status, "StatusBG"), "m_CardInfo", Node<UILabel>(status, "CardInfo"), "m_Title", Node<UILabel>(g, "Title"),
 			"m_Num", Node<UILabel>(g, "Num"), "m_Attribute", Node<UISprite>(status, "Attribute"), "defultAttributeSpriteName", "icon_attribute_",
 			"m_Lv", Node<UILabel>(status, "Lv"), "m_EvoLvBG", Node<UISprite>(status, "EvoLvBG"), "m_EvoLv", Node<UISprite>(status, "EvoLv"),
 			"m_EvoMax", Node<UISprite>(status, "EvoMax"), "m_LvMaxIcon", Node<UISprite>(status, "LvMaxIcon"), "m_EvoMaxIcon", Node<UISprite>(status, "EvoMaxIcon"),
 			"m_LimitIcon", Node<UISprite>(status, "LimitIcon"), "m_LineTexture", Node<UITexture>(status, "Line"), "m_Atk", Node<UILabel>(status, "Atk"),
-			"m_Hp", Node<UILabel>(status, "Hp"), "m_Cost", Node<UILabel>(status, "Cost"), "m_ScrollView", Node<UIScrollView>(status, "ScrollView"),
+			"m_Hp", Node<UILabel>(status, "Hp"), "m_Cost", Node<UILabel>(status, "Cost"), "m_ScrollView", viewItem.GetComponent<UIScrollView>(),
 			"defultStatusStr", "", "iconSpriteName", new[] { "icon_lv_off", "icon_lv_on", "icon_evo_off", "icon_evo_on" },
 			"m_WallImagePanel", Node<UIPanel>(g, "WallImagePanel"), "m_SubTitle", Node<UILabel>(Node(root, "SubTitleBar"), "SubTitle"), "m_Logo", Node(g, "Logo"),
 			"goMonthlyBtn", Button(g, "MonthlyButton", view, "OnGoMonthlyBtn").gameObject);

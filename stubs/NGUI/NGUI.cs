@@ -1,7 +1,7 @@
 // Stand-in for NGUI: widgets keep their values; tweens run over real time and fire onFinished;
 // EventDelegate calls its target's method by name (private ones too) with its parameters;
 // UIButton, UIToggle, UIInput and UIEventTrigger fire their delegates when the host clicks or
-// types into them (NGUI.Click / NGUI.Type). No drawing.
+// types into them (NGUI.Click / NGUI.Type); a drag moves a scroll view (NGUI.Drag). No drawing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -159,6 +159,25 @@ public static class NGUI
 			UIEventTrigger.current = null;
 		}
 		g.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+		return true;
+	}
+
+	/// <summary>
+	/// A finger's drag of dx on the active object named so: its OnDragStart, its scroll view moved
+	/// by dx (the panel's clip offset against it) unless the view is off, then its OnDragEnd.
+	/// </summary>
+	public static bool Drag(string name, float dx)
+	{
+		GameObject g = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(o => o.name == name);
+		if (g == null) return false;
+		g.SendMessage("OnDragStart", null, SendMessageOptions.DontRequireReceiver);
+		UIScrollView view = g.GetComponentInChildren<UIScrollView>();
+		if (view != null && view.enabled)
+		{
+			view.transform.localPosition += new Vector3(dx, 0);
+			view.panel.clipOffset -= new Vector2(dx, 0);
+		}
+		g.SendMessage("OnDragEnd", null, SendMessageOptions.DontRequireReceiver);
 		return true;
 	}
 
@@ -380,7 +399,7 @@ public class UIScrollView : MonoBehaviour
 	public void ResetPosition() { transform.localPosition = Vector3.zero; }
 }
 
-/// <summary>Moves its panel's object to a target (at once: no physics of the spring).</summary>
+/// <summary>Moves its panel to a target (at once: no physics of the spring), then turns itself off.</summary>
 public class SpringPanel : MonoBehaviour
 {
 	public Vector3 target;
@@ -397,8 +416,11 @@ public class SpringPanel : MonoBehaviour
 	}
 	void Update()
 	{
+		// The panel's clip offset moves against its object, as NGUI keeps what it shows in place.
+		Vector3 moved = target - transform.localPosition;
 		transform.localPosition = target;
 		UIPanel p = GetComponent<UIPanel>();
+		if (p != null) p.clipOffset -= (Vector2)moved;
 		enabled = false;
 		if (onFinished != null) onFinished();
 	}

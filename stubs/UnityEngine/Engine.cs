@@ -138,7 +138,7 @@ namespace UnityEngine
 		public static void Pause(bool paused)
 		{
 			foreach (MonoBehaviour b in behaviours.ToList())
-				if (Live(b)) CallByName(b, "OnApplicationPause", paused, false);
+				if (Live(b)) Guard(() => CallByName(b, "OnApplicationPause", paused, false), b);
 		}
 
 		static bool Live(MonoBehaviour b) { return b != null && !b.destroyed && b.live; }

@@ -1,6 +1,8 @@
 // Stand-in for Unity's immediate-mode GUI: OnGUI runs every frame; a button returns true once,
-// in the frame after the host's `click` command named its text. Labels are kept for `dump`.
+// in the frame after the host's `click` command named its text (TEXT#N: the Nth button of that
+// text). Labels are kept for `dump`.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -46,7 +48,9 @@ namespace UnityEngine
 		public static bool Button(Rect r, string text, GUIStyle style)
 		{
 			Draw("button", text);
-			return Engine.ClickedTexts.Remove(text);
+			// "TEXT#N" names the Nth button of that text in the frame.
+			int n = Drawn.Count(d => d == "button: " + text);
+			return Engine.ClickedTexts.Remove(text + "#" + n) || (n == 1 && Engine.ClickedTexts.Remove(text));
 		}
 		public static void Label(Rect r, string text) { Draw("label", text); }
 		public static void Label(Rect r, string text, GUIStyle style) { Draw("label", text); }

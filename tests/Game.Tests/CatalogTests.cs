@@ -54,12 +54,14 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ATapOnAnOwnedCardShowsItsDetail()
+		public void ATapOnAnOwnedCardShowsItsDetailAndASwipeTurnsIt()
 		{
 			using (ServerRun server = new ServerRun())
 			using (HostRun host = new HostRun())
 			{
-				string dump = LastDump(host.Run(server.Address, HostRun.Then(SignInAndOpen, "click MemoryStoneTap", "wait 1", "click CardItem(Clone)", "wait 2", "dump")));
+				string[] dumps = HostRun.Dumps(host.Run(server.Address, HostRun.Then(SignInAndOpen, "click MemoryStoneTap", "wait 1", "click CardItem(Clone)", "wait 2", "dump",
+					"drag CardDetail -640", "wait 2", "dump", "drag CardDetail 640", "wait 2", "dump")));
+				string dump = dumps[1];
 				Assert.Contains("unity-api_catalog/card-detail", server.Log);
 				Assert.Contains("CardInfo label=\"火の炎の剣士アレン。\"", dump);
 				Assert.Contains("Atk label=\"1101\"", dump);
@@ -67,6 +69,10 @@ namespace Game.Tests
 				Assert.Contains("Num label=\"名鑑番号：001-1\"", dump);
 				Assert.Contains("Words label=\"よろしくね、マスター。(1)\"", dump);
 				Assert.Contains("CardImage texture= 640x853", dump);
+				// A swipe left shows the next owned card, a swipe right the one before it.
+				Assert.Contains("Num label=\"名鑑番号：002-1\"", dumps[2]);
+				Assert.Contains("Words label=\"よろしくね、マスター。(2)\"", dumps[2]);
+				Assert.Contains("Num label=\"名鑑番号：001-1\"", dumps[3]);
 			}
 		}
 

@@ -1,7 +1,4 @@
-using System;
-using System.IO;
 using System.Linq;
-using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -73,35 +70,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void EscapeGoesBackOrAsksToQuitOnTheMypage()
+		public void TheBackKeyGoesBackOrAsksToQuitOnTheMypage()
 		{
-			string data = Path.Combine(Path.GetTempPath(), "escape-" + Guid.NewGuid().ToString("N"));
-			try
+			using (ServerRun server = new ServerRun())
+			using (HostRun host = new HostRun())
 			{
-				World.Start(data, "http://127.0.0.1:9");
-				GameManager.changeMainStep(GameManager.MAINSTEP.GAMEUPDATE);
-				GameManager.isTutorialFinished = true;
-				GameObject view = GameObject.Find("WebViewMain");
-				Func<string> escape = () =>
-				{
-					int before = AndroidJavaObject.Calls.Count;
-					Input.Press(KeyCode.Escape);
-					Engine.Frame();
-					return string.Join("\n", AndroidJavaObject.Calls.Skip(before));
-				};
-				view.SendMessage("CallFromWebViewLoadStart", "https://www.service.example/card/list?app_back=https%3A%2F%2Fwww.service.example%2Fmypage%3Fa%3D1");
-				// While the page loads, Escape does nothing.
-				Assert.Equal("", escape());
-				view.SendMessage("CallFromWebViewLoadFinish", "https://www.service.example/card/list");
-				Assert.Contains("LoadURL(https://www.service.example/mypage?a=1,", escape());
-				view.SendMessage("CallFromWebViewLoadStart", "https://www.service.example/mypage?a=1");
-				view.SendMessage("CallFromWebViewLoadFinish", "https://www.service.example/mypage?a=1");
-				Assert.Contains("WebViewPlugin.AlertDialogQuitOpen()", escape());
-			}
-			finally
-			{
-				Engine.Reset();
-				Directory.Delete(data, true);
+				string output = host.Run(server.Address, HostRun.Then(HostRun.SignIn,
+					Page("https://www.service.example/card/list?app_back=https%3A%2F%2Fwww.service.example%2Fgather%3Fp%3D2"), "key Escape",
+					"send WebViewMain CallFromWebViewLoadFinish https://www.service.example/card/list", "key Escape",
+					Page("https://www.service.example/mypage?a=1"), "send WebViewMain CallFromWebViewLoadFinish https://www.service.example/mypage?a=1", "key Escape"));
+				// While the page loads, the key does nothing; once loaded, it opens the back URL.
+				Assert.Single(System.Text.RegularExpressions.Regex.Matches(output, @"LoadURL\(https://www.service.example/gather\?p=2,"));
+				Assert.Contains("WebViewPlugin.AlertDialogQuitOpen()", output);
 			}
 		}
 	}

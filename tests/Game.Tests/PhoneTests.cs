@@ -54,6 +54,28 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void LeavingTheAppSavesThePlayMinutes()
+		{
+			using (HostRun host = new HostRun())
+			{
+				host.Run(null, "wait 1", "pause", "resume");
+				Assert.Contains("player_play_minutes", host.Prefs);
+				Assert.DoesNotContain("player_play_minutes\\\":0.0,", host.Prefs);
+			}
+		}
+
+		[Fact]
+		public void ATouchedNotificationIsReportedOnce()
+		{
+			using (ServerRun server = new ServerRun())
+			using (HostRun host = new HostRun())
+			{
+				host.Run(server.Address, HostRun.Then(HostRun.SignIn, "push 777", "wait 1"));
+				Assert.Single(System.Text.RegularExpressions.Regex.Matches(server.Log, "leafId=Push&push_id=777"));
+			}
+		}
+
+		[Fact]
 		public void APaymentLinkMeetsAnUnpaidAnswer()
 		{
 			using (HostRun host = new HostRun())

@@ -495,11 +495,21 @@ public static class Scenes
 		Fade(flying, 0, 0f, 1f);
 		Fields(point.GetComponent<EffectMemoryStone>(), "m_Trail", Node<TrailRenderer>(point, "Trail"), "memoryStone", flying, "memoryPower", Node(point, "Power"));
 		catalog.MemoryStonePoint = Engine.AsPrefab(point);
+		// The stone's cut-in: light, white-out and back, then the texts; its animation's event EndCutIn
+		// is raised with `send MemoryStoneGet EndCutIn`.
 		GameObject get = Node(root, "MemoryStoneGet", typeof(SephiMemoryStoneGet));
 		get.SetActive(false);
 		GameObject light = Node(get, "Light");
-		Fields(get.GetComponent<SephiMemoryStoneGet>(), "m_StoneBG", Node(get, "StoneBG"), "m_Str", new[] { Node(get, "Str1"), Node(get, "Str2") },
-			"m_Light", light.AddComponent<TweenPosition>(), "m_Spot", Fade(Node(get, "Spot"), 0, 0f, 1f), "m_WhiteOut", Node<UITexture>(get, "WhiteOut"),
+		GameObject[] texts = { Node(get, "Str1", typeof(UILabel)), Node(get, "Str2", typeof(UILabel)) };
+		foreach (GameObject text in texts)
+		{
+			Fade(text, 0, 0f, 1f);
+			text.AddComponent<TweenPosition>().enabled = false;
+		}
+		UITexture whiteOut = Node<UITexture>(get, "WhiteOut");
+		Fades(whiteOut.gameObject);
+		Fields(get.GetComponent<SephiMemoryStoneGet>(), "m_StoneBG", Node(get, "StoneBG"), "m_Str", texts,
+			"m_Light", light.AddComponent<TweenPosition>(), "m_Spot", Fade(Node(get, "Spot"), 0, 0f, 1f), "m_WhiteOut", whiteOut,
 			"m_Particle", Node<ParticleSystem>(get, "Particle"), "m_Touch", Node<UISprite>(get, "Touch"));
 		light.GetComponent<TweenPosition>().enabled = false;
 		Button(get, "TapDisplay", get.GetComponent<SephiMemoryStoneGet>(), "TapDisplay");

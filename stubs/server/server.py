@@ -225,8 +225,9 @@ class Handler(BaseHTTPRequestHandler):
         self.game_api(p, load("badge.json"))
 
     def catalog(self, p):
-        """The card catalog: the cards whose version the client lacks, the series, and the owned,
-        max-level, evolved and new cards of the player (of player u when it is given)."""
+        """The card catalog: the cards whose version the client lacks, the series, the owned,
+        max-level, evolved and new cards of the player (of player u when it is given), and the
+        memory stone."""
         data, catalog = load("cards.json"), load("catalog.json")
         cached = json.loads(p.get("appCardVersionList") or "{}")
         rarities, elements = ["N", "N+", "R", "R+", "SR", "SSR"], ["火", "水", "風"]
@@ -238,6 +239,15 @@ class Handler(BaseHTTPRequestHandler):
                               "rar": rarities.index(c["rarity"]) + 1, "ele": elements.index(c["element"]) + 1,
                               "vid": "%03d-1" % c["viewId"], "nam": c["name"], "lmt": "0", "mev": "3"}
         owned = catalog["otherOwned"] if p.get("u") else catalog["owned"]
+        # The memory stone of the data comes with the account's first catalog visit, none after it.
+        stone, state = dict(catalog["memoryStone"]), self.server.state
+        account = next((a for a in state.accounts.values() if a["connectId"] == state.bridge_keys.get(p.get("bk"))), None)
+        if account:
+            with state.lock:
+                if account.get("catalogVisited"):
+                    stone["getStone"] = 0
+                account["catalogVisited"] = True
+                state.save()
         self.game_api(p, {
             "gameCardList": cards,
             "gameCreationList": {str(s["creationId"]): s["name"] for s in data["series"]},
@@ -245,7 +255,7 @@ class Handler(BaseHTTPRequestHandler):
             "lvMaxCardIdList": [str(c) for c in catalog["lvMax"] if c in owned],
             "evolutionCardIdList": catalog["evolution"],
             "newCardIdList": [] if p.get("u") else catalog["new"],
-            "memoryStone": catalog["memoryStone"]})
+            "memoryStone": stone})
 
     def card_detail(self, p):
         card = next((c for c in load("cards.json")["cards"] if str(c["cardId"]) == p.get("cardId")), None)

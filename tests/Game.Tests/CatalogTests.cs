@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xunit;
 
 namespace Game.Tests
@@ -6,23 +7,31 @@ namespace Game.Tests
 	public class CatalogTests
 	{
 		static readonly string[] SignInAndOpen = HostRun.Then(HostRun.SignIn, "send WebViewMain CallFromJS appcommand://native_scene=Catalog", "wait 6");
+		// The first visit's memory stone cut-in: its animation's end, a tap to close it, then the new cards.
+		static readonly string[] CloseTheCutIn = { "wait 2", "send MemoryStoneGet EndCutIn", "click TapDisplay", "wait 2" };
+		static readonly string[] FirstVisit = HostRun.Then(HostRun.Then(SignInAndOpen, CloseTheCutIn), "click MemoryStoneTap", "wait 1");
 
 
 		static string LastDump(string output) { string[] dumps = HostRun.Dumps(output); return dumps[dumps.Length - 1]; }
 
 		[Fact]
-		public void ALoadShowsTheNewCardsAndTheirStoneThenTheFirstPageAndTheCounts()
+		public void ALoadShowsTheStoneCutInTheNewCardsThenTheFirstPageAndTheCounts()
 		{
 			using (ServerRun server = new ServerRun())
 			using (HostRun host = new HostRun())
 			{
-				string output = host.Run(server.Address, HostRun.Then(SignInAndOpen, "dump", "click MemoryStoneTap", "wait 1", "dump"));
-				string[] dumps = HostRun.Dumps(output);
-				// First the new cards (105, 106) and the memory stone's points.
-				Assert.Contains("SearchText label=\"全て/最新2件/", dumps[1]);
+				string output = host.Run(server.Address, HostRun.Then(SignInAndOpen, "wait 2", "dump", "send MemoryStoneGet EndCutIn", "click TapDisplay", "wait 2", "dump",
+					"click MemoryStoneTap", "wait 1", "dump"));
+				string[] dumps = HostRun.Dumps(output).Select(d => d.Replace("\r", "")).ToArray();
+				// The first visit gets a stone: its cut-in, over the memory stone's points.
 				Assert.Contains("GetPoint label=\"+2\"", dumps[1]);
+				Assert.Contains("MemoryStoneGet\n        Str1", dumps[1]);
+				// A tap closes it: the new cards (105, 106) and the stone's +1.
+				Assert.DoesNotContain("MemoryStoneGet", dumps[2]);
+				Assert.Contains("SearchText label=\"全て/最新2件/", dumps[2]);
+				Assert.Contains("OneUp label=\"+1\"", dumps[2]);
 				// Then the whole book: 12 cards, owned ones with their image and marks, the others by number only.
-				string book = dumps[2];
+				string book = dumps[3];
 				Assert.Contains("SearchMax label=\"／12\"", book);
 				Assert.Contains("findCountLabel label=\"12\"", book);
 				Assert.Contains("maxPageLabel label=\"/1\"", book);
@@ -42,7 +51,7 @@ namespace Game.Tests
 			using (ServerRun server = new ServerRun())
 			using (HostRun host = new HostRun())
 			{
-				string output = host.Run(server.Address, HostRun.Then(SignInAndOpen, "click MemoryStoneTap", "wait 1", "click FilterButton", "wait 1",
+				string output = host.Run(server.Address, HostRun.Then(FirstVisit, "click FilterButton", "wait 1",
 					"type NameInput 炎", "click ExecuteButton", "wait 1.5", "dump"));
 				Assert.Contains("findCountLabel label=\"4\"", LastDump(output));
 				Assert.Contains("SearchText label=\"全て/名前検索/", LastDump(output));
@@ -59,7 +68,7 @@ namespace Game.Tests
 			using (ServerRun server = new ServerRun())
 			using (HostRun host = new HostRun())
 			{
-				string[] dumps = HostRun.Dumps(host.Run(server.Address, HostRun.Then(SignInAndOpen, "click MemoryStoneTap", "wait 1", "click CardItem(Clone)", "wait 2", "dump",
+				string[] dumps = HostRun.Dumps(host.Run(server.Address, HostRun.Then(FirstVisit, "click CardItem(Clone)", "wait 2", "dump",
 					"drag CardDetail -640", "wait 2", "dump", "drag CardDetail 640", "wait 2", "dump")));
 				string dump = dumps[1];
 				Assert.Contains("unity-api_catalog/card-detail", server.Log);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xunit;
 
 namespace Game.Tests
@@ -37,18 +38,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheWebUrlPicksTheApiAndItsParameters()
+		public void TheWebUrlPicksTheApiAndAnEventQuestRunsToItsResult()
 		{
 			using (ServerRun server = new ServerRun())
 			using (HostRun host = new HostRun())
 			{
-				host.Run(server.Address, HostRun.Then(HostRun.SignIn,
-					Quest("webUrl=%2Fevent_dungeon%2Fexecute%3Fdi%3D2&di=2"), "wait 1",
-					Quest("webUrl=%2Fevent_raid-boss-dungeon%2Fexecute&di=2"), "wait 1",
-					Quest("webUrl=%2Fevent_mission%2Fexecute&di=2"), "wait 1"));
+				string[] taps = { "wait 2", "click TapScreen", "wait 0.5", "click TapScreen", "wait 0.5", "click TapScreen", "wait 1.5" };
+				string output = host.Run(server.Address, HostRun.SignIn.Concat(new[] { Quest("webUrl=%2Fevent_dungeon%2Fexecute%3Fdi%3D2&di=2"), "wait 1",
+					Quest("webUrl=%2Fevent_raid-boss-dungeon%2Fexecute&di=1") }).Concat(taps).Concat(new[] { Quest("webUrl=%2Fevent_mission%2Fexecute&di=1") }).Concat(taps).ToArray());
 				Assert.Contains("POST /www.service.example/unity-api_event-quest/dungeon?", server.Log);
 				Assert.Contains("POST /www.service.example/unity-api_event-quest/raidboss?", server.Log);
 				Assert.Contains("POST /www.service.example/unity-api_event-quest/mission?", server.Log);
+				// An executing event quest shows its event's images and runs to its result page.
+				Assert.DoesNotContain("\" 404 ", server.Log);
+				Assert.Contains("LoadURL(https://www.service.example/event_raid-boss-dungeon/result?di=1,", output);
+				Assert.Contains("LoadURL(https://www.service.example/event_mission/result?di=1,", output);
 			}
 		}
 

@@ -51,6 +51,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ASingleVoiceIsDownloadedThenPlayed()
+		{
+			using (ServerRun server = new ServerRun())
+			using (HostRun host = new HostRun())
+			{
+				string output = host.Run(server.Address, "wait 0.3", Send + "play_voice=01_0009&with_dl=1", "wait 2", "dump");
+				Assert.Contains("voice/single/01_0009.unity3d HTTP/1.1\" 200", server.Log);
+				Assert.Contains("[audio 01_0009 ", output);
+			}
+		}
+
+		[Fact]
 		public void AVoiceOfADownloadedPackPlaysAndAMissingOneIsRemembered()
 		{
 			string data = Path.Combine(Path.GetTempPath(), "voices-" + Guid.NewGuid().ToString("N"));

@@ -133,7 +133,7 @@ public static class Scenes
 		GameObject titleObject = Node(root, "Title", typeof(SceneTitle));
 		SceneTitle title = titleObject.GetComponent<SceneTitle>();
 		title.versionStr = Node<UILabel>(titleObject, "Version");
-		title.versionStr.text = Torteza.AppConfig.bundleVersion;
+		title.versionStr.text = "Ver.1.9.25";
 		GameObject titleScreen = Node(titleObject, "TitleScreen", typeof(UIPanel));
 		title.nguiTitleRoot = titleScreen.transform;
 		title.titleAplha = Fade(titleScreen, 0, 1f, 0f);

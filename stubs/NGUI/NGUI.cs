@@ -55,11 +55,6 @@ public class EventDelegate
 		get { return mTarget != null ? mTarget : callback != null ? callback.Target as MonoBehaviour : null; }
 		set { mTarget = value; callback = null; parameterList = null; }
 	}
-	public string methodName
-	{
-		get { return callback != null ? callback.Method.Name : mMethodName; }
-		set { mMethodName = value; callback = null; parameterList = null; }
-	}
 
 	public Parameter[] parameters
 	{
@@ -73,8 +68,6 @@ public class EventDelegate
 			return parameterList;
 		}
 	}
-
-	public bool isValid { get { return callback != null || (mTarget != null && !string.IsNullOrEmpty(mMethodName)); } }
 
 	MethodInfo Method()
 	{
@@ -133,8 +126,6 @@ public class EventDelegate
 		EventDelegate d = new EventDelegate { mTarget = del.mTarget, mMethodName = del.mMethodName, callback = del.callback, parameterList = del.parameterList, oneShot = oneShot };
 		list.Add(d);
 	}
-	public static bool Remove(List<EventDelegate> list, EventDelegate del) { return list.Remove(del); }
-	public static bool IsValid(List<EventDelegate> list) { return list != null && list.Any(d => d != null && d.isValid); }
 }
 
 /// <summary>The host's hands on NGUI: a click or typed text reaches the widget's delegates.</summary>
@@ -152,11 +143,9 @@ public static class NGUI
 		UIEventTrigger trigger = g.GetComponent<UIEventTrigger>();
 		if (trigger != null)
 		{
-			UIEventTrigger.current = trigger;
 			EventDelegate.Execute(trigger.onPress);
 			EventDelegate.Execute(trigger.onRelease);
 			EventDelegate.Execute(trigger.onClick);
-			UIEventTrigger.current = null;
 		}
 		g.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
 		return true;
@@ -244,7 +233,6 @@ public class UISprite : UIWidget
 	public string spriteName = "";
 	public UIAtlas atlas;
 	public float fillAmount = 1f;
-	public bool flip;
 	/// <summary>The atlas entry of the sprite: its size is the widget's own here.</summary>
 	public UISpriteData GetAtlasSprite() { return new UISpriteData { name = spriteName, width = width, height = height }; }
 }
@@ -255,7 +243,6 @@ public class UITexture : UIWidget
 {
 	Texture texture;
 	public Rect uvRect = new Rect(0, 0, 1, 1);
-	public Shader shader;
 	public override Texture mainTexture { get { return texture; } set { texture = value; } }
 	public override void MakePixelPerfect() { if (texture != null) { width = texture.width; height = texture.height; } }
 }
@@ -347,7 +334,6 @@ public class UIInput : MonoBehaviour
 			current = before;
 		}
 	}
-	public bool isSelected;
 	public void Submit()
 	{
 		UIInput before = current;
@@ -359,7 +345,6 @@ public class UIInput : MonoBehaviour
 
 public class UIEventTrigger : MonoBehaviour
 {
-	public static UIEventTrigger current;
 	public List<EventDelegate> onPress = new List<EventDelegate>();
 	public List<EventDelegate> onRelease = new List<EventDelegate>();
 	public List<EventDelegate> onClick = new List<EventDelegate>();
@@ -393,8 +378,6 @@ public class UIScrollBar : MonoBehaviour
 
 public class UIScrollView : MonoBehaviour
 {
-	public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
-	public Movement movement;
 	public UIPanel panel { get { return GetComponent<UIPanel>(); } }
 	public void ResetPosition() { transform.localPosition = Vector3.zero; }
 }
@@ -403,17 +386,6 @@ public class UIScrollView : MonoBehaviour
 public class SpringPanel : MonoBehaviour
 {
 	public Vector3 target;
-	public float strength = 10f;
-	public delegate void OnFinished();
-	public OnFinished onFinished;
-	public static SpringPanel Begin(GameObject go, Vector3 pos, float strength)
-	{
-		SpringPanel sp = go.GetComponent<SpringPanel>() ?? go.AddComponent<SpringPanel>();
-		sp.target = pos;
-		sp.strength = strength;
-		sp.enabled = true;
-		return sp;
-	}
 	void Update()
 	{
 		// The panel's clip offset moves against its object, as NGUI keeps what it shows in place.
@@ -422,27 +394,18 @@ public class SpringPanel : MonoBehaviour
 		UIPanel p = GetComponent<UIPanel>();
 		if (p != null) p.clipOffset -= (Vector2)moved;
 		enabled = false;
-		if (onFinished != null) onFinished();
 	}
 }
 
 /// <summary>Runs from its start to its end over duration (real seconds, after delay), then fires onFinished.</summary>
 public abstract class UITweener : MonoBehaviour
 {
-	public enum Style { Once, Loop, PingPong }
-	public enum Method { Linear, EaseIn, EaseOut, EaseInOut, BounceIn, BounceOut }
-	public static UITweener current;
-	public Style style = Style.Once;
-	public Method method = Method.Linear;
 	public float duration = 1f;
 	public float delay;
 	public int tweenGroup;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
-	public GameObject eventReceiver;
-	public string callWhenFinished;
 	float factor;
 	float startTime = -1f;
-	int direction = 1;
 
 	void Update()
 	{
@@ -450,55 +413,25 @@ public abstract class UITweener : MonoBehaviour
 		if (startTime < 0f) startTime = now + delay;
 		if (now < startTime) return;
 		float step = duration > 0f ? Time.deltaTime / duration : 1f;
-		factor += direction * step;
-		if (duration <= 0f) factor = direction > 0 ? 1f : 0f;
-		bool ended = false;
-		if (style == Style.Loop) { if (factor > 1f) factor -= 1f; }
-		else if (style == Style.PingPong) { if (factor > 1f) { factor = 2f - factor; direction = -1; } else if (factor < 0f) { factor = -factor; direction = 1; } }
-		else if (factor >= 1f || factor <= 0f) { factor = Mathf.Clamp01(factor); ended = true; }
+		factor += step;
+		bool ended = factor >= 1f;
+		factor = Mathf.Clamp01(factor);
 		Sample(factor, ended);
 		if (!ended) return;
 		enabled = false;
-		UITweener before = current;
-		current = this;
 		EventDelegate.Execute(onFinished);
-		if (eventReceiver != null && !string.IsNullOrEmpty(callWhenFinished)) eventReceiver.SendMessage(callWhenFinished, this, SendMessageOptions.DontRequireReceiver);
-		current = before;
 	}
 	public void Sample(float f, bool isFinished) { OnUpdate(Mathf.Clamp01(f), isFinished); }
 	protected abstract void OnUpdate(float f, bool isFinished);
 
-	public void Play(bool forward)
-	{
-		direction = forward ? 1 : -1;
-		startTime = -1f;
-		enabled = true;
-		Update();
-	}
-	public void Toggle() { Play(direction < 0); }
 	public void ResetToBeginning()
 	{
 		startTime = -1f;
-		factor = direction > 0 ? 0f : 1f;
+		factor = 0f;
 		Sample(factor, false);
 	}
 	public void SetOnFinished(EventDelegate.Callback del) { EventDelegate.Set(onFinished, del); }
 	public void SetOnFinished(EventDelegate del) { EventDelegate.Set(onFinished, del); }
-	public void AddOnFinished(EventDelegate.Callback del) { EventDelegate.Add(onFinished, del); }
-	public void AddOnFinished(EventDelegate del) { EventDelegate.Add(onFinished, del); }
-
-	public static T Begin<T>(GameObject go, float duration) where T : UITweener
-	{
-		T t = go.GetComponent<T>() ?? go.AddComponent<T>();
-		t.style = Style.Once;
-		t.duration = duration;
-		t.factor = 0f;
-		t.direction = 1;
-		t.startTime = -1f;
-		t.delay = 0f;
-		t.enabled = true;
-		return t;
-	}
 }
 
 public class TweenAlpha : UITweener
@@ -512,14 +445,6 @@ public class TweenAlpha : UITweener
 	}
 	float alphaValue = 1f;
 	protected override void OnUpdate(float f, bool isFinished) { value = from + (to - from) * f; }
-	public static TweenAlpha Begin(GameObject go, float duration, float alpha)
-	{
-		TweenAlpha t = Begin<TweenAlpha>(go, duration);
-		t.from = t.value;
-		t.to = alpha;
-		if (duration <= 0f) { t.Sample(1f, true); t.enabled = false; }
-		return t;
-	}
 }
 
 public class TweenPosition : UITweener
@@ -528,13 +453,6 @@ public class TweenPosition : UITweener
 	public Vector3 to;
 	public Vector3 value { get { return transform.localPosition; } set { transform.localPosition = value; } }
 	protected override void OnUpdate(float f, bool isFinished) { value = from + (to - from) * f; }
-	public static TweenPosition Begin(GameObject go, float duration, Vector3 pos)
-	{
-		TweenPosition t = Begin<TweenPosition>(go, duration);
-		t.from = t.value;
-		t.to = pos;
-		return t;
-	}
 }
 
 public class TweenScale : UITweener

@@ -35,7 +35,6 @@ namespace UnityEngine
 		public static string unityVersion { get { return "5.0.0f4"; } }
 		public static int targetFrameRate = -1;
 		public static bool isPlaying { get { return true; } }
-		public static string loadedLevelName { get; internal set; }
 		public static bool isQuit { get; private set; }
 
 		public static void LoadLevel(string name) { Engine.LoadScene(name, false); }
@@ -77,7 +76,6 @@ namespace UnityEngine
 		public static string Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
-		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 		public static Object Load(string path, Type type)
 		{
 			Func<GameObject> build;
@@ -152,13 +150,8 @@ namespace UnityEngine
 		/// <summary>Unity's development-build flag; the host sets it.</summary>
 		public static bool isDebugBuild;
 		public static void Log(object message) { Console.WriteLine(message); }
-		public static void LogWarning(object message) { Console.WriteLine("warning: " + message); }
 		public static void LogError(object message) { Console.WriteLine("error: " + message); }
 		public static void LogException(Exception e) { Console.WriteLine("exception: " + e); }
-		public static void Log(object message, Object context) { Log(message); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
-		public static void LogError(object message, Object context) { LogError(message); }
-		public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
 	}
 
 	public enum KeyCode { None, Escape = 27, Return = 13, Space = 32 }
@@ -180,9 +173,7 @@ namespace UnityEngine
 
 	public static class Mathf
 	{
-		public const float PI = (float)Math.PI;
 		public const float Rad2Deg = 57.29578f;
-		public const float Deg2Rad = PI / 180f;
 		public static float Max(float a, float b) { return Math.Max(a, b); }
 		public static int Max(int a, int b) { return Math.Max(a, b); }
 		public static float Min(float a, float b) { return Math.Min(a, b); }
@@ -192,16 +183,8 @@ namespace UnityEngine
 		public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
 		public static int Clamp(int v, int min, int max) { return v < min ? min : v > max ? max : v; }
 		public static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
-		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
-		public static float Atan(float x) { return (float)Math.Atan(x); }
-		public static float Sin(float x) { return (float)Math.Sin(x); }
-		public static float Cos(float x) { return (float)Math.Cos(x); }
-		public static float Sqrt(float x) { return (float)Math.Sqrt(x); }
-		public static float Pow(float x, float y) { return (float)Math.Pow(x, y); }
 		public static int RoundToInt(float x) { return (int)Math.Round(x, MidpointRounding.ToEven); }
-		public static float Floor(float x) { return (float)Math.Floor(x); }
-		public static float Round(float x) { return (float)Math.Round(x); }
 	}
 
 	public static class Random
@@ -209,6 +192,5 @@ namespace UnityEngine
 		static readonly System.Random random = new System.Random();
 		public static int Range(int min, int max) { return max <= min ? min : random.Next(min, max); }
 		public static float Range(float min, float max) { return min + (float)random.NextDouble() * (max - min); }
-		public static float value { get { return (float)random.NextDouble(); } }
 	}
 }

@@ -22,7 +22,6 @@ namespace UnityEngine
 		/// <summary>A 1x1 blank PNG.</summary>
 		public static readonly byte[] BlankPng = Convert.FromBase64String(
 			"iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==");
-		public TextureFormat format;
 		byte[] encoded = BlankPng;
 
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, false) { }
@@ -30,7 +29,6 @@ namespace UnityEngine
 		{
 			this.width = width;
 			this.height = height;
-			this.format = format;
 		}
 
 		/// <summary>Reads the width and height of a PNG or JPEG; false for other data.</summary>
@@ -99,7 +97,6 @@ namespace UnityEngine
 	{
 		public bool enabled = true;
 		public Material material = new Material();
-		public Material[] materials { get { return new[] { material }; } set { material = value.FirstOrDefault(); } }
 		public int sortingOrder;
 		public string sortingLayerName = "Default";
 	}
@@ -108,12 +105,9 @@ namespace UnityEngine
 
 	public class Camera : Behaviour
 	{
-		public static Camera main { get { return Object.FindObjectOfType<Camera>(); } }
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
-		public Rect rect = new Rect(0, 0, 1, 1);
 		public int depth;
 		public int cullingMask = -1;
-		public Color backgroundColor;
 	}
 
 	public class AudioClip : Object
@@ -134,7 +128,6 @@ namespace UnityEngine
 		float endsAt;
 		public bool isPlaying { get { return playing && (loop || Engine.Now < endsAt) && clip != null; } }
 		public void Play() { Start(0f); }
-		public void Play(ulong delay) { Start(0f); }
 		public void PlayDelayed(float delay) { Start(delay); }
 		void Start(float delay)
 		{
@@ -153,12 +146,10 @@ namespace UnityEngine
 	{
 		public readonly Dictionary<string, object> Parameters = new Dictionary<string, object>();
 		public readonly List<string> Played = new List<string>();
-		public float speed = 1f;
 		/// <summary>The current state's name, set by Play and by the host's stand-in of the animation.</summary>
 		public string State = "";
 		/// <summary>Called when a parameter changes or a state is played: the host's stand-in of the animation asset.</summary>
 		public Action<Animator> OnChanged;
-		float stateStart;
 
 		public void SetBool(string name, bool v) { Parameters[name] = v; Changed(); }
 		public void SetInteger(string name, int v) { Parameters[name] = v; Changed(); }
@@ -170,17 +161,15 @@ namespace UnityEngine
 		public void Play(string state) { Play(state, 0, 0f); }
 		public void Play(string state, int layer) { Play(state, layer, 0f); }
 		public void Play(string state, int layer, float normalizedTime) { SetState(state); Played.Add(state); Changed(); }
-		public void SetState(string state) { State = state; stateStart = Engine.Now; }
+		public void SetState(string state) { State = state; }
 		void Changed() { if (OnChanged != null) OnChanged(this); }
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo(State, Engine.Now - stateStart); }
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo(State); }
 	}
 
 	public struct AnimatorStateInfo
 	{
 		readonly string state;
-		readonly float seconds;
-		internal AnimatorStateInfo(string state, float seconds) { this.state = state ?? ""; this.seconds = seconds; }
-		public float normalizedTime { get { return seconds; } }
+		internal AnimatorStateInfo(string state) { this.state = state ?? ""; }
 		public int shortNameHash { get { return state.GetHashCode(); } }
 	}
 
@@ -196,13 +185,10 @@ namespace UnityEngine
 		public bool isPlaying { get { return Engine.Now < endsAt; } }
 		public bool Play() { return Play(clip != null ? clip.name : ""); }
 		public bool Play(string name) { endsAt = Engine.Now + clipLength; Played.Add(name); return true; }
-		public AnimationState PlayQueued(string name) { Play(name); return new AnimationState { name = name }; }
+		public void PlayQueued(string name) { Play(name); }
 		public void Stop() { endsAt = -1f; }
-		public void Stop(string name) { endsAt = -1f; }
 		public System.Collections.IEnumerator GetEnumerator() { return new object[0].GetEnumerator(); }
 	}
-
-	public class AnimationState { public string name; public float speed = 1f; public float time; }
 
 	public class BoxCollider2D : Behaviour { public Vector2 size; public Vector2 offset; }
 
@@ -213,9 +199,7 @@ namespace UnityEngine
 		public bool loop;
 		public float duration = 1f;
 		public void Play() { isPlaying = true; }
-		public void Play(bool withChildren) { isPlaying = true; }
 		public void Stop() { isPlaying = false; }
-		public void Stop(bool withChildren) { isPlaying = false; }
 		public void Clear() { }
 	}
 
@@ -255,8 +239,6 @@ namespace UnityEngine
 
 		public T[] LoadAllAssets<T>() where T : Object { return assets.OfType<T>().ToArray(); }
 		public Object[] LoadAllAssets(Type type) { return assets.Where(type.IsInstanceOfType).ToArray(); }
-		public Object[] LoadAll() { return assets.ToArray(); }
-		public Object[] LoadAll(Type type) { return LoadAllAssets(type); }
 		public T LoadAsset<T>(string name) where T : Object { return assets.OfType<T>().FirstOrDefault(a => a.name == Path.GetFileNameWithoutExtension(name)); }
 		public Object LoadAsset(string name, Type type) { return assets.FirstOrDefault(a => type.IsInstanceOfType(a) && a.name == Path.GetFileNameWithoutExtension(name)); }
 		public Object Load(string name) { return assets.FirstOrDefault(a => a.name == Path.GetFileNameWithoutExtension(name)); }

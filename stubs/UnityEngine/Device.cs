@@ -53,7 +53,6 @@ namespace UnityEngine
 		public T Get<T>(string field) { Record("get " + field, null); return Answer<T>(field, null); }
 		public T GetStatic<T>(string field) { Record("get " + field, null); return Answer<T>(field, null); }
 		public void Set<T>(string field, T value) { Record("set " + field, new object[] { value }); }
-		public void SetStatic<T>(string field, T value) { Record("set " + field, new object[] { value }); }
 		public void Dispose() { }
 	}
 
@@ -76,6 +75,5 @@ namespace UnityEngine
 		{
 			return PlayFullScreenMovie(path, bgColor, controlMode, FullScreenMovieScalingMode.AspectFit);
 		}
-		public static void Vibrate() { Console.WriteLine("[device] Handheld.Vibrate()"); }
 	}
 }

@@ -55,7 +55,6 @@ namespace UnityEngine
 			if (!additive)
 				foreach (GameObject g in GameObject.SceneObjects().Where(g => g.transform.parent == null && !g.keep).ToList())
 					Object.DestroyImmediate(g);
-			Application.loadedLevelName = name;
 			build();
 			Console.WriteLine("[engine] scene \"" + name + "\" loaded");
 		}
@@ -202,7 +201,6 @@ namespace UnityEngine
 		{
 			invokes.RemoveAll(e => e.target == (object)b && (method == null || e.method == method));
 		}
-		internal static bool IsInvoking(MonoBehaviour b, string method) { return invokes.Any(e => e.target == (object)b && e.method == method); }
 
 		/// <summary>A coroutine: a stack of enumerators, stepped once a frame while what it waits on is not over.</summary>
 		internal class Routine
@@ -210,7 +208,6 @@ namespace UnityEngine
 			readonly MonoBehaviour owner;
 			readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 			internal readonly Coroutine handle = new Coroutine();
-			internal readonly string method;
 			object waitingOn;
 			float waitUntil;
 
@@ -218,9 +215,7 @@ namespace UnityEngine
 			{
 				this.owner = owner;
 				stack.Push(e);
-				method = e.GetType().Name.Split('>')[0].TrimStart('<');
 			}
-			internal bool Runs(IEnumerator e) { return stack.Contains(e); }
 
 			bool Waiting()
 			{

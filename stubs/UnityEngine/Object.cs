@@ -63,7 +63,6 @@ namespace UnityEngine
 			GameObject go = o is Component ? ((Component)o).gameObject : o as GameObject;
 			if (go != null) go.transform.root.gameObject.keep = true;
 		}
-		public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			return GameObject.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().ToArray();
@@ -77,8 +76,6 @@ namespace UnityEngine
 		internal bool activeSelf_ = true;
 		internal bool keep;
 		internal bool isPrefab;
-		public string tag = "Untagged";
-		public int layer;
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name, params Type[] types)
@@ -145,15 +142,6 @@ namespace UnityEngine
 			found.AddRange(g.components.Where(c => !c.destroyed).OfType<T>());
 			foreach (Transform child in g.transform.children.ToList()) Collect(child.gameObject, includeInactive, found);
 		}
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = transform; t != null; t = t.parent)
-			{
-				T c = t.gameObject.GetComponent<T>();
-				if (c != null) return c;
-			}
-			return default(T);
-		}
 
 		public static GameObject Find(string name)
 		{
@@ -173,7 +161,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public bool CompareTag(string tag) { return this.tag == tag; }
 
 		public void SendMessage(string method) { SendMessage(method, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string method, object value) { SendMessage(method, value, SendMessageOptions.RequireReceiver); }
@@ -189,11 +176,6 @@ namespace UnityEngine
 			}
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + method + " has no receiver on " + name);
-		}
-		public void BroadcastMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (MonoBehaviour b in GetComponentsInChildren<MonoBehaviour>(false))
-				Engine.CallByName(b, method, value, true);
 		}
 
 		// A new object with the same components and copied field values; references inside the copied tree point at the copies.
@@ -211,8 +193,6 @@ namespace UnityEngine
 		{
 			GameObject copy = new GameObject(source.name);
 			copy.activeSelf_ = source.activeSelf_;
-			copy.tag = source.tag;
-			copy.layer = source.layer;
 			map[source] = copy;
 			Transform st = source.transform, ct = copy.transform;
 			ct.localPosition = st.localPosition; ct.localScale = st.localScale; ct.localRotation = st.localRotation;
@@ -303,7 +283,6 @@ namespace UnityEngine
 		public GameObject gameObject { get { return gameObjectRef; } }
 		public Transform transform { get { return gameObjectRef.transform; } }
 		public override string name { get { return gameObjectRef.name; } set { gameObjectRef.name = value; } }
-		public string tag { get { return gameObjectRef.tag; } set { gameObjectRef.tag = value; } }
 
 		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
@@ -312,12 +291,9 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>(bool includeInactive) { return gameObject.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
-		public bool CompareTag(string tag) { return gameObject.CompareTag(tag); }
 		public void SendMessage(string method) { gameObject.SendMessage(method); }
 		public void SendMessage(string method, object value) { gameObject.SendMessage(method, value); }
 		public void SendMessage(string method, object value, SendMessageOptions options) { gameObject.SendMessage(method, value, options); }
-		public void BroadcastMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObject.BroadcastMessage(method, value, options); }
 
 		internal virtual void DestroyComponent()
 		{
@@ -374,11 +350,7 @@ namespace UnityEngine
 			set { localPosition = parentRef == null ? value : Vector3.Unscale(value - parentRef.position, parentRef.lossyScale); }
 		}
 		public Vector3 lossyScale { get { return parentRef == null ? localScale : Vector3.Scale(parentRef.lossyScale, localScale); } }
-		public Quaternion rotation { get { return localRotation; } set { localRotation = value; } }
-		public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 		public Vector3 eulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
-		public void Rotate(Vector3 euler) { localEulerAngles = localEulerAngles + euler; }
-		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
 
 		internal override void DestroyComponent() { gameObject.DestroyTree(); }
 	}
@@ -443,16 +415,8 @@ namespace UnityEngine
 		}
 		public Coroutine StartCoroutine(string method) { return StartCoroutine((IEnumerator)Engine.Invoke(this, method, null)); }
 		public Coroutine StartCoroutine(string method, object value) { return StartCoroutine((IEnumerator)Engine.Invoke(this, method, value)); }
-		public void StopCoroutine(Coroutine c) { routines.RemoveAll(r => r.handle == c); if (c != null) c.done = true; }
-		public void StopCoroutine(IEnumerator e) { routines.RemoveAll(r => r.Runs(e)); }
-		public void StopCoroutine(string method) { routines.RemoveAll(r => r.method == method); }
 
 		public void Invoke(string method, float time) { Engine.AddInvoke(this, method, time, -1f); }
-		public void CancelInvoke() { Engine.CancelInvokes(this, null); }
-		public void CancelInvoke(string method) { Engine.CancelInvokes(this, method); }
-		public bool IsInvoking(string method) { return Engine.IsInvoking(this, method); }
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public sealed class Coroutine : YieldInstruction { internal bool done; }

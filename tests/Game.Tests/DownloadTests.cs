@@ -1,11 +1,6 @@
-using System;
 using System.IO;
 using System.Text.RegularExpressions;
-using Gui;
-using Torteza.Resource;
-using UnityEngine;
 using Xunit;
-using File = System.IO.File;
 
 namespace Game.Tests
 {
@@ -53,50 +48,32 @@ namespace Game.Tests
 			}
 		}
 
-		static SephiNativeImageLoader Load(string path)
-		{
-			SephiNativeImageLoader loader = new SephiNativeImageLoader();
-			loader.Load(path, TextureFormat.ARGB32);
-			Assert.True(Engine.RunUntil(() => { loader.Process(); return loader.IsDone; }, 10f));
-			return loader;
-		}
-
 		[Fact]
-		public void AnImageIsDownloadedOnceThenReadFromTheCacheUntilCacheClear()
+		public void ANativeScenesImagesAreDownloadedOnceThenReadFromTheCacheUntilCacheClear()
 		{
-			string data = Path.Combine(Path.GetTempPath(), "images-" + Guid.NewGuid().ToString("N"));
 			using (ServerRun server = new ServerRun())
+			using (HostRun host = new HostRun())
 			{
-				try
-				{
-					World.Start(data, server.Address);
-					SephiNativeImageLoader first = Load("card/84x112png/card_1_101.png");
-					Assert.Equal(84, first.texture.width);
-					Assert.Equal(112, first.texture.height);
-					// Cached under its hashed name, with its size recorded.
-					string cached = "card/84x112png/" + "card/84x112png/card_1_101.png".GetHashCode();
-					string files = Application.persistentDataPath;
-					Assert.True(File.Exists(Path.Combine(files, cached)));
-					Assert.Contains(cached, File.ReadAllText(Path.Combine(files, "imagesize.json")));
+				// The gacha's three cards: their images are downloaded and shown.
+				string[] draw = { "send WebViewMain CallFromJS appcommand://native_scene=Gacha&u=3", "wait 0.2", "send Gacha init -1", "wait 2", "send Gacha init 17", "wait 0.1", "dump" };
+				string[] first = HostRun.Dumps(host.Run(server.Address, HostRun.Then(HostRun.SignIn, draw)));
+				Assert.Contains("Card1\n          Texture texture= 84x112", first[1].Replace("\r", ""));
+				// Cached under its hashed name, with its size recorded.
+				string files = Path.Combine(host.DataFolder, "Android/data/jp.co.torteza.sephi/files");
+				string cached = "card/84x112png/" + "card/84x112png/card_1_101.png".GetHashCode();
+				Assert.True(File.Exists(Path.Combine(files, cached)));
+				Assert.Contains(cached, File.ReadAllText(Path.Combine(files, "imagesize.json")));
 
-					// A new start reads it from the cache: the server is not asked again.
-					World.Start(data, server.Address);
-					Assert.Equal(112, Load("card/84x112png/card_1_101.png").texture.height);
-					Assert.Single(Regex.Matches(server.Log, "card/84x112png/card_1_101.png"));
-
-					// Cache clear: the web cache, the stored card images and their sizes.
-					new AppCommand("appcommand://state=cacheclear&message=1").Execute();
-					Engine.Run(0.1f);
-					Assert.False(File.Exists(Path.Combine(files, cached)));
-					Assert.DoesNotContain(cached, File.ReadAllText(Path.Combine(files, "imagesize.json")));
-					Assert.Contains("[device] WebViewPlugin.clearWebViewCache()", string.Join("\n", AndroidJavaObject.Calls));
-					Assert.Contains("[device] WebViewPlugin.SetAlertOkWindow(, キャッシュクリアしました)", string.Join("\n", AndroidJavaObject.Calls));
-				}
-				finally
-				{
-					Engine.Reset();
-					Directory.Delete(data, true);
-				}
+				// A new start reads them from the cache: the server is not asked again. Then cache clear:
+				// the web cache, the stored card images and their sizes.
+				string output = host.Run(server.Address, HostRun.Then(HostRun.Then(new[] { "wait 2", "wait 3" }, draw),
+					"send WebViewMain CallFromJS appcommand://state=cacheclear&message=1", "wait 0.2"));
+				Assert.Contains("Card1\n          Texture texture= 84x112", HostRun.Dumps(output)[1].Replace("\r", ""));
+				Assert.Single(Regex.Matches(server.Log, "card/84x112png/card_1_101.png"));
+				Assert.False(File.Exists(Path.Combine(files, cached)));
+				Assert.DoesNotContain(cached, File.ReadAllText(Path.Combine(files, "imagesize.json")));
+				Assert.Contains("[device] WebViewPlugin.clearWebViewCache()", output);
+				Assert.Contains("[device] WebViewPlugin.SetAlertOkWindow(, キャッシュクリアしました)", output);
 			}
 		}
 	}

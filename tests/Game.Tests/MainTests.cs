@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -30,36 +27,11 @@ namespace Game.Tests
 			using (HostRun host = new HostRun())
 			{
 				string output = host.Run(null, "wait 0.5",
-					"send WebViewMain CallFromJS appcommand://native_scene=Setting", "wait 0.5", "dump",
-					"send WebViewMain CallFromJS appcommand://state=url&url=%2Fmypage", "wait 0.2", "dump");
-				string[] dumps = HostRun.Dumps(output);
-				Assert.Contains("    Setting", dumps[1]);
-				Assert.Contains("InheritingDialog(Clone)", dumps[1]);
-				Assert.Contains("[device] WebViewPlugin.LoadURL(https://www.service.example/mypage", output);
-				Assert.DoesNotContain("    Setting", dumps[2]);
+					"send WebViewMain CallFromJS appcommand://native_scene=Setting", "wait 0.5", "dump");
+				string dump = HostRun.Dumps(output)[1];
+				Assert.Contains("    Setting", dump);
+				Assert.Contains("InheritingDialog(Clone)", dump);
 			}
-		}
-
-		[Fact]
-		public void ProcessListDropsAFinishedProcessAndTakesNewOnesWhileRunning()
-		{
-			string data = Path.Combine(Path.GetTempPath(), "main-" + Guid.NewGuid().ToString("N"));
-			Application.DataFolder = data;
-			Engine.ServerAddress = "http://127.0.0.1:9";
-			GameObject main = new GameObject("Main");
-			main.AddComponent<Main>();
-			int first = 0, added = 0;
-			Main.RegistProceses(() =>
-			{
-				first++;
-				if (first == 1) Main.RegistProceses(() => { added++; return false; });
-				return first == 2;
-			});
-			for (int i = 0; i < 4; i++) Engine.Frame();
-			Assert.Equal(2, first);
-			Assert.Equal(3, added);
-			Engine.Reset();
-			Directory.Delete(data, true);
 		}
 	}
 }

@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -50,6 +53,34 @@ namespace Game.Tests
 				Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(output, "saveHardwareAcceleration").Count);
 				Assert.Contains("PutCookie(sr-hardaccel=0)", output);
 				Assert.Contains("\"HAL_ON\": 0", host.Prefs);
+			}
+		}
+
+		[Fact]
+		public void APaidPurchaseIsToldToTheTrackersAndAddedToThePaymentTotal()
+		{
+			string data = Path.Combine(Path.GetTempPath(), "paid-" + Guid.NewGuid().ToString("N"));
+			TextWriter console = Console.Out;
+			StringWriter output = new StringWriter();
+			try
+			{
+				World.Start(data, "http://127.0.0.1:9");
+				Console.SetOut(output);
+				Billing.AnswerPaidForTest(480);
+				GameObject.Find("WebViewMain").SendMessage("CallFromJS", "appcommand://state=connectpayment&productid=p1&productType=1&producttypeid=2&callback=%2Fshop%2Fresult");
+				Engine.Run(0.2f);
+				Assert.Contains("[billing] purchase p1 (type 1, 2): paid", output.ToString());
+				Assert.Contains("[ads] Partytrack.sendPayment(p1, 1, JPY, 480)", output.ToString());
+				Assert.Contains("[ads] Adjust.trackEvent(ADJUST_EVENT_TOKEN, 480 JPY)", output.ToString());
+				Assert.Contains("[device] GoogleConversionTrackingWrapper.trackPurchase(p1, 480, JPY)", output.ToString());
+				Assert.Contains("player_payment_total\\\":480", File.ReadAllText(Path.Combine(data, "PlayerPrefs.json")));
+			}
+			finally
+			{
+				Console.SetOut(console);
+				Billing.AnswerPaidForTest(-1);
+				Engine.Reset();
+				Directory.Delete(data, true);
 			}
 		}
 

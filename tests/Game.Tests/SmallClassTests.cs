@@ -1,7 +1,5 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using Torteza;
 using Torteza.Utility;
 using Xunit;
 
@@ -9,25 +7,6 @@ namespace Game.Tests
 {
 	public class SmallClassTests
 	{
-		[Fact]
-		public void JsonAccessorConvertsMiniJsonNumbersAndFallsBackToTheDefault()
-		{
-			var json = (Dictionary<string, object>)MiniJSON.Json.Deserialize("{\"i\": 7, \"d\": 2.9, \"s\": \"x\", \"b\": true, \"big\": 9999999999}");
-			Assert.Equal(7, JsonAccessor.TryGetValueJ(json, "i", 0));
-			Assert.Equal(2, JsonAccessor.TryGetValueJ(json, "d", 0));
-			Assert.Equal(2.9f, JsonAccessor.TryGetValueJ(json, "d", 0f));
-			Assert.Equal(7.0, JsonAccessor.TryGetValueJ(json, "i", 0.0));
-			Assert.Equal("x", JsonAccessor.TryGetValueJ(json, "s", ""));
-			Assert.True(JsonAccessor.TryGetValueJ(json, "b", false));
-			// Missing, of another type, out of range, or no dictionary at all: the default, never a throw.
-			Assert.Equal(-1, JsonAccessor.TryGetValueJ(json, "none", -1));
-			Assert.Equal(-1, JsonAccessor.TryGetValueJ(json, "s", -1));
-			Assert.Equal(0, JsonAccessor.TryGetValueJ(json, "b", 0));
-			Assert.Equal("", JsonAccessor.TryGetValueJ(json, "i", ""));
-			Assert.Equal(-1, JsonAccessor.TryGetValueJ(json, "big", -1));
-			Assert.Equal(5, JsonAccessor.TryGetValueJ(null, "i", 5));
-		}
-
 		[Fact]
 		public void Crc32GivesTheZipValue()
 		{

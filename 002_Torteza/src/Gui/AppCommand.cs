@@ -308,8 +308,8 @@ namespace Gui
             string nativeScene = this.GetValueString(KEYWORD.NATIVE_SCENE);
             if(!string.IsNullOrEmpty(nativeScene))
             {
-                // Passes every recognised raw parameter to the scene, keyed by its name in the
-                // link.
+                // Passes the link's parameters to the scene, keyed by their names in the link:
+                // the recognised ones and the others (a scene's own "u", "webUrl", "qi", ...).
                 lm.OpenNativeScene(nativeScene, CmdKeywordParams);
             }
 
@@ -495,8 +495,9 @@ namespace Gui
                 bool is_post = false;
 
                 if(targetUrl != null){
-                    url = WWW.UnEscapeURL(targetUrl);
+                    url = targetUrl;   
                 }
+                url = WWW.UnEscapeURL(url); 
 
                 ConnectMigrationController.GetInstance().RequestCreateMigrationKey(url, is_post, true);
             }

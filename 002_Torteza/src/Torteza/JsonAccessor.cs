@@ -10,7 +10,7 @@ namespace Torteza
 	{
 		/// <summary>
 		/// キーの値を型Tで返す. キーが無い、型が合わない場合はdefを返す(例外は投げない).
-		/// MiniJSONの数値(long/double)はint/float/doubleに変換する(小数は切り捨て).
+		/// MiniJSONの数値(long/double)はintに変換する(小数は切り捨て).
 		/// </summary>
 		public static T TryGetValueJ<T>(IDictionary json, string key, T def)
 		{
@@ -23,18 +23,14 @@ namespace Torteza
 			{
 				return (T)value;
 			}
-			if ((value is long || value is double) && (typeof(T) == typeof(int) || typeof(T) == typeof(float) || typeof(T) == typeof(double) || typeof(T) == typeof(long)))
+			if ((value is long || value is double) && typeof(T) == typeof(int))
 			{
-				double number = Convert.ToDouble(value);
-				if (typeof(T) == typeof(int) || typeof(T) == typeof(long))
+				double number = Math.Truncate(Convert.ToDouble(value));
+				if (number < int.MinValue || number > int.MaxValue)
 				{
-					number = Math.Truncate(number);
-					if (number < (typeof(T) == typeof(int) ? int.MinValue : long.MinValue) || number > (typeof(T) == typeof(int) ? int.MaxValue : long.MaxValue))
-					{
-						return def;
-					}
+					return def;
 				}
-				return (T)Convert.ChangeType(number, typeof(T));
+				return (T)(object)(int)number;
 			}
 			return def;
 		}

@@ -33,12 +33,12 @@ public static class Commands
 				}
 			case "click":
 				// An NGUI button, toggle or trigger of that name, else the IMGUI button of that text.
-				Engine.Guard(() => { if (!NGUI.Click(rest)) Engine.ClickedTexts.Add(rest); }, null);
+				if (!NGUI.Click(rest)) Engine.ClickedTexts.Add(rest);
 				return true;
 			case "type":
 				{
 					string[] p = rest.Split(new[] { ' ' }, 2);
-					Engine.Guard(() => { if (!NGUI.Type(p[0], p.Length > 1 ? p[1] : "")) Console.WriteLine("[host] no input " + p[0]); }, null);
+					if (!NGUI.Type(p[0], p.Length > 1 ? p[1] : "")) Console.WriteLine("[host] no input " + p[0]);
 					return true;
 				}
 			case "key":
@@ -66,7 +66,7 @@ public static class Commands
 				{
 					// A finger's drag: NAME DX (negative: to the left).
 					string[] p = rest.Split(' ');
-					Engine.Guard(() => { if (!NGUI.Drag(p[0], float.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture))) Console.WriteLine("[host] no object " + p[0]); }, null);
+					if (!NGUI.Drag(p[0], float.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture))) Console.WriteLine("[host] no object " + p[0]);
 					return true;
 				}
 			default:

@@ -31,7 +31,13 @@ public static class Program
 		while (!Application.isQuit)
 		{
 			string command;
-			if (lines.TryTake(out command)) { if (!Commands.Run(command)) break; }
+			if (lines.TryTake(out command))
+			{
+				// A command's handler that throws is logged, as Unity logs a callback's exception.
+				bool more = true;
+				Engine.Guard(() => more = Commands.Run(command));
+				if (!more) break;
+			}
 			else if (lines.IsCompleted) break;
 			else Engine.Run(0f);
 		}

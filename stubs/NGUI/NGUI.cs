@@ -157,7 +157,7 @@ public static class NGUI
 	/// </summary>
 	public static bool Drag(string name, float dx)
 	{
-		GameObject g = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(o => o.name == name);
+		GameObject g = GameObject.Find(name);
 		if (g == null) return false;
 		g.SendMessage("OnDragStart", null, SendMessageOptions.DontRequireReceiver);
 		UIScrollView view = g.GetComponentInChildren<UIScrollView>();

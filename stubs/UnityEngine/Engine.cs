@@ -79,30 +79,30 @@ namespace UnityEngine
 			Time.time = now;
 			behaviours.RemoveAll(b => b.destroyed || !b.live);
 			foreach (MonoBehaviour b in behaviours.ToList())
-				if (Live(b) && !b.started) { b.started = true; Guard(() => CallByName(b, "Start", null, false), b); }
+				if (Live(b) && !b.started) { b.started = true; Guard(() => CallByName(b, "Start", null)); }
 			foreach (MonoBehaviour b in behaviours.ToList())
-				if (Live(b) && b.started) Guard(() => CallByName(b, "Update", null, false), b);
+				if (Live(b) && b.started) Guard(() => CallByName(b, "Update", null));
 			foreach (MonoBehaviour b in behaviours.ToList())
 				if (Live(b) && b.started)
 					foreach (Routine r in b.routines.ToList())
-						if (b.routines.Contains(r)) Guard(() => r.Step(), b);
+						if (b.routines.Contains(r)) Guard(() => r.Step());
 			foreach (InvokeEntry e in invokes.Where(e => e.at <= now).ToList())
 			{
 				if (e.repeat >= 0) e.at += Math.Max(e.repeat, 0.001f); else invokes.Remove(e);
-				if (Live(e.target)) Guard(() => CallByName(e.target, e.method, null, false), e.target);
+				if (Live(e.target)) Guard(() => CallByName(e.target, e.method, null));
 			}
 			foreach (MonoBehaviour b in behaviours.ToList())
-				if (Live(b) && b.started) Guard(() => CallByName(b, "LateUpdate", null, false), b);
+				if (Live(b) && b.started) Guard(() => CallByName(b, "LateUpdate", null));
 			GUI.Drawn.Clear();
 			foreach (MonoBehaviour b in behaviours.ToList())
-				if (Live(b) && b.started) Guard(() => CallByName(b, "OnGUI", null, false), b);
+				if (Live(b) && b.started) Guard(() => CallByName(b, "OnGUI", null));
 			ClickedTexts.Clear();
 			Input.EndFrame();
 			// Destroys of this frame happen at its end, as in Unity, after every Update of the frame.
 			foreach (KeyValuePair<float, Action> l in later.Where(l => l.Key <= Now).ToList())
 			{
 				later.Remove(l);
-				Guard(l.Value, null);
+				Guard(l.Value);
 			}
 		}
 
@@ -137,13 +137,13 @@ namespace UnityEngine
 		public static void Pause(bool paused)
 		{
 			foreach (MonoBehaviour b in behaviours.ToList())
-				if (Live(b)) Guard(() => CallByName(b, "OnApplicationPause", paused, false), b);
+				if (Live(b)) Guard(() => CallByName(b, "OnApplicationPause", paused));
 		}
 
 		static bool Live(MonoBehaviour b) { return b != null && !b.destroyed && b.live; }
 
 		/// <summary>Runs a callback as Unity does: an exception is logged and the frame goes on.</summary>
-		public static void Guard(Action a, MonoBehaviour b)
+		public static void Guard(Action a)
 		{
 			try { a(); }
 			catch (Exception e)
@@ -184,7 +184,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>Calls the method of that name (private ones too); a returned IEnumerator runs as a coroutine.</summary>
-		internal static bool CallByName(MonoBehaviour b, string method, object value, bool coroutines)
+		internal static bool CallByName(MonoBehaviour b, string method, object value)
 		{
 			MethodInfo m = Find(b.GetType(), method, value);
 			if (m == null) return false;

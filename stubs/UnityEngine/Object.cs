@@ -171,7 +171,7 @@ namespace UnityEngine
 			{
 				if (b.destroyed) continue;
 				bool found = true;
-				Engine.Guard(() => found = Engine.CallByName(b, method, value, true), b);
+				Engine.Guard(() => found = Engine.CallByName(b, method, value));
 				received |= found;
 			}
 			if (!received && options == SendMessageOptions.RequireReceiver)
@@ -381,7 +381,7 @@ namespace UnityEngine
 		{
 			if (awoken) return;
 			awoken = true;
-			Engine.CallByName(this, "Awake", null, false);
+			Engine.CallByName(this, "Awake", null);
 			if (enabled && gameObject.activeInHierarchy && !destroyed) Enabled();
 		}
 		internal void Enabled()
@@ -390,18 +390,18 @@ namespace UnityEngine
 			if (live) return;
 			live = true;
 			Engine.Register(this);
-			Engine.CallByName(this, "OnEnable", null, false);
+			Engine.CallByName(this, "OnEnable", null);
 		}
 		internal void Disabled()
 		{
 			if (!live) return;
 			live = false;
 			routines.Clear();
-			Engine.CallByName(this, "OnDisable", null, false);
+			Engine.CallByName(this, "OnDisable", null);
 		}
 		internal void Destroyed()
 		{
-			if (awoken) Engine.CallByName(this, "OnDestroy", null, false);
+			if (awoken) Engine.CallByName(this, "OnDestroy", null);
 			routines.Clear();
 			Engine.CancelInvokes(this, null);
 		}

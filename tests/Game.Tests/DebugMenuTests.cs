@@ -46,7 +46,7 @@ namespace Game.Tests
 			using (ServerRun server = new ServerRun())
 			using (HostRun host = new HostRun())
 			{
-				host.Run(server.Address, "wait 2", "send WebViewMain CallFromButton appcommand://button=ha_on", "wait 3");
+				host.Run(server.Address, HostRun.SignIn);
 				string account = Path.Combine(host.DataFolder, "data/jp.co.torteza.sephi/files/RalviVo.dat");
 				Assert.True(File.Exists(account));
 				host.Development = true;

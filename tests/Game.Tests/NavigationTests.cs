@@ -54,9 +54,9 @@ namespace Game.Tests
 			using (ServerRun server = new ServerRun())
 			using (HostRun host = new HostRun())
 			{
-				string output = host.Run(server.Address, "wait 2", Button + "button=ha_on", "wait 3",
+				string output = host.Run(server.Address, HostRun.Then(HostRun.SignIn,
 					Page("https://www.service.example/mypage?x=1"), "send WebViewMain CallFromWebViewLoadFinish https://www.service.example/mypage?x=1",
-					"wait 5", "dump").Replace("\r", "");
+					"wait 5", "dump")).Replace("\r", "");
 				string dump = output.Substring(output.LastIndexOf("[screen]"));
 				Assert.Contains("main2\n          Badge sprite=badge\n            Label label=\"3\"", dump);
 				// main6 shows the sum of the submenu's badges (2 + 120).

@@ -6,15 +6,13 @@ namespace Game.Tests
 {
 	public class SignInTests
 	{
-		const string HalOn = "send WebViewMain CallFromButton appcommand://button=ha_on";
-
 		[Fact]
 		public void FirstStartMakesTheAccountAndASecondStartSignsInWithIt()
 		{
 			using (ServerRun server = new ServerRun())
 			using (HostRun host = new HostRun())
 			{
-				string first = host.Run(server.Address, "wait 2", HalOn, "wait 3");
+				string first = host.Run(server.Address, HostRun.SignIn);
 				Assert.Contains("leafId=ManualRegisterFromApplication", server.Log);
 				Assert.True(File.Exists(Path.Combine(host.DataFolder, "data/jp.co.torteza.sephi/files/RalviVo.dat")));
 				// GAMEUPDATE: the main page is asked of the device with the account and the bridge key.
@@ -36,9 +34,9 @@ namespace Game.Tests
 			using (ServerRun server = new ServerRun("/recovery-info-api=500"))
 			using (HostRun host = new HostRun())
 			{
-				string output = host.Run(server.Address, "wait 2", HalOn, "wait 3",
+				string output = host.Run(server.Address, HostRun.Then(HostRun.SignIn,
 					"send WebViewAlert CallFromJS appcommand://input=retry", "wait 2",
-					"send WebViewAlert CallFromJS appcommand://input=end", "wait 2");
+					"send WebViewAlert CallFromJS appcommand://input=end", "wait 2"));
 				Assert.Contains("LoadURL(file:///android_asset/connect_error.html", output);
 				// retry sends the request again; end gives up on it, and the start goes on to the main page.
 				Assert.Equal(2, Regex.Matches(server.Log, "recovery-info-api").Count);
@@ -49,7 +47,7 @@ namespace Game.Tests
 			using (HostRun host = new HostRun())
 			{
 				// Maintenance has its own alert, which stays: the start does not go on.
-				string output = host.Run(server.Address, "wait 2", HalOn, "wait 3", "send WebViewAlert CallFromJS appcommand://input=end", "wait 1");
+				string output = host.Run(server.Address, HostRun.Then(HostRun.SignIn, "send WebViewAlert CallFromJS appcommand://input=end", "wait 1"));
 				Assert.Contains("LoadURL(file:///android_asset/maintenance.html", output);
 				Assert.DoesNotContain("native-app/boot-api", server.Log);
 			}
@@ -58,8 +56,8 @@ namespace Game.Tests
 			{
 				// An answer belongs to the alert it was given to: after end on the connect error and on the
 				// maintenance alert, relogin's new connect error alert waits for its own answer.
-				host.Run(server.Address, "wait 2", HalOn, "wait 3", "send WebViewAlert CallFromJS appcommand://input=end", "wait 1",
-					"send WebViewAlert CallFromJS appcommand://input=end", "wait 1", "send WebViewMain CallFromJS appcommand://page=relogin", "wait 3");
+				host.Run(server.Address, HostRun.Then(HostRun.SignIn, "send WebViewAlert CallFromJS appcommand://input=end", "wait 1",
+					"send WebViewAlert CallFromJS appcommand://input=end", "wait 1", "send WebViewMain CallFromJS appcommand://page=relogin", "wait 3"));
 				Assert.Equal(2, Regex.Matches(server.Log, "recovery-info-api").Count);
 				Assert.Single(Regex.Matches(server.Log, "boot-api"));
 			}
@@ -73,7 +71,7 @@ namespace Game.Tests
 			{
 				// The server fails the key (no alert for it), then comes back: the start goes on by itself.
 				System.Threading.Tasks.Task restart = System.Threading.Tasks.Task.Delay(7000).ContinueWith(t => server.Restart());
-				string output = host.Run(server.Address, "wait 2", HalOn, "wait 10");
+				string output = host.Run(server.Address, HostRun.Then(HostRun.SignIn, "wait 7"));
 				restart.Wait();
 				Assert.True(Regex.Matches(server.Log, "session-info-api").Count > 2, server.Log);
 				Assert.Contains("LoadURL(https://www.service.example/top", output);
@@ -87,7 +85,7 @@ namespace Game.Tests
 			using (HostRun host = new HostRun())
 			{
 				// The server's recovery.json: attack in 300 s, hp full (0), gathering in 600 s.
-				string output = host.Run(server.Address, "wait 2", HalOn, "wait 3");
+				string output = host.Run(server.Address, HostRun.SignIn);
 				Assert.Contains("LocalPushPlugin.setNotification(SEPHI001_ATK_RECOV", output);
 				Assert.Contains("LocalPushPlugin.setNotification(SEPHI001_GATHER_RECOV", output);
 				Assert.Contains("LocalPushPlugin.cancelNotification(SEPHI001_HP_RECOV)", output);

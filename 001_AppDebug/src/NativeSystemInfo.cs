@@ -43,9 +43,9 @@ public class NativeSystemInfo : MonoBehaviour {
 			double value = 0.0;
 			if( string.IsNullOrEmpty( _DeviceOs ) == false )
 			{
-				// Parses the first three characters, or one if shorter: "4.4.2" gives 4.4, "12.0"
-				// gives 12, "10" gives 1. Unparsable text gives 0.
-				int lastIndex = _DeviceOs.Length >= 3 ? 3 : 1;
+				// Parses the first three characters, or all if shorter: "4.4.2" gives 4.4, "12.0"
+				// gives 12, "10" gives 10. Unparsable text gives 0.
+				int lastIndex = _DeviceOs.Length >= 3 ? 3 : _DeviceOs.Length;
 				string buf = _DeviceOs.Substring( 0, lastIndex );
 				if( double.TryParse( buf, out value ) )
 				{
@@ -239,9 +239,9 @@ public class NativeSystemInfo : MonoBehaviour {
 	
 	public int CompareDeviceVersion( string version )
 	{
-		// System.Version needs two to four numeric parts, so "10", empty or suffixed strings
-		// throw.
-		System.Version currentDevice = new System.Version( DeviceOs );
+		// System.Version needs two to four numeric parts, so a single number such as "10" gets
+		// ".0"; empty or suffixed strings throw.
+		System.Version currentDevice = new System.Version( DeviceOs.Contains(".") ? DeviceOs : DeviceOs + ".0" );
 		System.Version compareVersion = new System.Version( version );
 		int result = currentDevice.CompareTo( compareVersion );
 		

@@ -72,8 +72,8 @@ public class AndroidHal {
 	public bool CheckFirstBoot() {
 		// With no stored choice, devices at OS 4.4 or higher get acceleration on without asking.
 		if( !SyterelPlayerPrefs.HasKey(KEY_NAME) ) {
-			// DeviceOs must parse as a System.Version such as "4.4.2"; other text throws from the
-			// compare.
+			// DeviceOs must parse as a System.Version such as "4.4.2" or a single number such as
+			// "10"; other text throws from the compare.
 			if( !string.IsNullOrEmpty(NativeSystemInfo.DeviceOs) && CompareDeviceVersion("4.4") >= 0 ) {	// Android version 4.4（インストールしなおし直後の初回起動時に行う）
 				On();
 				return true;
@@ -132,7 +132,9 @@ public class AndroidHal {
 	private int CompareDeviceVersion(string version)
 	{
 		// Versionで比較
-		System.Version DeviceOs = new System.Version(NativeSystemInfo.DeviceOs);
+		// A single number such as "10" gets ".0", since System.Version needs two parts.
+		string os = NativeSystemInfo.DeviceOs;
+		System.Version DeviceOs = new System.Version(os.Contains(".") ? os : os + ".0");
 		System.Version inVersion = new System.Version(version);
 		
 		int ret = DeviceOs.CompareTo(inVersion);

@@ -25,16 +25,21 @@ public class AppLocalNotification
 			return;
 		}
 		
-		AndroidJavaObject javaObj = new AndroidJavaObject ("jp.co.torteza.androidlocalpush.LocalPushPlugin");
-		// The time is sent as local wall-clock text with no time zone. The sound argument is not
-		// passed to the plugin.
-		javaObj.CallStatic("setNotification", id, date.ToString("yyyy-MM-dd HH:mm:ss"), message);
+		// The Java object is disposed after the call, which releases its JNI reference.
+		using (AndroidJavaObject javaObj = new AndroidJavaObject ("jp.co.torteza.androidlocalpush.LocalPushPlugin"))
+		{
+			// The time is sent as local wall-clock text with no time zone, in the invariant culture.
+			// The sound argument is not passed to the plugin.
+			javaObj.CallStatic("setNotification", id, date.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), message);
+		}
 	}
 	
 	public static void Cancel (string id)
 	{
-		AndroidJavaObject javaObj = new AndroidJavaObject ("jp.co.torteza.androidlocalpush.LocalPushPlugin");
-		javaObj.CallStatic("cancelNotification", id);
+		using (AndroidJavaObject javaObj = new AndroidJavaObject ("jp.co.torteza.androidlocalpush.LocalPushPlugin"))
+		{
+			javaObj.CallStatic("cancelNotification", id);
+		}
 	}
 	
 	//キーが変わったら送る

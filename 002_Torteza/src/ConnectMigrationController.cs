@@ -244,6 +244,13 @@ public class ConnectMigrationController : MonoBehaviour
 	/// <summary> プロフィール取得のコールバックメソッド</summary>
 	private void CallbackEndGetProfile()
 	{
+		// A failed request has no profile to read: it is reported as an error.
+		if(connectApi.State != ApiConnect.STATE_SUCCESS)
+		{
+			isError			= true;
+			return;
+		}
+
 		// メールアドレスの取得
 		string mail = GetMailAddressFromResponse();
 		

@@ -284,7 +284,7 @@ public class GachaNomal : SceneGachaBase {
 		try{
 			if(result){
 				// Any exception in parsing, including a reply that is not a JSON object, is
-				// swallowed by the catch below, so the screen stays waiting.
+				// caught below and shows the connection error page, as an empty reply does.
 				IDictionary dic = Json.Deserialize(jsonStr) as IDictionary;
 				if( dic.Contains("type") ){
 					// Any type other than "jewel", including null, selects the red stone.
@@ -342,6 +342,7 @@ public class GachaNomal : SceneGachaBase {
 				}
 			}
 		}catch( Exception ){
+			LayoutManager.GetInstance().OpenMainView( LayoutUrl.GetUrl( LayoutUrl.PARTS_URL.CONNECT_ERROR ) ,false);
 		}
 	}
 

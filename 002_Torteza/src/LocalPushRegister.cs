@@ -53,6 +53,8 @@ public static class LocalPushRegister {
 	/// </summary>
 	public static void CancelRecoverAtk() {
 		cancelLocalNotification(KEY_LOCAL_PUSH_ATTACK_RECOVER);
+		// Forgotten, so the same time can be registered again.
+		CurrentAtkRecoverTime = DateTime.MinValue;
 	}
 	
 	/// <summary>
@@ -75,6 +77,8 @@ public static class LocalPushRegister {
 	/// </summary>
 	public static void CancelRecoverHp(){
 			cancelLocalNotification(KEY_LOCAL_PUSH_HP_RECOVER);
+			// Forgotten, so the same time can be registered again.
+			CurrentHpRecoverTime = DateTime.MinValue;
 	}
 	
 	/// <summary>
@@ -95,6 +99,8 @@ public static class LocalPushRegister {
 	/// </summary>
 	public static void CancelRecoverGather(){
 			cancelLocalNotification(KEY_LOCAL_PUSH_GATHER_RECOVER);
+			// Forgotten, so the same time can be registered again.
+			CurrentGatherRecoverTime = DateTime.MinValue;
 	}
 	
 	/// <summary>

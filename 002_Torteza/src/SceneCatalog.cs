@@ -290,8 +290,8 @@ public class SceneCatalog : NativeBaseScene
 	//--------------------------------
 	private void OnEndApi(bool result, string jsonStr)
 	{
-		// Exceptions from parsing or setup are caught and dropped, so a bad response leaves the
-		// scene waiting in ApiWait.
+		// Exceptions from parsing or setup are caught and show the error window, as an empty
+		// response does.
 		try{
 			if(result){
 
@@ -345,14 +345,21 @@ public class SceneCatalog : NativeBaseScene
 
 				var json = Json.Deserialize(jsonStr) as IDictionary;
 
-				// A session error sends the player back to the top screen; other errors leave the
-				// scene in ApiWait.
+				// A session error sends the player back to the top screen; other errors show the
+				// error window.
 				if(json.Contains("errortype") && json["errortype"].ToString().Equals("session") == true)
 				{
 					LayoutManager.GetInstance().OpenMainView(LayoutUrl.GetUrl(LayoutUrl.PARTS_URL.TOP));
 				}
+				else
+				{
+					lm.CloseIndicator();
+					InitError();
+				}
 			}
 		}catch(Exception){
+			lm.CloseIndicator();
+			InitError();
 		}
 	}
 

@@ -17,6 +17,7 @@ public class SceneDebugSetting : MonoBehaviour
 	/// reapplied on the next launch.
 	/// </summary>
 	private static string KEY_DOMAIN = "NativeDebug_Domain";
+	private static string KEY_DOMAIN_HTTPS = "NativeDebug_DomainHttps";
 	public Font guiFont = null;
 
 	/// <summary>
@@ -95,9 +96,9 @@ public class SceneDebugSetting : MonoBehaviour
 		string debugDomain = SyterelPlayerPrefs.GetString(KEY_DOMAIN);
 		if (!string.IsNullOrEmpty(debugDomain))
 		{
-			// The saved domain is reapplied without saving it again and always over plain HTTP,
-			// even if it was first chosen with HTTPS.
-			SetDebugDomain(debugDomain, false, false);
+			// The saved domain is reapplied without saving it again, over HTTPS if it was chosen
+			// with it.
+			SetDebugDomain(debugDomain, false, SyterelPlayerPrefs.GetInt(KEY_DOMAIN_HTTPS, 0) == 1);
 		}
 
 
@@ -150,6 +151,7 @@ public class SceneDebugSetting : MonoBehaviour
 		if (isSave)
 		{
 			SyterelPlayerPrefs.SetString(KEY_DOMAIN, domain);
+			SyterelPlayerPrefs.SetInt(KEY_DOMAIN_HTTPS, isHttps ? 1 : 0);
 			SyterelPlayerPrefs.Save();
 			beforeLog = "サーバーを変更しました";
 		}

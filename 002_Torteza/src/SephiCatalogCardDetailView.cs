@@ -98,13 +98,13 @@ public class SephiCatalogCardDetailView : MonoBehaviour {
 		this.callback_BackCard = _callback_BackCard;
 		this.callback_NextCard = _callback_NextCard;
 		
-		// These textures are created on every Show call and destroyed only in OnDestroy, so
-		// repeated Shows replace the references without freeing the earlier ones.
-		blackTexture = new Texture2D(2, 2, TextureFormat.RGB565, false);
+		// These textures are created on the first Show call, refilled on later ones (the drag
+		// dummies keep the first), and destroyed in OnDestroy.
+		if (blackTexture == null) blackTexture = new Texture2D(2, 2, TextureFormat.RGB565, false);
 		blackTexture.SetPixels(0, 0, 2, 2, new Color[] { m_Black, m_Black, m_Black, m_Black });
 		blackTexture.Apply();
 
-		whiteTexture = new Texture2D(2, 2, TextureFormat.RGB565, false);
+		if (whiteTexture == null) whiteTexture = new Texture2D(2, 2, TextureFormat.RGB565, false);
 		whiteTexture.SetPixels(0, 0, 2, 2, new Color[] { Color.white, Color.white, Color.white, Color.white });
 		whiteTexture.Apply();
 
@@ -377,7 +377,7 @@ public class SephiCatalogCardDetailView : MonoBehaviour {
 			} else {
 				IDictionary eJson = MiniJSON.Json.Deserialize(jsonStr) as IDictionary;
 
-				if (eJson.Contains("errortype") && eJson["errortype"].ToString().Equals("session")) {
+				if (eJson != null && eJson.Contains("errortype") && eJson["errortype"].ToString().Equals("session")) {
 					
 					// メイン画面に戻る
 					Gui.LayoutManager.GetInstance().OpenMainView(Web.LayoutUrl.GetUrl(Web.LayoutUrl.PARTS_URL.TOP), false);

@@ -229,16 +229,18 @@ public class SephiCatalogCardDownloadWindow : SephiNguiBaseWindow {
 	// ダウンロード終了コールバック
 	private void OnEndDownload(bool success, string fileName) {
 
-		// The finish flag is saved regardless of success, but only while a downloader exists, so a
-		// repeated callback does nothing extra.
+		// The finish flag is saved only for a successful download, and only while a downloader
+		// exists, so a repeated callback does nothing extra.
 		if (this.downloader != null) {
 			this.downloader.Dispose();
 			this.downloader = null;
 
 			// ダウンロード完了を保持
-			this.isFirstDownlaod = false;
-			SyterelPlayerPrefs.SetInt(DOWNLOAD_FINISH_KEY, 1);
-			SyterelPlayerPrefs.Save();
+			if (success) {
+				this.isFirstDownlaod = false;
+				SyterelPlayerPrefs.SetInt(DOWNLOAD_FINISH_KEY, 1);
+				SyterelPlayerPrefs.Save();
+			}
 		}
 
 		// メモリ回収
@@ -246,7 +248,11 @@ public class SephiCatalogCardDownloadWindow : SephiNguiBaseWindow {
 		Resources.UnloadUnusedAssets();
 
 		// 状態を切り替え
-		this.ToEndState();
+		if (success) {
+			this.ToEndState();
+		} else {
+			this.ToErrorState();
+		}
 	}
 
 

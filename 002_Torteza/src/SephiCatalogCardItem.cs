@@ -403,10 +403,15 @@ public class SephiCatalogCardItem : MonoBehaviour
     void OnDestroy()
     {
         // Loaders are disposed here so that SephiNguiImageManager does not keep handles for a tile
-        // that no longer exists.
+        // that no longer exists, and an indicator still open for them is closed.
         ResetView();
         DisposeLoader();
         DisposeWallImageLoader();
+        if (isStartIndicator)
+        {
+            isStartIndicator = false;
+            Gui.LayoutManager.GetInstance().CloseIndicator();
+        }
     }
 
     // 画像のロードアイテムの廃棄
@@ -557,7 +562,7 @@ public class SephiCatalogCardItem : MonoBehaviour
                 // 通常版ロード中にエラーになった場合、今度は縮小版で再生成
                 else if (!string.IsNullOrEmpty(m_BackupWallImagePath))
                 {
-                    // The failed loader is replaced without being disposed.
+                    DisposeWallImageLoader();
                     m_WallImageLoader = SephiNguiImageManager.Load(m_BackupWallImagePath, TextureFormat.ARGB32);
                     isUsedBackupWallImage = true;    // バックアップ利用
                     m_BackupWallImagePath = string.Empty;

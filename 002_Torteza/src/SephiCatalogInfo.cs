@@ -76,7 +76,9 @@ public class SephiCatalogInfo
     public void Parse(IDictionary dic)
     {
         // Each section of the response is optional. A missing key leaves the earlier value in
-        // place, so a partial response only updates what it carries.
+        // place, so a partial response only updates what it carries. The class summaries are
+        // built again from the new data.
+        creationInfoDic.Clear();
         if (dic.Contains("gameCardList"))
         {
             IDictionary gameCardListDic = dic["gameCardList"] as IDictionary;
@@ -135,8 +137,7 @@ public class SephiCatalogInfo
 	*/
     public IDictionary GetCreationInfo(string creationId)
     {
-        // The summary for a class is built once and then reused. Later changes to userCardIdList
-        // from Parse do not change a summary that is already stored.
+        // The summary for a class is built once and then reused until the next Parse.
         if (creationInfoDic.ContainsKey(creationId))
         {
             return creationInfoDic[creationId];
@@ -369,9 +370,9 @@ public class SephiCatalogInfo
         // 一度文字列に変換
         StringBuilder builder = new StringBuilder();
         if (appCardDic != null) {
-            // The JSON is built by hand. Values are written without escaping, and "rar" and "ele"
-            // are written unquoted, so an empty value produces a file that does not parse.
-            // LoadCacheGameCardList then falls back to an empty catalog.
+            // The JSON is built by hand. Text values are written as escaped JSON strings, but "rar"
+            // and "ele" are written unquoted, so an empty value produces a file that does not
+            // parse. LoadCacheGameCardList then falls back to an empty catalog.
             builder.Append("{\n");
             int i = 0;
             foreach (string cha in appCardDic.Keys)
@@ -397,14 +398,14 @@ public class SephiCatalogInfo
                 // "cid" is always written as the dictionary key, whatever the stored entry held.
                 builder.Append("\"ver\":");builder.Append(ver);builder.Append(",");
                 builder.Append("\"cid\":\"");builder.Append(cardId);builder.Append("\",");
-                builder.Append("\"cre\":\"");builder.Append(cre);builder.Append("\",");
-                builder.Append("\"chr\":\"");builder.Append(chr);builder.Append("\",");
+                builder.Append("\"cre\":");builder.Append(Json.Serialize(cre));builder.Append(",");
+                builder.Append("\"chr\":");builder.Append(Json.Serialize(chr));builder.Append(",");
                 builder.Append("\"rar\":");builder.Append(rar);builder.Append(",");
                 builder.Append("\"ele\":");builder.Append(ele);builder.Append(",");
-                builder.Append("\"vid\":\"");builder.Append(vid);builder.Append("\",");
-                builder.Append("\"nam\":\"");builder.Append(nam);builder.Append("\",");
-                builder.Append("\"lmt\":\"");builder.Append(lmt);builder.Append("\",");
-                builder.Append("\"mev\":\"");builder.Append(mev);builder.Append("\"}");
+                builder.Append("\"vid\":");builder.Append(Json.Serialize(vid));builder.Append(",");
+                builder.Append("\"nam\":");builder.Append(Json.Serialize(nam));builder.Append(",");
+                builder.Append("\"lmt\":");builder.Append(Json.Serialize(lmt));builder.Append(",");
+                builder.Append("\"mev\":");builder.Append(Json.Serialize(mev));builder.Append("}");
                 i++;
             }
             builder.Append("\n}");

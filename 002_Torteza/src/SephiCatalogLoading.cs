@@ -30,9 +30,9 @@ public class SephiCatalogLoading : MonoBehaviour {
     {
         if (!isStarted)
         {
-            // Any request made before Start marks auto start, even a request to hide. Start then
-            // shows the indicator.
-            isAutoStart = true;
+            // The last request made before Start is held: Start then shows or hides the
+            // indicator as it asked.
+            isAutoStart = v;
             return;
         }
         if (v)

@@ -91,16 +91,22 @@ public class SephiDialogInheriting : MonoBehaviour
 					SetPage(MODE.ERROR,MODE.ID_INPUT);
 					StartTweenAlpha(1,new EventDelegate(EeventDelegateModeChange));
 				}
-				// Both flags may be set in one frame; success is checked second, so it then
-				// overrides the error page.
-				if(instance.isDown)
+				// Both flags may be set in one frame; the error then wins, and the success page
+				// is not shown.
+				else if(instance.isDown)
 				{
 					SetPage(MODE.SUCCESS,MODE.NONE);
 					StartTweenAlpha(1,new EventDelegate(EeventDelegateModeChange));
 				}
 				break;
 			case MODE.GET_MAIL_CONNECT:
-				if(instance.isDown)
+				if(instance.isError)
+				{
+					label.text = errorStr[(int)ERROR.CONNECT];
+					SetPage(MODE.ERROR,MODE.SELECT);
+					StartTweenAlpha(1,new EventDelegate(EeventDelegateModeChange));
+				}
+				else if(instance.isDown)
 				{
 					string mailAddr = instance.GetMailAddr();
 					// No mail address on the profile leads to the Info page, which offers mail
@@ -138,7 +144,7 @@ public class SephiDialogInheriting : MonoBehaviour
 					SetPage(MODE.ERROR,MODE.MAIL_INPUT);
 					StartTweenAlpha(1,new EventDelegate(EeventDelegateModeChange));
 				}
-				if(instance.isDown)
+				else if(instance.isDown)
 				{
 					instance.isDown = false;
 					instance.isError = false;
@@ -154,7 +160,7 @@ public class SephiDialogInheriting : MonoBehaviour
 					SetPage(MODE.ERROR,backPage);
 					StartTweenAlpha(1,new EventDelegate(EeventDelegateModeChange));
 				}
-				if(instance.isDown)
+				else if(instance.isDown)
 				{
 					idLabel.text = instance.GetMigrationKey();
 					SetPage(MODE.DISP_ID,MODE.NONE);
@@ -282,9 +288,9 @@ public class SephiDialogInheriting : MonoBehaviour
 
 				string addr = instance.GetMailAddr();
 				string subject = mailSubject;
-				// Subject and body go into the mailto URL unescaped.
+				// Subject and body are escaped for the mailto URL, spaces as %20.
 				string body = mailBody.Replace("|ID|",idLabel.text);
-				Application.OpenURL("mailto:"+addr+"?subject="+ subject+"&body="+body);
+				Application.OpenURL("mailto:"+addr+"?subject="+ System.Uri.EscapeDataString(subject)+"&body="+System.Uri.EscapeDataString(body));
 			}
 			else if( string.Compare(btn.name, "Button11") == 0 )
 			{

@@ -39,8 +39,8 @@ public class SephiGameApi
 		api.AddGetParam("si" , RalviVo.Controller.ConnectSessionID);
 
 		api.SetAlertDisplay( false );
-		// ApiProcess also calls Start on this request, so this request starts twice, and the
-		// second start happens after "bk" is added.
+		// ApiProcess calls Start on this request again, but Start sends only from the start
+		// state, so the request goes once, without the "bk" that ApiProcess adds.
 		api.Start();
 		Start(api, OnFinishBridgeKey);
 	}

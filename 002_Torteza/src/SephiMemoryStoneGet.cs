@@ -109,8 +109,9 @@ public class SephiMemoryStoneGet : MonoBehaviour {
     {
         if(itTapOK)
         {
-            // Fades the parent panel and then calls the stored callback. Repeated taps start the
-            // fade again.
+            // Fades the parent panel and then calls the stored callback, once: later taps do
+            // nothing.
+            itTapOK = false;
             NGUIHelper.AlphaStart(this.transform.parent.gameObject, NGUIHelper.PANEL_ALPHA_GRUPE.CLOSE, m_CloseCallBack, 0);
         }
     }

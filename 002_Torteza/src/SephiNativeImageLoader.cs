@@ -45,8 +45,13 @@ public class SephiNativeImageLoader
 
     public void Load(string path, TextureFormat format, string customSavePath = null)
     {
+		// A load still running for an earlier image is released, and its results are cleared.
+		Dispose();
 		this.imagePath = path;
         this.IsDone = false;
+		this.IsError = false;
+		IsFileNotFound = false;
+		IsDownloading = false;
 
 		this.textureFormat= format;
 

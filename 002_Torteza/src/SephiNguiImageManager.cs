@@ -10,8 +10,8 @@ using Torteza;
 public class SephiNguiImageManager : MonoBehaviour
 {
 	/// <summary>
-	/// When a new load brings the cache to 144 entries, up to 24 entries with at most one reference
-	/// are disposed.
+	/// When a new load finds the cache at 144 entries, up to 24 entries with at most one reference
+	/// are disposed first.
 	/// </summary>
 	const int CACHE_MAX = 144;
 	const int CACHE_REMOVE = 24;
@@ -86,13 +86,13 @@ public class SephiNguiImageManager : MonoBehaviour
 			return cacheLoaderTable[imagePath];
 		}
 
+		// Eviction runs before the new entry is added, so the entry returned is never one that
+		// was just disposed.
+		RefreshCacheLoader();
 		SephiNativeImageLoader loader = new SephiNativeImageLoader();
 		cacheLoaderTable[imagePath] = loader;
 		cacheRefCountTable[imagePath] = 1;
 		loader.Load(imagePath, format);
-		// Eviction runs after the new entry is added, and with a count of 1 that new entry can
-		// itself be disposed and returned already disposed.
-		RefreshCacheLoader();
 
 		return loader;
 	}

@@ -45,10 +45,10 @@ public class SephiNguiMypage : MonoBehaviour
     {
         if (instance != null && instance.baseSprite != null)
         {
-            if (!instance.baseSprite.gameObject.activeSelf)
+            if (!instance.baseSprite.gameObject.activeSelf || instance.isAlpha)
             {
-                // The fade-in runs only when the panel was hidden, so calling Show again does not
-                // restart the tween.
+                // The fade-in runs only when the panel was hidden or is fading out, so calling
+                // Show again does not restart the tween.
                 instance.StartTweenAlpha(0, new EventDelegate(instance.ShowAlphaEnd));
             }
             instance.baseSprite.gameObject.SetActive(true);
@@ -222,7 +222,7 @@ public class SephiNguiMypage : MonoBehaviour
         messageList = str.Split(stringSeparators, StringSplitOptions.RemoveEmptyEntries);
         if (0 < messageList.Length)
         {
-            msgIndex = 0;
+            msgIndex = -1;
             StartSlideIn(2f);
         }
     }
@@ -232,9 +232,8 @@ public class SephiNguiMypage : MonoBehaviour
 	 */
     public void StartSlideIn(float delay = 0)
     {
-        // The index wraps around, and SetMessage sets it to 0 before this increment, so the first
-        // pass shows the second message when there is more than one. This throws if messageList is
-        // null.
+        // The index wraps around, and SetMessage sets it to -1 before this increment, so the first
+        // pass shows the first message. This throws if messageList is null.
         msgIndex = (msgIndex + 1) % messageList.Length;
         infoLabel.text = messageList[msgIndex];
 
@@ -273,19 +272,20 @@ public class SephiNguiMypage : MonoBehaviour
 	 */
     private void StartTweenAlpha(int group, EventDelegate eventDelegate = null)
     {
-        // A new fade is ignored while one is running; isAlpha is cleared only by the finish
-        // callbacks.
-        if (!isAlpha)
+        // A new fade replaces one that is still running: the other group's tween stops, so its
+        // finish callback does not run. isAlpha is cleared only by the finish callbacks.
+        foreach (TweenAlpha tweenAlpha in m_TweenAlphas)
         {
-            foreach (TweenAlpha tweenAlpha in m_TweenAlphas)
+            if (tweenAlpha.tweenGroup == group)
             {
-                if (tweenAlpha.tweenGroup == group)
-                {
-                    tweenAlpha.SetOnFinished(eventDelegate);
-                    tweenAlpha.ResetToBeginning();
-                    tweenAlpha.enabled = true;
-                    isAlpha = true;
-                }
+                tweenAlpha.SetOnFinished(eventDelegate);
+                tweenAlpha.ResetToBeginning();
+                tweenAlpha.enabled = true;
+                isAlpha = true;
+            }
+            else
+            {
+                tweenAlpha.enabled = false;
             }
         }
     }

@@ -17,10 +17,10 @@ public class SephiNguiSpriteTab : SephiNguiBaseTab
 		if (sprite != null)
 		{
 			baseName = sprite.spriteName;
-			// Strips the _on/_off suffixes so the base name can take either suffix. Replace works
-			// anywhere in the name, not only at the end.
-			baseName = baseName.Replace("_on", "");
-			baseName = baseName.Replace("_off", "");
+			// Strips the _on/_off suffix so the base name can take either suffix. Only the end of
+			// the name is stripped.
+			if (baseName.EndsWith("_on")) baseName = baseName.Substring(0, baseName.Length - "_on".Length);
+			if (baseName.EndsWith("_off")) baseName = baseName.Substring(0, baseName.Length - "_off".Length);
 		}
 	}
 	

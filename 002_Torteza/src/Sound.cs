@@ -241,13 +241,11 @@ public class Sound : MonoBehaviour
 				sourceSE.Stop();
 			}
 
-            // ユーザのSE設定を適用
-            var seVol = SyterelPlayerPrefs.GetFloat(SE_VOL_PREF_KEY, 1.0f);
+            // ユーザのSE設定を適用: sourceSE.volume already holds it, so here it only decides
+            // whether to play. A result of 0 skips playback, and previousSEId stays unchanged.
+            var seVol = SyterelPlayerPrefs.GetFloat(SE_VOL_PREF_KEY, SE_DEFAULT_VOL);
 
-            volume *= seVol;
-
-            // A result of 0 skips playback, and previousSEId stays unchanged.
-            if (volume > 0.0f)
+            if (volume * seVol > 0.0f)
             {
                 sourceSE.PlayOneShot(SEList[id], volume);
                 previousSEId = id;
@@ -377,7 +375,7 @@ public class Sound : MonoBehaviour
     /// <returns>true = 再生開始</returns>
 	public bool PlayVoice(string voiceKey, float delay = 0.0f, float volumeScale = 1.0f, int bgmState = VOICE_BGM_STATE_SMALL, bool isVisiblePlaying = true)
     {
-        var vol = SyterelPlayerPrefs.GetFloat(VOICE_VOL_PREF_KEY, 1.0f);
+        var vol = SyterelPlayerPrefs.GetFloat(VOICE_VOL_PREF_KEY, VOICE_DEFAULT_VOL);
 
         if (soundOn == false || vol <= 0.0f)
         {
@@ -399,9 +397,10 @@ public class Sound : MonoBehaviour
         //ボイス再生。
         VoiceData data = voiceCacheTable[voiceKey];
 
-        float vol = SyterelPlayerPrefs.GetFloat(VOICE_VOL_PREF_KEY, 1.0f);
-        float vs = vol * data.volumeScale;
+        float vol = SyterelPlayerPrefs.GetFloat(VOICE_VOL_PREF_KEY, VOICE_DEFAULT_VOL);
+        float vs = vol * volumeScale;
 
+        data.volumeScale = volumeScale;
         data.bgmState = bgmState;
         data.isVisiblePlaying = isVisiblePlaying;
 
@@ -1336,11 +1335,11 @@ public class Sound : MonoBehaviour
             if (json != null)
             {
                 // Existing tables are cleared only after the new text parses, so a bad download
-                // keeps the old mapping. bgmIgnoreList is not cleared, so each reload adds its
-                // entries again.
+                // keeps the old mapping.
                 bgmUrlPageStartDictionary.Clear();
                 bgmUrlPageFinishDictionary.Clear();
 				bgmFileTable.Clear();
+                bgmIgnoreList.Clear();
 
                 foreach (var key in json.Keys)
                 {

@@ -370,15 +370,16 @@ public class SyterelPlayerInfo
 	//-------------------------------
 	private string ToSaveDateString(DateTime date)
 	{
-		// Second precision in 24-hour form. Sub-second parts are dropped.
-		string str = date.ToString("yyyy-MM-dd HH:mm:ss");
+		// Second precision in 24-hour form, in the invariant culture so that the text does not
+		// change with the device's language. Sub-second parts are dropped.
+		string str = date.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 		return str;
 	}
 	private DateTime ToSaveDateTime(string str)
 	{
-		// ParseExact throws on any string that is not in exactly this format. A null provider
-		// means the current culture.
-		DateTime dt = DateTime.ParseExact(str, "yyyy-MM-dd HH:mm:ss", null);
+		// ParseExact throws on any string that is not in exactly this format. The invariant
+		// culture reads what ToSaveDateString wrote, whatever the device's language.
+		DateTime dt = DateTime.ParseExact(str, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 		return dt;
 	}
 	

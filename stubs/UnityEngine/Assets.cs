@@ -117,7 +117,7 @@ namespace UnityEngine
 
 	public class AudioSource : Behaviour
 	{
-		/// <summary>What was played, as "clip" or "clip (one shot)": the stand-in's audio state.</summary>
+		/// <summary>What was played, as "clip" or "clip (one shot SCALE)": the stand-in's audio state.</summary>
 		public readonly List<string> Played = new List<string>();
 		public AudioClip clip;
 		public float volume = 1f;
@@ -136,7 +136,7 @@ namespace UnityEngine
 			Played.Add(clip != null ? clip.name : "(none)");
 		}
 		public void PlayOneShot(AudioClip c) { PlayOneShot(c, 1f); }
-		public void PlayOneShot(AudioClip c, float volumeScale) { Played.Add((c != null ? c.name : "(none)") + " (one shot)"); }
+		public void PlayOneShot(AudioClip c, float volumeScale) { Played.Add((c != null ? c.name : "(none)") + " (one shot " + volumeScale.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + ")"); }
 		public void Stop() { playing = false; }
 		public void Pause() { playing = false; }
 	}

@@ -95,10 +95,15 @@ namespace Game.Tests
 				string output = host.Run(server.Address, "wait 0.5", "send WebViewMain CallFromJS appcommand://native_scene=Catalog", "wait 2");
 				Assert.Contains("LoadURL(https://www.service.example/top,", output);
 			}
-			using (ServerRun server = new ServerRun("/unity-api_catalog/info=empty"))
-			using (HostRun host = new HostRun())
+			// An empty reply, another error, or a reply that cannot be set up (a logic error's reply, which
+			// holds no catalog) all show the error window.
+			foreach (string failure in new[] { "empty", "500", "1001" })
 			{
-				Assert.Contains("  ErrorWindow\n", LastDump(host.Run(server.Address, HostRun.Then(SignInAndOpen, "dump"))));
+				using (ServerRun server = new ServerRun("/unity-api_catalog/info=" + failure))
+				using (HostRun host = new HostRun())
+				{
+					Assert.Contains("  ErrorWindow\n", LastDump(host.Run(server.Address, HostRun.Then(SignInAndOpen, "dump"))));
+				}
 			}
 		}
 	}

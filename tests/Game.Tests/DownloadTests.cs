@@ -46,6 +46,14 @@ namespace Game.Tests
 				Assert.False(File.Exists(Path.Combine(files, "voice/01_0001.unity3d")));
 				Assert.DoesNotContain("voice/", File.ReadAllText(Path.Combine(files, "storage_filelist.txt")));
 			}
+			// A file that is no zip (here the server's error reply) ends the download as an error.
+			using (ServerRun server = new ServerRun("pack1.zip=500"))
+			using (HostRun host = new HostRun())
+			{
+				string output = host.Run(server.Address, "wait 0.5",
+					"send WebViewMain CallFromJS appcommand://download_voice=pack&packcount=2", "wait 2");
+				Assert.Contains("EvaluateJS(errorDownload())", output);
+			}
 		}
 
 		[Fact]

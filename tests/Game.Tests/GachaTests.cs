@@ -56,11 +56,15 @@ namespace Game.Tests
 				Assert.Single(System.Text.RegularExpressions.Regex.Matches(output, @"LoadURL\(https://www.service.example/gacha/result\?count=1,"));
 				Assert.Contains("LoadURL(https://www.service.example/gacha/top,", output);
 			}
-			using (ServerRun server = new ServerRun("/unity-api_gacha/box-gacha=empty"))
-			using (HostRun host = new HostRun())
+			// An empty reply, or one that holds no draw (a logic error's reply), shows the connection error page.
+			foreach (string failure in new[] { "empty", "1001" })
 			{
-				string output = host.Run(server.Address, HostRun.Then(HostRun.SignIn, Draw(1), "wait 0.2", "send Gacha init -1", "wait 1"));
-				Assert.Contains("LoadURL(file:///android_asset/connect_error.html,", output);
+				using (ServerRun server = new ServerRun("/unity-api_gacha/box-gacha=" + failure))
+				using (HostRun host = new HostRun())
+				{
+					string output = host.Run(server.Address, HostRun.Then(HostRun.SignIn, Draw(1), "wait 0.2", "send Gacha init -1", "wait 1"));
+					Assert.Contains("LoadURL(file:///android_asset/connect_error.html,", output);
+				}
 			}
 		}
 	}

@@ -12,9 +12,10 @@ namespace Game.Tests
 	{
 		public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 
-		/// <summary>A development build (GAME_DEVELOPMENT=1), and the first scene if not "Launch".</summary>
+		/// <summary>A development build (GAME_DEVELOPMENT=1), the first scene if not "Launch", and the phone's language (LC_ALL) if given.</summary>
 		public bool Development;
 		public string Scene = "";
+		public string Language;
 
 		public HostRun() { Directory.CreateDirectory(DataFolder); }
 
@@ -30,6 +31,7 @@ namespace Game.Tests
 			info.EnvironmentVariables["GAME_DATA"] = DataFolder;
 			info.EnvironmentVariables["GAME_SERVER"] = server ?? "http://127.0.0.1:9";
 			info.EnvironmentVariables["GAME_DEVELOPMENT"] = Development ? "1" : "0";
+			if (Language != null) info.EnvironmentVariables["LC_ALL"] = Language;
 			StringBuilder output = new StringBuilder();
 			using (Process p = Process.Start(info))
 			{

@@ -22,6 +22,8 @@ namespace Game.Tests
 				string key = Regex.Match(issued, "IdLabel label=\"(@[0-9a-f]+)\"").Groups[1].Value;
 				Assert.NotEqual("", key);
 				Assert.Contains("OpenURL(mailto:player@example.org?subject=", issued);
+				// The body is escaped for the URL: "引き継ぎID: @...".
+				Assert.Contains("&body=%E5%BC%95%E3%81%8D%E7%B6%99%E3%81%8EID%3A%20%40", issued);
 				string firstId = Regex.Match(issued, @"LoadURL\(https://www.service.example/top, (\d+),").Groups[1].Value;
 
 				string moved = second.Run(server.Address, HostRun.Then(HostRun.Then(HostRun.SignIn, OpenDialog), new[] {
@@ -33,6 +35,17 @@ namespace Game.Tests
 				Assert.Contains("migration to connectId=" + firstId, server.Log);
 				// The second data folder now signs in as the first account.
 				Assert.Contains("LoadURL(https://www.service.example/top, " + firstId + ",", second.Run(server.Address, "wait 3"));
+			}
+		}
+
+		[Fact]
+		public void AProfileThatCannotBeFetchedShowsTheErrorPage()
+		{
+			using (ServerRun server = new ServerRun("GetProfile=empty"))
+			using (HostRun host = new HostRun())
+			{
+				string output = host.Run(server.Address, HostRun.Then(HostRun.Then(HostRun.SignIn, OpenDialog), new[] { "click Button1", "wait 2", "dump" }));
+				Assert.Contains("Label label=\"通信に失敗しました\"", HostRun.Dumps(output)[1]);
 			}
 		}
 

@@ -62,10 +62,25 @@ namespace Game.Tests
 				// main6 shows the sum of the submenu's badges (2 + 120).
 				Assert.Contains("main6\n          Badge sprite=badge_l\n            Label label=\"99+\"", dump);
 				Assert.DoesNotContain("main1\n          Badge", dump);
-				Assert.Contains("InfoLabel label=\"新しいカードが入りました\"", dump);
+				Assert.Contains("InfoLabel label=\"お知らせです\"", dump);
 				Assert.Contains("MissionLabel label=\"ミッション 3/5\"", dump);
 				// The mypage header and the footer set the main view's margins.
 				Assert.Contains("WebViewPlugin.SetMargins(0, 160, 0, 120)", output);
+			}
+		}
+
+		[Fact]
+		public void TheMypageHeaderFollowsThePageEvenDuringItsFade()
+		{
+			using (HostRun host = new HostRun())
+			{
+				const string Mypage = "send WebViewMain CallFromWebViewLoadFinish https://www.service.example/mypage";
+				const string Quest = "send WebViewMain CallFromWebViewLoadFinish https://www.service.example/quest";
+				// Back to the mypage while its header fades out, then away from it while the header fades in.
+				string[] dumps = HostRun.Dumps(host.Run(null, "wait 0.5", Mypage, "wait 1", Quest, Mypage, "wait 1", "dump",
+					Quest, "wait 1", Mypage, Quest, "wait 1", "dump"));
+				Assert.Contains("Mypage\n    Base", dumps[1]);
+				Assert.DoesNotContain("Mypage\n    Base", dumps[2]);
 			}
 		}
 

@@ -96,6 +96,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ThePlayDaysDoNotCountAgainWhenThePhonesLanguageChanges()
+		{
+			using (HostRun host = new HostRun())
+			{
+				host.Run(null, "wait 0.3");
+				// Thai dates are in the Buddhist era: the saved time must still read as today.
+				host.Language = "th_TH.UTF-8";
+				host.Run(null, "wait 0.3");
+				Assert.Contains("player_play_days\\\":1,", host.Prefs);
+			}
+		}
+
+		[Fact]
 		public void ATouchedNotificationIsReportedOnce()
 		{
 			using (ServerRun server = new ServerRun())

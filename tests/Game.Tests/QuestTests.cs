@@ -32,7 +32,7 @@ namespace Game.Tests
 				Assert.Contains("MessageLabel label=\"出口が見えてきた\"", dumps[3]);
 				Assert.Contains("progressLabel label=\"100\"", dumps[3]);
 				// After the last step: the clear sound, then the quest's next page.
-				Assert.Contains("last=se_quest_clear (one shot)", dumps[4]);
+				Assert.Contains("last=se_quest_clear (one shot 1)", dumps[4]);
 				Assert.Contains("LoadURL(https://www.service.example/quest/result?qi=1,", output);
 			}
 		}

@@ -33,7 +33,7 @@ namespace Game.Tests
 			read.init(file);
 			Assert.True(read.load());
 			Assert.Equal("id-1", read.popString());
-			Assert.Equal("pw-2", read.popString());
+			Assert.True(read.popByteArray(new byte[5]));
 
 			byte[] bytes = File.ReadAllBytes(file);
 			bytes[bytes.Length - 1] ^= 0x01;
@@ -42,7 +42,34 @@ namespace Game.Tests
 			broken.init(file);
 			Assert.False(broken.load());
 			Assert.Equal(Storage.WLSTRAGE_STATE_ERROR_CRC, broken.getState());
+
+			// save refuses an existing file and leaves the record as it was, so saveoverwrite writes
+			// it with one trailer: 10 bytes and 8.
+			Storage again = new Storage(512);
+			again.init(file);
+			again.pushString("id-3");
+			again.pushString("pw-4");
+			Assert.False(again.save());
+			Assert.True(again.saveoverwrite());
+			Assert.Equal(18, new FileInfo(file).Length);
+
+			// With no room left for the trailer, nothing is saved.
+			string full = Path.Combine(Path.GetDirectoryName(file), "full.dat");
+			Storage small = new Storage(12);
+			small.init(full);
+			small.pushString("id-1");
+			small.pushString("pw-2");
+			Assert.False(small.save());
+			Assert.False(File.Exists(full));
 			Directory.Delete(Path.GetDirectoryName(file), true);
+		}
+
+		[Fact]
+		public void AnAutomaticPasswordCarries128RandomBits()
+		{
+			string first = RalviVo.ConnectPlatform.MakeAutoPassword(), second = RalviVo.ConnectPlatform.MakeAutoPassword();
+			Assert.Matches("[0-9A-F]{32}$", first);
+			Assert.NotEqual(first.Substring(first.Length - 32), second.Substring(second.Length - 32));
 		}
 	}
 }

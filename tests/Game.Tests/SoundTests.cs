@@ -16,7 +16,7 @@ namespace Game.Tests
 			using (HostRun host = new HostRun())
 			{
 				string output = host.Run(null, "wait 0.3", Send + "state=soundvol_50", Send + "state=soundsevol_30",
-					Send + "volume_voice=80", Send + "state=togglesound", "wait 0.1", "dump");
+					Send + "volume_voice=80", Send + "state=sound_3", Send + "state=togglesound", "wait 0.1", "dump");
 				Assert.Contains("PutCookie(sr-bgmvol=50)", output);
 				Assert.Contains("PutCookie(sr-sevol=30)", output);
 				Assert.Contains("PutCookie(sr-voicevol=80)", output);
@@ -26,6 +26,8 @@ namespace Game.Tests
 				Assert.Contains("\"VOICE_VOL\": 0.8", host.Prefs);
 				Assert.Contains("\"BGMON\": 0", host.Prefs);
 				Assert.Contains("Sound [audio - stopped vol=0.5]", output);
+				// The SE source holds the SE volume (0.3): a sound effect at 1 plays at its own scale, not 0.3 again.
+				Assert.Contains("[audio - stopped vol=0.3 last=se_counterattack (one shot 1)]", output);
 			}
 		}
 

@@ -43,8 +43,9 @@ namespace RalviVo
 			// 初キー、時刻、乱数
 			System.Random rnd = new System.Random();
 			// The name combines a fixed prefix, the local time to the second and a random value
-			// below 0x00100000. Two calls within the same second differ only by the random part.
-			string ret = "syterelTorteza" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + rnd.Next(0x00100000).ToString("0d8");
+			// below 0x00100000, zero-padded to 8 digits. Two calls within the same second differ only by
+			// the random part.
+			string ret = "syterelTorteza" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + rnd.Next(0x00100000).ToString("d8");
 			return		ret;
 		}
 		public static string MakeAutoPassword()
@@ -52,12 +53,12 @@ namespace RalviVo
 			// 初キー、経過時間、フレーム時間、乱数
 			int		timeTick1		= (int)( UnityEngine.Time.deltaTime * 1000);
 			int		timeTick2		= (int)( UnityEngine.Time.time * 100);
-			byte[]	randomBytes		= new byte[4];
+			byte[]	randomBytes		= new byte[16];
 			RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider();
 			rng.GetBytes(randomBytes);
-			// The modulo keeps the random value within 0..0xFFFFF.
-			int		randomValue		= (int)(BitConverter.ToUInt32(randomBytes, 0) % 0x00100000);
-			string ret = "eaConnect" + timeTick2.ToString("0d10") + timeTick1.ToString("0d4") + randomValue.ToString("0d8");
+			// 128 random bits as 32 hex digits carry the password's strength; the times add none.
+			string	randomValue		= BitConverter.ToString(randomBytes).Replace("-", string.Empty);
+			string ret = "eaConnect" + timeTick2.ToString("0d10") + timeTick1.ToString("0d4") + randomValue;
 			return		ret;
 		}
 

@@ -235,10 +235,17 @@ namespace Web
 
                 string api_name = url.Replace(api_server,string.Empty);
 
+                // The action is the segment after the controller: "quest/execute?x=1" gives
+                // "execute".
                 int par_idx = api_name.IndexOf('/');
                 if (0 <= par_idx)
                 {
-                    api_name = api_name.Substring(0,par_idx);
+                    api_name = api_name.Substring(par_idx + 1);
+                    int end_idx = api_name.IndexOfAny(new char[] { '/', '?' });
+                    if (0 <= end_idx)
+                    {
+                        api_name = api_name.Substring(0, end_idx);
+                    }
                     return api_name;
                 }
 

@@ -193,8 +193,8 @@ namespace Torteza.Net {
 						callbackHttpConnectProcess, callbackHttpConnectError, this.isAutoRetry);
 				}
 				
-				// The handle from Http.Request is never stored in HttpObj, so Cancel cannot abort
-				// a request started here.
+				// The handle is kept in HttpObj, so Cancel can abort a request started here.
+				HttpObj = httpData;
 				httpData.IsOverrideSession = this.isOverrideSession;
 
 				IsDone = false;
@@ -324,14 +324,11 @@ namespace Torteza.Net {
 							dispError = true;
 						}
 					}else if(ResponseCode == RESPONSE_CODE_SERVICEEND){
-						// Unlike the other codes, the service end page is opened again on every
-						// frame while the state stays the same.
-						if (dispError) {
-							dispError = false;
-						}
+						// Like the other codes, the service end page is opened only once.
 						// ResponseJson can be null here if the error reply had no body.
 						Dictionary<string, object> dict = MiniJSON.Json.Deserialize(ResponseJson) as Dictionary<string, object>;
-						if (dict != null) {
+						if (dict != null && dispError == false) {
+							dispError = true;
 							// 画面遷移情報があるか
 							if (dict.ContainsKey("location")) {
 							    string url = WWW.UnEscapeURL(dict["location"].ToString());

@@ -201,12 +201,14 @@ namespace Torteza.Net
 			}
 			isPlayingAllCancel = true;
 
-			foreach (HttpThread _Thread in HttpThreadQueue)
+			// Copies are walked, since an error callback may start a new request and so add to
+			// the queue or the list.
+			foreach (HttpThread _Thread in HttpThreadQueue.ToArray())
 			{
 				_Thread.Cancel();
 			}
 
-			foreach (HttpThread _Thread in HttpThreadList)
+			foreach (HttpThread _Thread in HttpThreadList.ToArray())
 			{
 				_Thread.Cancel();
 			}
@@ -260,8 +262,8 @@ namespace Torteza.Net
 			//GET パラメータ解析
 			string paramString = DictionaryToStringParam(getParams);
 
-			// Appends to an existing query string with '&', otherwise starts one with '?'. Keys
-			// and values are not URL-escaped.
+			// Appends to an existing query string with '&', otherwise starts one with '?'. Values
+			// are URL-escaped; keys are not.
 			if (paramString.Length > 0)
 			{
 				if (url.IndexOf('?') >= 0)
@@ -352,7 +354,7 @@ namespace Torteza.Net
                     {
                         paramString += "&";
                     }
-                    paramString += key + "=" + value;
+                    paramString += key + "=" + WWW.EscapeURL(value);
 				}
 			}
 
@@ -684,9 +686,8 @@ namespace Torteza.Net
 
 						if(RalviVo.Controller.cookies.IndexOf("PHPSESSID") < 0 && !string.IsNullOrEmpty(RalviVo.Controller.cookiePhpSesIdAndroid))
 						{
-							// This entry has no trailing ';', unlike the others, so anything
-							// appended after it runs straight on.
-							RalviVo.Controller.cookies += " PHPSESSID=" + RalviVo.Controller.cookiePhpSesIdAndroid;
+							// Ends in ';' like the others, so the next entry does not run on into it.
+							RalviVo.Controller.cookies += " PHPSESSID=" + RalviVo.Controller.cookiePhpSesIdAndroid + ";";
 						}
 
 						if(RalviVo.Controller.cookies.IndexOf("webview-version") < 0)
@@ -710,9 +711,9 @@ namespace Torteza.Net
 						}
 						else
 						{
-							// A GET is sent without the dictionary, so the cookies and headers
-							// built above are not attached to it.
-							www = new WWW(Url);
+							// A GET has no body, but it carries the cookies and headers built
+							// above too.
+							www = new WWW(Url, null, dic);
 						}
 
 						Data.url = Url;
@@ -760,10 +761,10 @@ namespace Torteza.Net
 						{
 							if (key == "SET-COOKIE" && Data.IsOverrideSession)
 							{
-								// Keeps only up to and including the first "; ". If "; " is
-								// absent, IndexOf gives -1 and Substring(0, 0) leaves an empty
-								// string.
-								RalviVo.Controller.cookies = www.responseHeaders[key].Substring(0, www.responseHeaders[key].IndexOf("; ") + 1);
+								// Keeps only up to and including the first "; ". A cookie with no
+								// attributes is kept whole, with a ';' added.
+								int attributes = www.responseHeaders[key].IndexOf("; ");
+								RalviVo.Controller.cookies = attributes < 0 ? www.responseHeaders[key] + ";" : www.responseHeaders[key].Substring(0, attributes + 1);
 
 								int nSesIdPos = RalviVo.Controller.cookies.IndexOf("PHPSESSID=");
 								if (-1 != nSesIdPos)
@@ -840,10 +841,11 @@ namespace Torteza.Net
 										Array.Copy(www.bytes, Data.bytes, www.bytes.Length);
 									}
 									// The texture is read for every OK response, including
-									// non-image ones.
-									if (www.texture)
+									// non-image ones; each read makes a new one, so it is read once.
+									Texture2D texture = www.texture;
+									if (texture)
 									{
-										Data.image = www.texture;
+										Data.image = texture;
 									}
 
 								}

@@ -78,8 +78,8 @@ namespace Torteza.Resource
                 }
                 else
                 {
-                    // Replacing an existing entry leaves cacheUse unchanged, even when the new
-                    // size differs from the old one.
+                    // Replacing an existing entry moves cacheUse by the change in size.
+                    cacheUse += data.Length - info.Size;
                     info.Size = data.Length;
                     info.Modified = modfied;
                     info.Hash = new CRC32().Update(data).GetValue();
@@ -314,7 +314,7 @@ namespace Torteza.Resource
             try
             {
                 // The usage is rebuilt only from files that still exist; any read error falls
-                // through to false, leaving the list as far as it got.
+                // through to false with an empty list.
                 cacheUse = 0;
 
                 Storage str = new Storage();
@@ -375,6 +375,7 @@ namespace Torteza.Resource
             }
             catch (Exception)
             {
+                fileList = new List<FileInfo>();
             }
             return false;
         }
@@ -393,8 +394,8 @@ namespace Torteza.Resource
         /// <summary>
         /// Keeps entries in order of priority, then smallest size, until targetSize would be
         /// exceeded. From the first entry that does not fit, it drops that entry and every entry
-        /// after it. It only changes the list: the backing files are not deleted. A target of 0 or
-        /// less, or one at or above the current use, does nothing.
+        /// after it, with its stored data. A target of 0 or less, or one at or above the current
+        /// use, does nothing.
         /// </summary>
         private int Shrink(int targetSize)
         {
@@ -443,6 +444,7 @@ namespace Torteza.Resource
                     // ソート済みリストなので、
                     // ここで削除できるリストを削除する
                     fileList.Remove(fileInfo);
+                    NullObject.@_(cacheAccessObject, (c) => c.Delete(fileInfo.Name));
                 }
             }
 
@@ -819,7 +821,16 @@ namespace Torteza.Resource
             private void SaveEnd(IAsyncResult ar)
             {
                 Func<string, byte[], bool> callbackDelegate = ar.AsyncState as Func<string, byte[], bool>;
-                bool bRet = callbackDelegate.EndInvoke(ar);
+                // A save that throws (the file cannot be opened) ends as an error here, on the
+                // pool thread, instead of leaving the access unfinished.
+                bool bRet = false;
+                try
+                {
+                    bRet = callbackDelegate.EndInvoke(ar);
+                }
+                catch (Exception)
+                {
+                }
                 this.AsyncObject._IsError = !bRet;
                 this.AsyncObject._IsDone = true;
             }

@@ -137,8 +137,11 @@ namespace Torteza.Resource
 			if (isDownloadingFileList)
 			{
 				// The same loader can be queued twice if called twice; each copy is started from
-				// StartCacheLoaders.
-				cacheLoaderList.Add(_startLoader);
+				// StartCacheLoaders. A null loader is not queued, as below.
+				if (_startLoader != null)
+				{
+					cacheLoaderList.Add(_startLoader);
+				}
 			}
 			else
 			{

@@ -112,9 +112,10 @@ namespace Torteza.Resource
 					format = TextureFormat.ARGB4444;
 				}
 				Texture2D tex = new Texture2D((int)this.imageSize.x, (int)this.imageSize.y, format, false);
-				// Needs httpData, so after Dispose it would fail; imageSize is set only by a
-				// non-zip download that returned an image, or by unpacking a png or jpg.
-				tex.LoadImage(this.httpData.Bytes);
+				// imageSize is set only by a non-zip download that returned an image, whose bytes
+				// httpData holds (so after Dispose it would fail), or by unpacking a png or jpg,
+				// whose bytes are kept in imageBytes.
+				tex.LoadImage(this.imageBytes ?? this.httpData.Bytes);
 				tex.Apply(true, true);
 				return tex;
 			}
@@ -368,9 +369,16 @@ namespace Torteza.Resource
 
 				// zipファイルのパースを開始し、解凍を開始.
 				string cachePath = ResourceManager.GetCachePath() + this.filePath;
-				// A read failure throws from this callback before the unpack step is registered,
-				// so the loader never finishes.
-				this.zipFileObj = ZipFile.Read(cachePath);
+				// A read failure leaves zipFileObj null, and the unpack step then ends the loader
+				// in the error state.
+				try
+				{
+					this.zipFileObj = ZipFile.Read(cachePath);
+				}
+				catch (System.Exception)
+				{
+					this.zipFileObj = null;
+				}
 				this.zipFilePath = cachePath;
 				this.zipFileIndex = 0;
 
@@ -417,11 +425,20 @@ namespace Torteza.Resource
 					Resources.UnloadUnusedAssets();
 				}
 
-				// 終了チェックは1フレーム後にやるので、記録に残しておく.
-				this.ToFinishDownload();
+				// A numbered set goes on with its next file, as after an unpack.
+				if (this.multiFileList.Count > 0)
+				{
+					this.NextMultiFileRequest();
+				}
+				else
+				{
+					// 終了チェックは1フレーム後にやるので、記録に残しておく.
+					this.ToFinishDownload();
+				}
 			}
 		}
 		private Vector2 imageSize = Vector2.zero;
+		private byte[] imageBytes = null;
 
 		void OnHttpError(IHttpData httpObj)
 		{
@@ -499,6 +516,8 @@ namespace Torteza.Resource
 			if (this.zipFileObj == null)
 			{
 				// zipファイルパースに失敗していた場合.
+				this.DisposeZipFile();
+				this.ToErrorStatus();
 				return true;
 			}
 
@@ -529,6 +548,13 @@ namespace Torteza.Resource
 					if (!IsInsideDirectory(baseCachePath, unpackCachePath))
 					{
 						throw new IOException("Invalid zip entry path: " + entry.FileName);
+					}
+
+					// A folder entry has no data: its files are entries of their own.
+					if (entry.IsDirectory)
+					{
+						this.zipFileIndex++;
+						continue;
 					}
 
 					// 展開するときにハッシュファイル名にするか.
@@ -577,6 +603,7 @@ namespace Torteza.Resource
 						Texture2D tTex = new Texture2D(2, 2);
 						tTex.LoadImage(tBytes);
 						this.imageSize = new Vector2(tTex.width, tTex.height);
+						this.imageBytes = tBytes;
 						FileImageSizeTable.AddSize(saveFilepath, this.imageSize);
 						FileImageSizeTable.Save();
 						tTex = null;

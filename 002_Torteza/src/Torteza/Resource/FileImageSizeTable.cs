@@ -83,6 +83,11 @@ namespace Torteza.Resource
 		/// </summary>
 		public static void Save()
 		{
+			if (table == null)
+			{
+				LoadTableInfo();
+			}
+
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
 			if (table != null)
 			{

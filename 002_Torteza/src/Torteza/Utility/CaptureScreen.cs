@@ -43,7 +43,8 @@ namespace Torteza.Utility
                 filePath = System.IO.Path.Combine(Application.persistentDataPath, fileName);
             }
 
-            if (!File.Exists(filePath) || DateTime.Now.Second - captureTime.Second > 30)
+            // The file is written over later frames: the scan waits for it, for 30 seconds at most.
+            while (!File.Exists(filePath) && (DateTime.Now - captureTime).TotalSeconds <= 30)
             {
                 yield return null;
             }

@@ -146,9 +146,8 @@ namespace Torteza.Utility
         /// <param name="strName">ストレージ名</param>
         private void setStrageName(string strName)
         {
-            // This is the file path used by save and load. save and saveoverwrite take the
-            // directory as the part before the last '/'. With no '/' in the name, Substring throws
-            // and the save ends in ERROR_SAVE.
+            // This is the file path used by save and load. save and saveoverwrite create its
+            // directory where the name has one; a bare name such as the default is saved as is.
             this.strageName = strName;
         }
 
@@ -225,21 +224,25 @@ namespace Torteza.Utility
                 // itself is appended.
                 crc.Update(buff, 0, point);
                 // load recomputes over everything except the last 8 bytes, so the checksum must be
-                // the final field. At least 8 free bytes must remain in buff for it.
+                // the final field. At least 8 free bytes must remain in buff for it, or nothing is
+                // saved.
                 long val = crc.GetValue();
 
                 //保存するデータの後ろにCRC値をくっつける
                 pushLong(val);
+                if (state != WLSTRAGE_STATE_READY) return ret;
 
                 //ディレクトリあるか
-                string path_sub = strageName.Substring(0, strageName.LastIndexOf("/"));
-                if (!Directory.Exists(path_sub))
+                string path_sub = Path.GetDirectoryName(strageName);
+                if (!string.IsNullOrEmpty(path_sub) && !Directory.Exists(path_sub))
                 {
                     Directory.CreateDirectory(path_sub);
                 }
 
                 //既にファイルが生成されているか
                 if (File.Exists (strageName)) {
+                    // The checksum comes off again, so the data can still be saved another way.
+                    point -= sizeof(long);
                     return false;
                 }
                 
@@ -292,10 +295,11 @@ namespace Torteza.Utility
 
                 //保存するデータの後ろにCRC値をくっつける
                 pushLong(val);
+                if (state != WLSTRAGE_STATE_READY) return ret;
 
                 //ディレクトリあるか
-                string path_sub = strageName.Substring(0, strageName.LastIndexOf("/"));
-                if (!Directory.Exists(path_sub))
+                string path_sub = Path.GetDirectoryName(strageName);
+                if (!string.IsNullOrEmpty(path_sub) && !Directory.Exists(path_sub))
                 {
                     Directory.CreateDirectory(path_sub);
                 }
@@ -757,6 +761,7 @@ namespace Torteza.Utility
                 bAry[i] = buff[point + i];
             }
             point += size;
+            ret = true;
             return ret;
         }
 

@@ -146,8 +146,9 @@ namespace Torteza.Resource.AssetLoader
 
         void OnAssetLoadDone(object Obj)
         {
+            // Bytes that make no asset bundle end as an error, not as a load without an asset.
             isDone = true;
-            isError = false;
+            isError = Obj == null;
             asset = Obj;
         }
     }

@@ -45,6 +45,12 @@ namespace Torteza.Resource.AssetLoader
                         this.Name);
             }
             Obj = null;
+            // A request still in progress is released too.
+            if (assetWWW != null)
+            {
+                assetWWW.Dispose();
+                assetWWW = null;
+            }
         }
 
         public void Request()

@@ -130,11 +130,7 @@ public class NativeSystemInfo : MonoBehaviour {
 		// An empty result from Java is fetched again on the next call.
 		if (string.IsNullOrEmpty(_UuId))
 		{
-			string uuid = string.Empty;
-			
-			uuid = nativeInstance.Call<string>("GetUUID");
-			
-			_UuId = uuid;
+			_UuId = nativeInstance.Call<string>("GetUUID");
 		}
 		
 		return _UuId;
@@ -168,50 +164,27 @@ public class NativeSystemInfo : MonoBehaviour {
 
 	public bool IsLowerLimitFreeStorage( string path )
 	{
-		double storageSize = GetFreeStorageSize(path);
-		if (storageSize < LIMIT_FREE_STORAGE_SIZE)
-		{
-			return true;
-		}
-		else {
-			return false;
-		}
+		return GetFreeStorageSize(path) < LIMIT_FREE_STORAGE_SIZE;
 	}
 
 	public string GetDataDirectory()
 	{
-		string returnPath = string.Empty;
-		
-		returnPath = nativeInstance.Call<string>("getDataDirectory");
-		
-		return returnPath;
+		return nativeInstance.Call<string>("getDataDirectory");
 	}
 
 	public string GetAndroidDataPath()
 	{
-		string androidDataPath = null;
-
-		androidDataPath = nativeInstance.Call<string>("getDataDirectory");
-
-		return androidDataPath;
+		return nativeInstance.Call<string>("getDataDirectory");
 	}	
 
 	public bool SaveHardwareAcceleration( bool enabled )
 	{
-		bool returnValue = true;
-
-		returnValue = nativeInstance.CallStatic<bool>( "saveHardwareAcceleration", enabled );
-
-		return returnValue;
+		return nativeInstance.CallStatic<bool>( "saveHardwareAcceleration", enabled );
 	}
 
 	public bool IsEnabledHardwareAcceleration()
 	{
-		bool enabled = false;
-		
-		enabled = nativeInstance.CallStatic<bool>( "isEnabledHardwareAcceleration" );
-		
-		return enabled;
+		return nativeInstance.CallStatic<bool>( "isEnabledHardwareAcceleration" );
 	}
 
 	public string GetDocumentsPathForiOS()
@@ -243,9 +216,7 @@ public class NativeSystemInfo : MonoBehaviour {
 		// ".0"; empty or suffixed strings throw.
 		System.Version currentDevice = new System.Version( DeviceOs.Contains(".") ? DeviceOs : DeviceOs + ".0" );
 		System.Version compareVersion = new System.Version( version );
-		int result = currentDevice.CompareTo( compareVersion );
-		
-		return result;
+		return currentDevice.CompareTo( compareVersion );
 	}
 
 	public void ImageSaveToViewer(string fileName)

@@ -125,12 +125,12 @@ public class BackButton
 			if(GameManager.MainStep == GameManager.MAINSTEP.GAMEUPDATE)
             {
 				// The back key does nothing while a page is still loading.
-				if (lm.IsLoading (0)) 
+				if (lm.IsLoading (WebView.WEBVIEW_MAIN)) 
 					return;
 
                 // On the home page, or before the tutorial is finished, the key offers to quit
                 // instead of navigating.
-                if (lm.GetLastRequestedUrl(0).Contains("/mypage?") || GameManager.isTutorialFinished == false)
+                if (lm.GetLastRequestedUrl(WebView.WEBVIEW_MAIN).Contains("/mypage?") || GameManager.isTutorialFinished == false)
                 {
 					NativeDialogBox.OpenApplicationQuitDialog();
 				}

@@ -99,8 +99,8 @@ public class ConnectMigrationController : MonoBehaviour
 			// 通信完了を待つ
 			connectApi.Process();
 			
-			// The wait also ends when the connection state is 4, not only when IsDone is set.
-			if(connectApi.IsDone || connectApi.State == 4)
+			// The wait also ends when the connection state is STATE_ERROR, not only when IsDone is set.
+			if(connectApi.IsDone || connectApi.State == ApiConnect.STATE_ERROR)
 			{
 				state   = State.EndRequest;
 				
@@ -366,7 +366,7 @@ public class ConnectMigrationController : MonoBehaviour
 		IDictionary responseDict = (IDictionary)MiniJSON.Json.Deserialize(connectApi.ResponseJson);
 		
 		// ログイン情報のチェック
-		if(connectApi.State == 3)
+		if(connectApi.State == ApiConnect.STATE_SUCCESS)
 		{
 			////アカウント取得
 			encId			= responseDict["encId"].ToString();

@@ -150,8 +150,8 @@ public class SephiGameApi
 	{
 		var api = new ApiConnect();
 		api.Init(ApiUrl.API_ID.FOOTER_BADGE);
-		// The version is sent as a fixed text value.
-		api.AddPostParam("sr-version", "1.9.25");
+		// The app version is sent as text.
+		api.AddPostParam("sr-version", Torteza.AppConfig.bundleVersion);
 		api.AddPostParam("nextUrl", url);
 
 		if(postParams != null)

@@ -166,9 +166,9 @@ public class SephiNguiMypage : MonoBehaviour
             con.Process();
             if (con.IsDone)
             {
-                // Only State 3 counts as success. On any other state the interval is not set, so
+                // Only STATE_SUCCESS counts as success. On any other state the interval is not set, so
                 // the next Show tries again at once.
-                if (con.State == 3)
+                if (con.State == Torteza.Net.ApiConnect.STATE_SUCCESS)
                 {
                     // 通信正常終了時
                     string resultJson = con.ResponseJson;

@@ -27,7 +27,7 @@ namespace RalviVo
 		private	const	int		RETRYCOUNT									= 3;
 		
 		private static	int		ErrorLoginState							= LOGIN_ERROR_STATE_NONE;
-		private	static	string	currentFileName							= "RalviVo.dat";
+		private	static	string	currentFileName							= accountFileName;
 
 		//-------------------------------
 		// ログインAPI通信用.
@@ -96,7 +96,7 @@ namespace RalviVo
 			if(ConnectApiAccount.IsDone)
 			{
 				// ログインリクエスト完了
-				if(ConnectApiAccount.State == 3)
+				if(ConnectApiAccount.State == ApiConnect.STATE_SUCCESS)
 				{
 					string responseJsonText	= ConnectApiAccount.ResponseJson;
 					IDictionary	responseJsonDict;

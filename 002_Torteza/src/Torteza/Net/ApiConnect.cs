@@ -155,7 +155,7 @@ namespace Torteza.Net {
 							postParam.Add("device-model", SystemInfo.deviceModel);
 						}
 						if (postParam.ContainsKey("sr-version") == false) {
-							postParam.Add("sr-version", "1.9.25");
+							postParam.Add("sr-version", AppConfig.bundleVersion);
 						}
 						if (postParam.ContainsKey("webview-version") == false){
 							postParam.Add("webview-version", LayoutManager.GetInstance().GetWebViewVersion());

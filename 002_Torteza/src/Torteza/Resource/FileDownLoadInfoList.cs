@@ -156,7 +156,7 @@ namespace Torteza.Resource
 				}
 
 				// webpartにstartCheckDownloadを送る.
-				lm.CallWebPartsJavaScript(0, "startCheckDownload()", -0.1f);
+				lm.CallWebPartsJavaScript(Gui.WebView.WEBVIEW_MAIN, "startCheckDownload()", -0.1f);
 
 				// フラグ管理.
 				isDownloadingFileList = true;
@@ -328,7 +328,7 @@ namespace Torteza.Resource
 			{
 				// When no loader requested anything, the web view is told there is nothing to
 				// download and the temp list is dropped.
-				lm.CallWebPartsJavaScript(0, "diffDownloadNone()", -0.1f);
+				lm.CallWebPartsJavaScript(Gui.WebView.WEBVIEW_MAIN, "diffDownloadNone()", -0.1f);
 				DeleteTemp();
 			}
 		}

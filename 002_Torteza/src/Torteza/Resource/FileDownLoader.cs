@@ -335,14 +335,14 @@ namespace Torteza.Resource
 			{
 				if (this.isEnabledJs)
 				{
-					lm.CallWebPartsJavaScript(0, "progressDownloadMulti(" + this.multiFileNumber + "," + multiFileCount + "," + httpObj.Progress + ")", -0.1f);
+					lm.CallWebPartsJavaScript(Gui.WebView.WEBVIEW_MAIN, "progressDownloadMulti(" + this.multiFileNumber + "," + multiFileCount + "," + httpObj.Progress + ")", -0.1f);
 				}
 			}
 			else
 			{
 				if (this.isEnabledJs)
 				{
-					lm.CallWebPartsJavaScript(0, "progressDownload(" + httpObj.Progress + ")", -0.1f);
+					lm.CallWebPartsJavaScript(Gui.WebView.WEBVIEW_MAIN, "progressDownload(" + httpObj.Progress + ")", -0.1f);
 				}
 			}
 		}
@@ -364,7 +364,7 @@ namespace Torteza.Resource
 				if (this.isEnabledJs)
 				{
 					// webpartに解凍中.
-					lm.CallWebPartsJavaScript(0, "unpackDownload()", -0.1f);
+					lm.CallWebPartsJavaScript(Gui.WebView.WEBVIEW_MAIN, "unpackDownload()", -0.1f);
 				}
 
 				// zipファイルのパースを開始し、解凍を開始.
@@ -468,7 +468,7 @@ namespace Torteza.Resource
 			this.isError = true;
 			if (this.isEnabledJs)
 			{
-				lm.CallWebPartsJavaScript(0, "errorDownload()", -0.1f);
+				lm.CallWebPartsJavaScript(Gui.WebView.WEBVIEW_MAIN, "errorDownload()", -0.1f);
 			}
 
 			// 終了コールバック
@@ -635,7 +635,7 @@ namespace Torteza.Resource
 				// まだ終了していないので継続.
 				if (this.isEnabledJs)
 				{
-					lm.CallWebPartsJavaScript(0, "progressUnpack(" + this.zipFileIndex + "," + this.zipFileObj.Entries.Count + ")", -0.1f);
+					lm.CallWebPartsJavaScript(Gui.WebView.WEBVIEW_MAIN, "progressUnpack(" + this.zipFileIndex + "," + this.zipFileObj.Entries.Count + ")", -0.1f);
 				}
 				return false;
 			}
@@ -659,7 +659,7 @@ namespace Torteza.Resource
 				// 解凍完了表示して、終了ステップに.
 				if (this.isEnabledJs)
 				{
-					lm.CallWebPartsJavaScript(0, "progressUnpack(" + totalCount + "," + totalCount + ")", -0.1f);
+					lm.CallWebPartsJavaScript(Gui.WebView.WEBVIEW_MAIN, "progressUnpack(" + totalCount + "," + totalCount + ")", -0.1f);
 				}
 
 				// 終了チェックは1フレーム後にやるので、記録に残しておく.
@@ -709,7 +709,7 @@ namespace Torteza.Resource
 			this.isError = false;
 			if (this.isEnabledJs)
 			{
-				lm.CallWebPartsJavaScript(0, "finishDownload()", -0.1f);
+				lm.CallWebPartsJavaScript(Gui.WebView.WEBVIEW_MAIN, "finishDownload()", -0.1f);
 			}
 
 			// 終了コールバック

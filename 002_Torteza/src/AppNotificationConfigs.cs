@@ -51,7 +51,7 @@ public class AppNotificationConfigs
 		{
 			// Loads once; later calls do nothing even if the stored values have changed.
 			isLocalReject = SyterelPlayerPrefs.GetInt(KEY_LOCAL_REJECT, 0);
-			soundNumber = SyterelPlayerPrefs.GetInt(KEY_SOUND_NUMBER, (int)0);
+			soundNumber = SyterelPlayerPrefs.GetInt(KEY_SOUND_NUMBER, 0);
 			isInitialized = true;
 		}
 	}

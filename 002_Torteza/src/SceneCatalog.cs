@@ -222,7 +222,7 @@ public class SceneCatalog : NativeBaseScene
 		topPanel.alpha = 0;
 
 		// ページ幅を計算
-		cardPageWidth = (int)cardPageObjList[0].GetComponent<UIWidget>().width;
+		cardPageWidth = cardPageObjList[0].GetComponent<UIWidget>().width;
 	}
 
 	//--------------------------------
@@ -784,7 +784,7 @@ public class SceneCatalog : NativeBaseScene
 				EventDelegate dPress = new EventDelegate(this, "OnClickCollectionItem");
 				// The creation key is bound as the argument so the click narrows the list to that
 				// title.
-				dPress.parameters[0].value = key as string;
+				dPress.parameters[0].value = key;
 				eventTrigger.onClick.Add (dPress);
 
 				// アイテム
@@ -1303,7 +1303,7 @@ public class SceneCatalog : NativeBaseScene
 			for(int i=0;i<memoryStoneList.Count;i++){
 				// Always looks at the first list entry, and removal shrinks the list during the
 				// loop, so several frames may be needed before every finished effect is gone.
-				GameObject obj = memoryStoneList[0] as GameObject;
+				GameObject obj = memoryStoneList[0];
 				// effect取得
 				EffectMemoryStone effect = obj.GetComponent<EffectMemoryStone>();
 				if(effect.isEnd){
@@ -1324,7 +1324,7 @@ public class SceneCatalog : NativeBaseScene
 		// Same first-entry scan as UpdateMemoryStoneWindow; when all effects have ended, the
 		// count-up starts.
 		for(int i=0;i<memoryStoneList.Count;i++){
-			GameObject obj = memoryStoneList[0] as GameObject;
+			GameObject obj = memoryStoneList[0];
 			// effect取得
 			EffectMemoryStone effect = obj.GetComponent<EffectMemoryStone>();
 			if(effect.isEnd){

@@ -203,13 +203,13 @@ public class SephiCatalogCardDetailView : MonoBehaviour {
 		
 		// 進化ｖ
 		if(m_EvoMax)
-			m_EvoMax.width = (int)m_EvoMax.height * evoMax;
+			m_EvoMax.width = m_EvoMax.height * evoMax;
 		// 進化バック
 		if(m_EvoLvBG)
-			m_EvoLvBG.width = (int)m_EvoLvBG.height * evoMax;
+			m_EvoLvBG.width = m_EvoLvBG.height * evoMax;
 		// 進化Lv
 		if(m_EvoLv)
-			m_EvoLv.width = (int)m_EvoLv.height * evoNum;
+			m_EvoLv.width = m_EvoLv.height * evoNum;
 		
 		// 属性
 		m_Attribute.spriteName = defultAttributeSpriteName + cardInfo["ele"].ToString();

@@ -145,13 +145,13 @@ public class SephiCatalogCardDownloadWindow : SephiNguiBaseWindow {
 		if (this.downloader.ProgressUnpack > 0) {
 			// Unpack progress takes priority over download progress; if both are 0, the bar is
 			// reset to empty.
-			n = (float)this.downloader.ProgressUnpack;
+			n = this.downloader.ProgressUnpack;
 			this.downloadLabel.text = fileCountStr + "展開中";
 			this.percentLabel.text = ((int)n).ToString() + "%";
 
 		// ダウンロード中
 		} else if (this.downloader.ProgressDownload > 0) {
-			n = (float)this.downloader.ProgressDownload;
+			n = this.downloader.ProgressDownload;
 			this.downloadLabel.text = fileCountStr + "ダウンロード中";
 			this.percentLabel.text = ((int)n).ToString() + "%";
 		}

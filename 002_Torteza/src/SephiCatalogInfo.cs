@@ -506,7 +506,7 @@ public class SephiCatalogInfo
             {
                 appCardDic.Remove(cardId);
             }
-            appCardDic.Add((object)cardId, (object)cardInfo);
+            appCardDic.Add(cardId, cardInfo);
         }
     }
 

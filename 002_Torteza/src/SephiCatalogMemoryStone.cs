@@ -38,7 +38,7 @@ public class SephiCatalogMemoryStone : MonoBehaviour {
             if (nowPoint >= maxPoint)
             {
                 // Clamps to the target so the meter stops exactly at maxPoint.
-                nowPoint = (int)maxPoint;
+                nowPoint = maxPoint;
 
                 isStartCountUp = false;
                 

@@ -687,7 +687,7 @@ namespace Gui
                 FileImageSizeTable.PartialMatchDel("card/");
                 FileImageSizeTable.Save();
 
-                int message = (int)this.TryGetValueInt( KEYWORD.MESSAGE , 0 );
+                int message = this.TryGetValueInt( KEYWORD.MESSAGE , 0 );
                 if (message > 0)
                 {
                     NativeDialogBox.MessageBox(string.Empty, "キャッシュクリアしました");

@@ -467,7 +467,7 @@ namespace Torteza.Net
 
 					// The start time is computed from the moment of assignment, not from when the
 					// thread was queued.
-					startTime = DateTime.Now.AddSeconds((double)_DelaySeconds);
+					startTime = DateTime.Now.AddSeconds(_DelaySeconds);
 				}
 			}
 
@@ -824,7 +824,7 @@ namespace Torteza.Net
 						{
 							if (www != null)
 							{
-								Data.progress = (int)(100);
+								Data.progress = 100;
 								Data.status = status;
 
 								Data.errorString = strErrorString;

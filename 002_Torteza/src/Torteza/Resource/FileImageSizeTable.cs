@@ -166,7 +166,7 @@ namespace Torteza.Resource
 						if (pointData != null)
 						{
 							// Read back as integers, so fractional sizes are truncated.
-							Vector2 vec = new Vector2(JsonAccessor.TryGetValueJ(pointData, "x", (int)0), JsonAccessor.TryGetValueJ(pointData, "y", (int)0));
+							Vector2 vec = new Vector2(JsonAccessor.TryGetValueJ(pointData, "x", 0), JsonAccessor.TryGetValueJ(pointData, "y", 0));
 							table.Add(keyStr, vec);
 						}
 					}

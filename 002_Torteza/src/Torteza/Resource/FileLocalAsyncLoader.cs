@@ -157,7 +157,7 @@ namespace Torteza.Resource
 				this.bytes = new byte[f.Length];
 				// A single Read call is assumed to fill the buffer; the byte count it returns is
 				// not checked.
-				f.Read(this.bytes, 0, (int)this.bytes.Length);
+				f.Read(this.bytes, 0, this.bytes.Length);
 				f.Close();
 
 				// 画像の大きさを取得し直す.

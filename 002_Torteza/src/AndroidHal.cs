@@ -137,7 +137,6 @@ public class AndroidHal {
 		System.Version DeviceOs = new System.Version(os.Contains(".") ? os : os + ".0");
 		System.Version inVersion = new System.Version(version);
 		
-		int ret = DeviceOs.CompareTo(inVersion);
-		return ret;
+		return DeviceOs.CompareTo(inVersion);
 	}
 }

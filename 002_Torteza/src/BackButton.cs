@@ -246,8 +246,7 @@ public class BackButton
                 realUrl = realUrl.Substring(0, endPoint);
             }
             // url encodeされて入っている要素のデコード
-            var ri =  WWW.UnEscapeURL(realUrl, System.Text.Encoding.UTF8);
-            return ri;
+            return WWW.UnEscapeURL(realUrl, System.Text.Encoding.UTF8);
          }
         return string.Empty; 
     }

@@ -223,7 +223,7 @@ public class ConnectMigrationController : MonoBehaviour
 		connectApi.SetAlertDisplay(false);
 		connectApi.AddPostParam	("connectAppId",			ConnectPlatform.GetConnectAppId().ToString());
 		connectApi.AddPostParam	("connectSessionId",			Controller.ConnectSessionID);
-		bool ret = connectApi.Start		();
+		connectApi.Start		();
 		
 		nextUrl				= _nextUrl;
 		isNextUrlLocal		= _isNextUrlLocal;
@@ -252,9 +252,7 @@ public class ConnectMigrationController : MonoBehaviour
 		}
 
 		// メールアドレスの取得
-		string mail = GetMailAddressFromResponse();
-		
-		mailaddr = mail;
+		mailaddr = GetMailAddressFromResponse();
 		isDown			= true;		
 	}
 	public string GetMailAddr()
@@ -353,7 +351,7 @@ public class ConnectMigrationController : MonoBehaviour
 		connectApi.SetAlertDisplay(false);
 		connectApi.AddPostParam	("migrationKey",			key);
 		connectApi.AddPostParam	("connectAppId",			ConnectPlatform.GetConnectAppId().ToString());
-		bool ret = connectApi.Start();
+		connectApi.Start();
 		
 		isWebFlag			= isweb;
 		// 通信終了コールバック

@@ -137,8 +137,7 @@ public static class GameManager {
 			return true;
 		}
 		string nowUrl = RemoveGetParams(url);
-		bool result = !beforeRecoveryUrl.Equals(nowUrl);
-		return result;
+		return !beforeRecoveryUrl.Equals(nowUrl);
 	}
 
 	/// <summary>
@@ -152,8 +151,7 @@ public static class GameManager {
 			return false;
 		}
 		string nowUrl = RemoveGetParams(url);
-		bool result = beforeRecoveryUrl.Equals(nowUrl);
-		return result;
+		return beforeRecoveryUrl.Equals(nowUrl);
 	}
 
 	/// <summary>

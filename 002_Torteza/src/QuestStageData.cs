@@ -566,8 +566,7 @@ public class QuestStageData
     {
         if (questResultData != null)
         {
-            var json = Json.Serialize(questResultData);
-            return json;
+            return Json.Serialize(questResultData);
         }
         return string.Empty;
     }
@@ -576,8 +575,7 @@ public class QuestStageData
     {
         if (executeData != null)
         {
-            var json = Json.Serialize(executeData);
-            return json;
+            return Json.Serialize(executeData);
         }
         return string.Empty;
     }

@@ -721,8 +721,7 @@ public class SceneCatalog : NativeBaseScene
     //--------------------------------
     int GetCardCountInPage()
     {
-        int cardPerPage = CARD_ONE_PAGE_H_COUNT * CARD_ONE_PAGE_V_COUNT;
-        return cardPerPage;
+        return CARD_ONE_PAGE_H_COUNT * CARD_ONE_PAGE_V_COUNT;
     }
 
     //--------------------------------

@@ -92,9 +92,8 @@ public class SceneTitle : MonoBehaviour {
 			// errText instead.
 			if ( !m_FileDownLoader.IsError) {
 				// エラーがなければ
-				string text = null ;
 				if (ResourceManager.ExitsCache("json/agreement.json" , false)) {
-					text = ResourceManager.LoadCacheText("json/agreement.json") ;
+					string text = ResourceManager.LoadCacheText("json/agreement.json") ;
 					if( !string.IsNullOrEmpty( text ) ) {
 						Dictionary<string , object>	jsonDict = Json.Deserialize( text ) as Dictionary<string , object> ;
 						if( jsonDict != null ) {
@@ -178,8 +177,6 @@ public class SceneTitle : MonoBehaviour {
 	}
 	
 	void GetTextStart() {
-		m_FileDownLoader = new FileDownLoader();
-		// The first FileDownLoader is replaced at once by the one the resource manager returns.
 		m_FileDownLoader = ResourceManager.DownloadNativeFile( "json/agreement.json" );
 	}
 }

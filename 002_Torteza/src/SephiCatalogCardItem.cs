@@ -106,29 +106,25 @@ public class SephiCatalogCardItem : MonoBehaviour
     {
         // Every path has the form "card/<size>/card_<creationId>_<cardId>.<ext>"; for creation 12
         // and card 3 this gives "card/84x112png/card_12_3.png".
-        string path = "card/84x112png/card_" + creationId + "_" + cardId + ".png";
-        return path;
+        return "card/84x112png/card_" + creationId + "_" + cardId + ".png";
     }
 
     // 大カードの場合のパス取得
     public static string GetCardBigImagePath(string creationId, string cardId)
     {
-        string path = "card/640x853/card_" + creationId + "_" + cardId + ".jpg";
-        return path;
+        return "card/640x853/card_" + creationId + "_" + cardId + ".jpg";
     }
 
     // バックアップのパス取得
     public static string GetCardBackUpImagePath(string creationId, string cardId)
     {
         // Backup at 180x240 (a 3:4 ratio) is loaded when the large image is not found.
-        string path = "card/180x240/card_" + creationId + "_" + cardId + ".jpg";
-        return path;
+        return "card/180x240/card_" + creationId + "_" + cardId + ".jpg";
     }
     // 壁紙の場合のパス取得
     public static string GetCardWallImagePath(string creationId, string cardId)
     {
-        string path = "card/640x1136/card_" + creationId + "_" + cardId + ".jpg";
-        return path;
+        return "card/640x1136/card_" + creationId + "_" + cardId + ".jpg";
     }
 
     // 壁紙のバッグアップ画像取得
@@ -136,8 +132,7 @@ public class SephiCatalogCardItem : MonoBehaviour
     {
         // Backup wallpaper at 240x320, used after both the wallpaper and the large card image have
         // failed to load.
-        string path = "card/240x320/card_" + creationId + "_" + cardId + ".jpg";
-        return path;
+        return "card/240x320/card_" + creationId + "_" + cardId + ".jpg";
     }
 
     // ゲーム開始時にサイズ初期化

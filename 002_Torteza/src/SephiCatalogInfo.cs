@@ -529,8 +529,7 @@ public class SephiCatalogInfo
                 keyValues.Add(key, ver);
             }
         }
-        string ret = Json.Serialize(keyValues);
-        return ret;
+        return Json.Serialize(keyValues);
     }
     string GetValueString(IDictionary dic, string key, string defValue)
     {

@@ -44,11 +44,9 @@ public class SephiCatalogMemoryStone : MonoBehaviour {
                 
                 startPointDisp();
             }
-            float p = m_Mater.fillAmount;
             // The meter wraps once per materMaxPoint. For example, 250 points with a goal of 100
             // fills to 0.5. A goal of 0 gives NaN.
-            p = (nowPoint % materMaxPoint)/materMaxPoint;
-            m_Mater.fillAmount = p;
+            m_Mater.fillAmount = (nowPoint % materMaxPoint)/materMaxPoint;
         }
 	}
 

@@ -180,8 +180,7 @@ public class SephiNguiMypage : MonoBehaviour
                     missionLabel.text = Uri.UnescapeDataString(mission);
 
                     informationId = JsonAccessor.TryGetValueJ(dict, "informationId", 0);
-                    nextAccess = DateTime.Now;
-                    nextAccess = nextAccess.AddSeconds(ACCESS_INTERVAL);
+                    nextAccess = DateTime.Now.AddSeconds(ACCESS_INTERVAL);
                 }
 
                 isInRequest = false;

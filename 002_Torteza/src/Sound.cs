@@ -300,8 +300,7 @@ public class Sound : MonoBehaviour
             return path;
         }
 
-        var singlePath = "voice/single/" + voiceKey + AppConfig.AssetBundleExtension;
-        return singlePath;
+        return "voice/single/" + voiceKey + AppConfig.AssetBundleExtension;
     }
 
     /// <summary>

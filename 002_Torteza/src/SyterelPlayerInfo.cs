@@ -356,8 +356,7 @@ public class SyterelPlayerInfo
 		if(saveInfo != null && saveInfo.ContainsKey(key))
 		{
 			string str = saveInfo[key].ToString();
-			DateTime val = ToSaveDateTime(str);
-			return val;
+			return ToSaveDateTime(str);
 		}
 		
 		// A missing date gives MinValue, so the next day-gap check always counts a new play day.
@@ -372,15 +371,13 @@ public class SyterelPlayerInfo
 	{
 		// Second precision in 24-hour form, in the invariant culture so that the text does not
 		// change with the device's language. Sub-second parts are dropped.
-		string str = date.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
-		return str;
+		return date.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 	}
 	private DateTime ToSaveDateTime(string str)
 	{
 		// ParseExact throws on any string that is not in exactly this format. The invariant
 		// culture reads what ToSaveDateString wrote, whatever the device's language.
-		DateTime dt = DateTime.ParseExact(str, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
-		return dt;
+		return DateTime.ParseExact(str, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 	}
 	
 

@@ -380,8 +380,7 @@ namespace Gui
 
                 if (strSDVol != string.Empty)
                 {
-                    float vol = 1f;
-                    vol = (float.Parse(strSDVol) + 0.01f) / 100;
+                    float vol = (float.Parse(strSDVol) + 0.01f) / 100;
                     Sound.GetInstance().SetVolumeBGM(vol);
                     lm.OpenMainView(LayoutUrl.GetUrl(LayoutUrl.PARTS_URL.MENU_SETTING));
                 }
@@ -392,8 +391,7 @@ namespace Gui
 
                 if (strSDVol != string.Empty)
                 {
-                    float vol = 1f;
-                    vol = (float.Parse(strSDVol) + 0.01f) / 100;
+                    float vol = (float.Parse(strSDVol) + 0.01f) / 100;
                     Sound.GetInstance().SetVolumeSE(vol);
                     lm.OpenMainView(LayoutUrl.GetUrl(LayoutUrl.PARTS_URL.MENU_SETTING));
                 }
@@ -563,8 +561,7 @@ namespace Gui
             bool diff = TryGetValueInt(KEYWORD.DIFF, 0) > 0 ? true : false;
             if (!string.IsNullOrEmpty(download_bgm))
             {
-                System.Action<bool, string> end = null;
-                end = GameManager.OnEndBgmDownload;
+                System.Action<bool, string> end = GameManager.OnEndBgmDownload;
                 ResourceManager.DownloadNativeFile("bgm/" + download_bgm + AppConfig.AssetBundleExtension, end , true, 0, diff);
             }
 
@@ -576,8 +573,7 @@ namespace Gui
             bool diff = TryGetValueInt(KEYWORD.DIFF, 0) > 0 ? true : false;
             if (!string.IsNullOrEmpty(download_se))
             {
-                System.Action<bool, string> end = null;
-                end = GameManager.OnEndSeDownload;
+                System.Action<bool, string> end = GameManager.OnEndSeDownload;
                 ResourceManager.DownloadNativeFile("se/" + download_se + AppConfig.AssetBundleExtension, end, true, 0, diff);
             }
         }
@@ -629,8 +625,7 @@ namespace Gui
             if(!string.IsNullOrEmpty(download_voice))
             {
                 int pack_count = TryGetValueInt(KEYWORD.PACK_COUNT, 0); // パックの数
-                System.Action<bool, string> end = null;
-                end = GameManager.OnEndVoiceDownload;
+                System.Action<bool, string> end = GameManager.OnEndVoiceDownload;
                 // Voice packs are fetched as zip archives. PACK_COUNT defaults to 0.
                 ResourceManager.DownloadNativeFile("voice/"+download_voice+".zip", end, true, pack_count, diff);
             }
@@ -641,8 +636,7 @@ namespace Gui
             // case is skipped as well. 80 gives 0.8; values above 100 are not clamped.
             if(voice_volume >= 0)
             {
-                float vol = 1f;
-                vol = ((float)voice_volume) / 100;
+                float vol = ((float)voice_volume) / 100;
                 Sound.GetInstance().SetVolumeVoice(vol);
                 LayoutManager.GetInstance().OpenMainView(LayoutUrl.GetUrl(LayoutUrl.PARTS_URL.MENU_SETTING));
             }

@@ -45,8 +45,7 @@ namespace RalviVo
 			// The name combines a fixed prefix, the local time to the second and a random value
 			// below 0x00100000, zero-padded to 8 digits. Two calls within the same second differ only by
 			// the random part.
-			string ret = "syterelTorteza" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + rnd.Next(0x00100000).ToString("d8");
-			return		ret;
+			return "syterelTorteza" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + rnd.Next(0x00100000).ToString("d8");
 		}
 		public static string MakeAutoPassword()
 		{
@@ -58,8 +57,7 @@ namespace RalviVo
 			rng.GetBytes(randomBytes);
 			// 128 random bits as 32 hex digits carry the password's strength; the times add none.
 			string	randomValue		= BitConverter.ToString(randomBytes).Replace("-", string.Empty);
-			string ret = "eaConnect" + timeTick2.ToString("0d10") + timeTick1.ToString("0d4") + randomValue;
-			return		ret;
+			return "eaConnect" + timeTick2.ToString("0d10") + timeTick1.ToString("0d4") + randomValue;
 		}
 
 		/// <summary>

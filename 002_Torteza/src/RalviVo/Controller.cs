@@ -78,8 +78,7 @@ namespace RalviVo
 			// An existing session returns at once without processing the request.
 			if(ConnectSessionID != null)
 			{
-				ret	= true;
-				return	ret;
+				return	true;
 			}
 			
 			// No login is in flight, so there is nothing to poll.
@@ -99,8 +98,7 @@ namespace RalviVo
 				if(ConnectApiAccount.State == ApiConnect.STATE_SUCCESS)
 				{
 					string responseJsonText	= ConnectApiAccount.ResponseJson;
-					IDictionary	responseJsonDict;
-					responseJsonDict		= (IDictionary)MiniJSON.Json.Deserialize(responseJsonText);
+					IDictionary	responseJsonDict		= (IDictionary)MiniJSON.Json.Deserialize(responseJsonText);
 
 					//----------------------------
 					// クライアントが記録する項目.

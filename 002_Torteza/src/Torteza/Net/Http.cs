@@ -970,9 +970,7 @@ namespace Torteza.Net
 			/// <returns></returns>
 			private int GetTimeOutSeconds()
 			{
-				int seconds = 0;
-				seconds = Http.retryInfos[(int)ThreadRetryMode].TimeOutSecond;
-				return seconds;
+				return Http.retryInfos[(int)ThreadRetryMode].TimeOutSecond;
 			}
 
 			/// <summary>
@@ -982,10 +980,8 @@ namespace Torteza.Net
 			/// <returns></returns>
 			private int GetWaitSeconds()
 			{
-				int seconds = 0;
-
 				// Always returns 0, so retries start without any pause.
-				return seconds;
+				return 0;
 			}
 
 			/// <summary>
@@ -994,8 +990,7 @@ namespace Torteza.Net
 			/// <returns></returns>
 			private int GetRetryMax()
 			{
-				int retryCount = Http.retryInfos[(int)ThreadRetryMode].RetryMax;
-				return retryCount;
+				return Http.retryInfos[(int)ThreadRetryMode].RetryMax;
 
 			}
 

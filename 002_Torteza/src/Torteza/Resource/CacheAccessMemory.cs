@@ -38,12 +38,8 @@ namespace Torteza.Resource
         public byte[] Get(string name)
         {
             // A missing name gives null rather than throwing.
-            byte[] data = null;
-
-            if (dataList.TryGetValue(name, out data))
-            {
-            }
-
+            byte[] data;
+            dataList.TryGetValue(name, out data);
             return data;
         }
 

@@ -138,9 +138,7 @@ namespace Torteza.Resource
         /// <returns>ファイル情報</returns>
         public FileInfo Find(string name)
         {
-            FileInfo info = fileList.Find((f) => f.Type == FileInfo.Types.TypeStandard && f.Name == name);
-
-            return info;
+            return fileList.Find((f) => f.Type == FileInfo.Types.TypeStandard && f.Name == name);
         }
 
         /// <summary>

@@ -96,8 +96,7 @@ namespace Torteza.Resource
 		public static bool isUpdatedFile(string fileName)
 		{
 			// Only presence matters; the stored bool is always true.
-			bool updated = updateFileInfo.ContainsKey(fileName);
-			return updated;
+			return updateFileInfo.ContainsKey(fileName);
 		}
 
 		/// <summary>

@@ -176,8 +176,7 @@ namespace Torteza.Resource
 
 		static string GetFilePath()
 		{
-			string saveFilename = ResourceManager.GetCachePath() + "imagesize.json";
-			return saveFilename;
+			return ResourceManager.GetCachePath() + "imagesize.json";
 		}
 	}
 }

@@ -172,8 +172,7 @@ namespace Torteza.Resource
 			}
 
 			//ヘッダ情報
-			System.IO.BinaryReader reader;
-			reader = new BinaryReader(new MemoryStream(data));
+			System.IO.BinaryReader reader = new BinaryReader(new MemoryStream(data));
 
 			// Layout is a uint32 signature, a one-byte count, an int32 data offset, then per entry
 			// a one-byte name length, that many UTF-8 bytes, an int32 offset and an int32 size,

@@ -58,8 +58,7 @@ public static class ResourceManager
 		if (found) {
 			var path = GetCachePath() + filename;
 
-			var str = System.IO.File.ReadAllText(path, System.Text.Encoding.UTF8);
-			return str;
+			return System.IO.File.ReadAllText(path, System.Text.Encoding.UTF8);
 		}
 		return string.Empty;
 	}
@@ -88,11 +87,7 @@ public static class ResourceManager
 	//Localリソースから取得
 	public static Texture LoadLocalTexture(string filename)
 	{
-		Texture t = null;
-
-		t = LoadLocalResources(filename, typeof(Texture)) as Texture;
-
-		return t;
+		return LoadLocalResources(filename, typeof(Texture)) as Texture;
 
 	}
 
@@ -108,10 +103,9 @@ public static class ResourceManager
 	public static byte[] Load(string filename, int offset, int length)
 	{
 		//メモリキャッシュあり
-		byte[] dat = null;
 		// Lookup order is memory cache, then storage cache, then built-in Resources; the first
 		// non-null result wins. The offset and length arguments are not used on any path.
-		dat = MemoryCache.cache.Get(filename);
+		byte[] dat = MemoryCache.cache.Get(filename);
 		if (dat != null) {
 			return dat;
 		}
@@ -156,10 +150,9 @@ public static class ResourceManager
 		if (dat != null) {
 			try{
 
-				AssetBundleCreateRequest req = null;
 				// The bundle is built from the bytes without waiting; the loader is registered so
 				// the per-frame process can poll the request until it is done.
-				req = AssetBundle.CreateFromMemory(dat);
+				AssetBundleCreateRequest req = AssetBundle.CreateFromMemory(dat);
 
 				loader = new Torteza.Resource.AssetLoader.ObjectAssetLoader(name, req);
 				RegistLoad(loader);
@@ -207,7 +200,7 @@ public static class ResourceManager
 			var url = AppConfig.ResourceWebContentsURL;
 			var loader = new Torteza.Resource.AssetLoader.HttpAssetLoader(filename, modified, null);
 			loader.RequestNoAssetResource(url);
-			(assetLoader) = loader;
+			assetLoader = loader;
 		}
 
 		activeAssetLoader[filename] = assetLoader;
@@ -288,7 +281,7 @@ public static class ResourceManager
 			var loader = new Torteza.Resource.AssetLoader.StreamingAssetLoader(fileName);
 			loader.Request();
 
-			(assetLoader) = loader;
+			assetLoader = loader;
 
 			RegistLoad(loader);
 		}
@@ -520,8 +513,7 @@ public static class ResourceManager
 		// The name comes from string.GetHashCode, which is not guaranteed to stay the same across
 		// runtimes, so cached hash names may not match after a runtime change. Example: "a/b.png"
 		// maps to "a/" followed by that number.
-		var hashPath = dirPath + "/" + filename.GetHashCode();
-		return hashPath;
+		return dirPath + "/" + filename.GetHashCode();
 	}
 
 	//保存パスの取得

@@ -28,7 +28,7 @@ namespace Torteza.Utility
             captureTime = DateTime.Now;
             // The tick count keeps file names apart for captures taken at different instants.
             string fileName = "screenshot"+captureTime.Ticks.ToString()+".png";
-            string filePath = string.Empty;
+            string filePath;
 
             if(Application.platform == RuntimePlatform.Android)
             {

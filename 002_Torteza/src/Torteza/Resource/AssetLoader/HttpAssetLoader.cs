@@ -121,9 +121,7 @@ namespace Torteza.Resource.AssetLoader
             StorageCache.cache.Regist(Name, Modified, httpObj.Bytes);
             StorageCache.cache.SaveList();
 
-            AssetBundleCreateRequest request = null;
-
-            request = AssetBundle.CreateFromMemory(httpObj.Bytes);
+            AssetBundleCreateRequest request = AssetBundle.CreateFromMemory(httpObj.Bytes);
 
             // Decoding finishes later, when the resource manager processes this loader; isDone
             // stays false until OnAssetLoadDone runs.

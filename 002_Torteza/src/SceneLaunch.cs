@@ -13,7 +13,7 @@ public class SceneLaunch : MonoBehaviour
 	void Start()
 	{
 		// Screen_Full defaults to 1, so a fresh install starts in full screen.
-		Screen.fullScreen = SyterelPlayerPrefs.GetInt("Screen_Full", 1) > 0 ? true : false;
+		Screen.fullScreen = SyterelPlayerPrefs.GetInt("Screen_Full", 1) > 0;
 
 		firstboot = false;
 	}

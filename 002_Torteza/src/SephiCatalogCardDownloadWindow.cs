@@ -76,7 +76,7 @@ public class SephiCatalogCardDownloadWindow : SephiNguiBaseWindow {
 	public override void Open(EventDelegate eventDelegate = null) {
 		
 		// プレーヤーが理ダウンロードカード画像のダウンロードが済んでいるかを保存しているキーからの値を所得して済んでいたら非初回にする
-		this.isFirstDownlaod = SyterelPlayerPrefs.GetInt(DOWNLOAD_FINISH_KEY, 0) == 0 ? true : false;
+		this.isFirstDownlaod = SyterelPlayerPrefs.GetInt(DOWNLOAD_FINISH_KEY, 0) == 0;
 
 		this.startButton.gameObject.SetActive(true);
 		// 初回だったらボタン名

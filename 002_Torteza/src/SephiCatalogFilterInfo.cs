@@ -128,7 +128,7 @@ public class SephiCatalogFilterInfo
             // loses saved choices.
             int onoff = SyterelPlayerPrefs.GetInt("creationId" + creationId, 1);
             // Add throws on a duplicate key; Clear above keeps a second call from hitting that.
-            this.creations.Add(creationId,(onoff==1)?true:false);
+            this.creations.Add(creationId,onoff==1);
         }
         LoadAttribute();
         LoadRarity();

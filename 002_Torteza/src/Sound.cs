@@ -187,7 +187,7 @@ public class Sound : MonoBehaviour
 		sourceVoice.spatialBlend = 0;
 		
         //サウンドの初期状態
-		soundOn = (SyterelPlayerPrefs.GetInt(SOUND_ON, 1) == 1) ? true : false;
+		soundOn = SyterelPlayerPrefs.GetInt(SOUND_ON, 1) == 1;
 
         //前のSEのID番号
         previousSEId = 99;

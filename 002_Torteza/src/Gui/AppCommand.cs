@@ -558,7 +558,7 @@ namespace Gui
             var download_bgm = GetValueString(KEYWORD.DOWNLOAD_BGM);
             // Any DIFF value above 0 enables diff download. Missing or non-numeric DIFF counts as
             // off.
-            bool diff = TryGetValueInt(KEYWORD.DIFF, 0) > 0 ? true : false;
+            bool diff = TryGetValueInt(KEYWORD.DIFF, 0) > 0;
             if (!string.IsNullOrEmpty(download_bgm))
             {
                 System.Action<bool, string> end = GameManager.OnEndBgmDownload;
@@ -570,7 +570,7 @@ namespace Gui
         private void ExecuteForSeCommand()
         {
             var download_se = GetValueString(KEYWORD.DOWNLOAD_SE);
-            bool diff = TryGetValueInt(KEYWORD.DIFF, 0) > 0 ? true : false;
+            bool diff = TryGetValueInt(KEYWORD.DIFF, 0) > 0;
             if (!string.IsNullOrEmpty(download_se))
             {
                 System.Action<bool, string> end = GameManager.OnEndSeDownload;
@@ -602,7 +602,7 @@ namespace Gui
                 if(volume_param > 0) volume = volume_param;
 
                 int bgm_state = TryGetValueInt(KEYWORD.BGM_STATE, 0);
-                bool with_dl = (TryGetValueInt(KEYWORD.WITH_DL, 0) != 0)? true : false;
+                bool with_dl = TryGetValueInt(KEYWORD.WITH_DL, 0) != 0;
 
                 // With WITH_DL set and the file absent, only the download is started and PlayVoice
                 // is not called here. The in-progress check stops the same file from being
@@ -621,7 +621,7 @@ namespace Gui
 
             // ボイスダウンロード
             var download_voice = GetValueString(KEYWORD.DOWNLOAD_VOICE);
-            bool diff = (TryGetValueInt(KEYWORD.DIFF, 0) > 0)? true : false;
+            bool diff = TryGetValueInt(KEYWORD.DIFF, 0) > 0;
             if(!string.IsNullOrEmpty(download_voice))
             {
                 int pack_count = TryGetValueInt(KEYWORD.PACK_COUNT, 0); // パックの数

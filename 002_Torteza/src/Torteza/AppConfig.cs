@@ -199,7 +199,7 @@ namespace Torteza
 					var json = MiniJSON.Json.Deserialize( wwwSetting.text ) as IDictionary;
 					if( json != null ) {
 						// A missing "bgm" key falls back to 0, leaving BGM from the server off.
-						IsEnabledSettingBgmServer = ( JsonAccessor.TryGetValueJ( json, "bgm", 0 ) > 0 ) ? true : false;
+						IsEnabledSettingBgmServer = JsonAccessor.TryGetValueJ( json, "bgm", 0 ) > 0;
 					}
 				} else {
 					// 失敗したら従来の設定

@@ -134,9 +134,9 @@ public class AndroidHal {
 		// Versionで比較
 		// A single number such as "10" gets ".0", since System.Version needs two parts.
 		string os = NativeSystemInfo.DeviceOs;
-		System.Version DeviceOs = new System.Version(os.Contains(".") ? os : os + ".0");
+		System.Version deviceOs = new System.Version(os.Contains(".") ? os : os + ".0");
 		System.Version inVersion = new System.Version(version);
 		
-		return DeviceOs.CompareTo(inVersion);
+		return deviceOs.CompareTo(inVersion);
 	}
 }

@@ -62,7 +62,7 @@ public class ConnectMigrationController : MonoBehaviour
 	/// <summary> エラー発生かどうか </summary>
 	public bool								isError			{	get;	set;	}
 	/// <summary> 完了したかどうか </summary>
-	public bool								isDown			{	get;	set;	}
+	public bool								isDone			{	get;	set;	}
 	/// <summary> 送信したメールアドレス </summary>
 	public string							sendMail		{	get;	set;	}
 
@@ -253,7 +253,7 @@ public class ConnectMigrationController : MonoBehaviour
 
 		// メールアドレスの取得
 		mailaddr = GetMailAddressFromResponse();
-		isDown			= true;		
+		isDone			= true;		
 	}
 	public string GetMailAddr()
 	{
@@ -274,7 +274,7 @@ public class ConnectMigrationController : MonoBehaviour
 			isError			= true;
 		}
 		
-		isDown			= true;
+		isDone			= true;
 	}
 
 
@@ -312,7 +312,7 @@ public class ConnectMigrationController : MonoBehaviour
 		}
 		else
 		{
-			isDown			= true;
+			isDone			= true;
 		}
 	}
 	/// <summary> 移行キーの取得 </summary>
@@ -408,7 +408,7 @@ public class ConnectMigrationController : MonoBehaviour
 		}
 		else
 		{
-			isDown			= true;
+			isDone			= true;
 		}
 	}
 

@@ -53,19 +53,19 @@ public class DebugInitialize : MonoBehaviour
 
         if (isFullScreen)
         {
-            AppCommand flg = new AppCommand("appcommand://state=screen_full_on_save");
-            flg.Execute();
+            AppCommand command = new AppCommand("appcommand://state=screen_full_on_save");
+            command.Execute();
 
-            flg = new AppCommand("appcommand://state=layout_mode_0");
-            flg.Execute();
+            command = new AppCommand("appcommand://state=layout_mode_0");
+            command.Execute();
         }
         else
         {
-            AppCommand flg = new AppCommand("appcommand://state=screen_full_off_save");
-            flg.Execute();
+            AppCommand command = new AppCommand("appcommand://state=screen_full_off_save");
+            command.Execute();
 
-            flg = new AppCommand("appcommand://state=layout_mode_1");
-            flg.Execute();
+            command = new AppCommand("appcommand://state=layout_mode_1");
+            command.Execute();
         }
 	}
 	

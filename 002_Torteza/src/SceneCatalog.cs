@@ -329,7 +329,7 @@ public class SceneCatalog : NativeBaseScene
 
 				// Memory stone data is set only for the player's own catalogue.
 				if(!otherUserCatalog){
-					m_SephiCatalogMemoryStone.setDate(catalogInfo.GetmemoryStone());
+					m_SephiCatalogMemoryStone.setData(catalogInfo.GetmemoryStone());
 				}
 				lm.CloseIndicator();
                 SephiNguiFooter.SetVisible(true);

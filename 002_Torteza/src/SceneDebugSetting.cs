@@ -568,13 +568,13 @@ public class SceneDebugSetting : MonoBehaviour
 	{
 		// dialogClone is the prefab instance added just before Open, so its components are ready
 		// here.
-		SephiDialogTextViewer tex = dialogClone.GetComponent<SephiDialogTextViewer>();
-		tex.StartViewer("test\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\n");
+		SephiDialogTextViewer viewer = dialogClone.GetComponent<SephiDialogTextViewer>();
+		viewer.StartViewer("test\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\ntest\n");
 	}
 
 	public void debug_InheritingDialog()
 	{
-		SephiDialogInheriting tex = dialogClone.GetComponent<SephiDialogInheriting>();
-		tex.StartDialog();
+		SephiDialogInheriting dialog = dialogClone.GetComponent<SephiDialogInheriting>();
+		dialog.StartDialog();
 	}
 }

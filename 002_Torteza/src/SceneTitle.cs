@@ -92,7 +92,7 @@ public class SceneTitle : MonoBehaviour {
 			// errText instead.
 			if ( !m_FileDownLoader.IsError) {
 				// エラーがなければ
-				if (ResourceManager.ExitsCache("json/agreement.json" , false)) {
+				if (ResourceManager.ExistsCache("json/agreement.json" , false)) {
 					string text = ResourceManager.LoadCacheText("json/agreement.json") ;
 					if( !string.IsNullOrEmpty( text ) ) {
 						Dictionary<string , object>	jsonDict = Json.Deserialize( text ) as Dictionary<string , object> ;

@@ -187,14 +187,14 @@ public class SephiCatalogCardDownloadWindow : SephiNguiBaseWindow {
 			IDictionary json = Json.Deserialize(jsonStr) as IDictionary;
 			this.cardInfo = null;
 			this.cardInfoKeys.Clear();
-			bool b = true;
+			bool hasDownloadTarget = true;
 
 			// A gameCardList that is present but not an object counts as nothing to download and
 			// goes straight to the end state; a missing key leads to the error state instead.
 			if (json != null && json.Contains("gameCardList")) {
 				this.cardInfo = json["gameCardList"] as IDictionary;
 				if (this.cardInfo == null) {
-					b = false;
+					hasDownloadTarget = false;
 				}
 			}
 			// パッケージ数
@@ -203,7 +203,7 @@ public class SephiCatalogCardDownloadWindow : SephiNguiBaseWindow {
 				this.cardPackCount = int.Parse (json ["zipCount"].ToString ());
 			}
 			// ダウンロード対象が0だった場合の処理
-			if (b == false) {
+			if (hasDownloadTarget == false) {
 				this.ToEndState();
 
 			// ダウンロード対象がある場合

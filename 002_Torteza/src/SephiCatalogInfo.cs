@@ -410,7 +410,7 @@ public class SephiCatalogInfo
             }
             builder.Append("\n}");
         }
-        string ret = builder.ToString();
+        string json = builder.ToString();
 
         string cachePath = GetCacheFilePath();
         // The old file is deleted before the write. If creating the file then fails, the error is
@@ -426,7 +426,7 @@ public class SephiCatalogInfo
             //StreamWriterのインスタンス化
             StreamWriter streamWriter = new StreamWriter(fileStream);
             //StreamWriterに文字列を出力
-            streamWriter.Write(ret);
+            streamWriter.Write(json);
             //作成StreamWriterをクローズ
             streamWriter.Close();
             //作成FileStreamをクローズ

@@ -67,7 +67,7 @@ public class SephiCatalogMemoryStone : MonoBehaviour {
         m_OneUpTweenPosition.enabled = true;
     }
 
-    internal void setDate(System.Collections.IDictionary dictionary)
+    internal void setData(System.Collections.IDictionary dictionary)
     {
         int getPoint = System.Convert.ToInt32(dictionary["sum"]);
         int totalPoint = System.Convert.ToInt32(dictionary["pt"]);

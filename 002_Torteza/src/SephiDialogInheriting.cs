@@ -93,7 +93,7 @@ public class SephiDialogInheriting : MonoBehaviour
 				}
 				// Both flags may be set in one frame; the error then wins, and the success page
 				// is not shown.
-				else if(instance.isDown)
+				else if(instance.isDone)
 				{
 					SetPage(MODE.SUCCESS,MODE.NONE);
 					StartTweenAlpha(1,new EventDelegate(EeventDelegateModeChange));
@@ -106,7 +106,7 @@ public class SephiDialogInheriting : MonoBehaviour
 					SetPage(MODE.ERROR,MODE.SELECT);
 					StartTweenAlpha(1,new EventDelegate(EeventDelegateModeChange));
 				}
-				else if(instance.isDown)
+				else if(instance.isDone)
 				{
 					string mailAddr = instance.GetMailAddr();
 					// No mail address on the profile leads to the Info page, which offers mail
@@ -116,9 +116,9 @@ public class SephiDialogInheriting : MonoBehaviour
 						SetPage(MODE.INFO,MODE.NONE);
 						StartTweenAlpha(1,new EventDelegate(EeventDelegateModeChange));
 					}else{
-						// Flags are cleared before the next request so the old isDown does not
+						// Flags are cleared before the next request so the old isDone does not
 						// count as its result.
-						instance.isDown = false;
+						instance.isDone = false;
 						instance.isError = false;
 						instance.RequestCreateMigrationKey();
 						SetPage(MODE.GET_ID_CONNECT,MODE.SELECT);
@@ -144,9 +144,9 @@ public class SephiDialogInheriting : MonoBehaviour
 					SetPage(MODE.ERROR,MODE.MAIL_INPUT);
 					StartTweenAlpha(1,new EventDelegate(EeventDelegateModeChange));
 				}
-				else if(instance.isDown)
+				else if(instance.isDone)
 				{
-					instance.isDown = false;
+					instance.isDone = false;
 					instance.isError = false;
 					instance.RequestCreateMigrationKey();
 					SetPage(MODE.GET_ID_CONNECT,MODE.SELECT);
@@ -160,7 +160,7 @@ public class SephiDialogInheriting : MonoBehaviour
 					SetPage(MODE.ERROR,backPage);
 					StartTweenAlpha(1,new EventDelegate(EeventDelegateModeChange));
 				}
-				else if(instance.isDown)
+				else if(instance.isDone)
 				{
 					idLabel.text = instance.GetMigrationKey();
 					SetPage(MODE.DISP_ID,MODE.NONE);
@@ -231,13 +231,13 @@ public class SephiDialogInheriting : MonoBehaviour
 				// missing.
 				if(string.IsNullOrEmpty(instance.GetMailAddr()))
 				{
-					instance.isDown = false;
+					instance.isDone = false;
 					instance.isError = false;
 					instance.RequestGetConnectProfile();
 					SetPage(MODE.GET_MAIL_CONNECT, MODE.NONE);
 				}else if(string.IsNullOrEmpty(instance.GetMigrationKey()))
 				{
-					instance.isDown = false;
+					instance.isDone = false;
 					instance.isError = false;
 					instance.RequestCreateMigrationKey();
 					SetPage(MODE.GET_ID_CONNECT, MODE.SELECT);
@@ -253,7 +253,7 @@ public class SephiDialogInheriting : MonoBehaviour
 			}
 			else if( string.Compare(btn.name, "Button3") == 0 )
 			{
-				instance.isDown = false;
+				instance.isDone = false;
 				instance.isError = false;
 				instance.RequestGetMigrationData(idInput.value);
 				SetPage(MODE.CONNECT, MODE.NONE);
@@ -276,7 +276,7 @@ public class SephiDialogInheriting : MonoBehaviour
 			}
 			else if( string.Compare(btn.name, "Button8") == 0 )
 			{
-				instance.isDown = false;
+				instance.isDone = false;
 				instance.isError = false;
 				instance.RequestEditProfile(mailInput.value);
 				SetPage(MODE.SET_MAIL_CONNECT, MODE.MAIL_INPUT);

@@ -20,7 +20,7 @@ public class SephiNativeImageLoader
 	/// <summary>
 	/// 追加で指定された場所も本体パスから調べる
 	/// </summary>
-	public static bool ExitsLocal(string path, string customSavePath = null)
+	public static bool ExistsLocal(string path, string customSavePath = null)
 	{
 		string nativeImgPath = path;
 		if (string.IsNullOrEmpty(customSavePath) == false)
@@ -28,7 +28,7 @@ public class SephiNativeImageLoader
 			nativeImgPath = customSavePath + "/" + path;
 		}	
 
-		return ResourceManager.ExitsCache(nativeImgPath, true);
+		return ResourceManager.ExistsCache(nativeImgPath, true);
 	}
 
 	public SephiNativeImageLoader()
@@ -64,7 +64,7 @@ public class SephiNativeImageLoader
 
 		// The cache is checked under the combined path, while the download is given the path and
 		// folder separately.
-		if(ResourceManager.ExitsCache(nativeImgPath, true))
+		if(ResourceManager.ExistsCache(nativeImgPath, true))
 		{
 			localLoader = ResourceManager.LoadCacheAsync(nativeImgPath, true);
 		}else{

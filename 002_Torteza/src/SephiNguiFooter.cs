@@ -417,14 +417,14 @@ public class SephiNguiFooter : MonoBehaviour {
 				// 月額課金情報
 				if (jsonResult.Contains(FooterBadgeData.PAY_KEY))
 				{
-					long result2 = Convert.ToInt64(jsonResult[FooterBadgeData.PAY_KEY]);
+					long monthly = Convert.ToInt64(jsonResult[FooterBadgeData.PAY_KEY]);
 					// Only a value of 1 turns the monthly flag on, and any other value or a
 					// missing key clears it.
-					if (result2 == 1)
+					if (monthly == 1)
 					{
 						SyterelPlayerInfo.isMonthly = true;
 					}
-					else if (result2 == 0)
+					else if (monthly == 0)
 					{
 						SyterelPlayerInfo.isMonthly = false;
 					}
@@ -448,16 +448,16 @@ public class SephiNguiFooter : MonoBehaviour {
 		{
 			badge.gameObject.SetActive(true);
 			// バッジのラベル文字列作る
-			string barderData = string.Empty;
+			string badgeText;
 			// Counts above 99 use the wider sprite and a shifted anchor so that "99+" fits.
 			if (data > 99) {
-				barderData = "99+";
+				badgeText = "99+";
 				// スプライト切り替えと座標移動
 				UISprite sprite = badge.GetComponent< UISprite >();
 				sprite.spriteName = "badge_l";
 				sprite.leftAnchor.absolute = -115;
 			} else {
-				barderData = data.ToString();
+				badgeText = data.ToString();
 				// スプライト切り替えと座標移動
 				UISprite sprite = badge.GetComponent< UISprite >();
 				sprite.spriteName = "badge";
@@ -466,7 +466,7 @@ public class SephiNguiFooter : MonoBehaviour {
 			// ラベルセットする
 			UILabel dataLabel = badge.gameObject.GetComponentInChildren<UILabel>();
 			if (dataLabel != null) {
-				dataLabel.text = barderData;
+				dataLabel.text = badgeText;
 			}
 		}
 		else

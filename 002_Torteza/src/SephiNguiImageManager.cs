@@ -30,10 +30,10 @@ public class SephiNguiImageManager : MonoBehaviour
 		}
 		return null;
 	}
-	public static bool ExitsLocal(string imagePath)
+	public static bool ExistsLocal(string imagePath)
 	{
 		if (instance != null) {
-			return instance._ExitsLocal(imagePath);
+			return instance._ExistsLocal(imagePath);
 		}
 		return false;
 	}
@@ -105,13 +105,13 @@ public class SephiNguiImageManager : MonoBehaviour
 		return 0;
 	}
 
-	private bool _ExitsLocal(string imagePath)
+	private bool _ExistsLocal(string imagePath)
 	{
 		if (cacheLoaderTable.ContainsKey(imagePath))
 		{
 			return true;
 		}
-		return SephiNativeImageLoader.ExitsLocal(imagePath);
+		return SephiNativeImageLoader.ExistsLocal(imagePath);
 	}
 
 	private IEnumerator _LoadDelay(SephiNativeImageLoader loader, string imagePath, TextureFormat format, float delay)

@@ -268,7 +268,7 @@ public class Sound : MonoBehaviour
     /// </summary>
     public bool HasVoiceData()
     {
-        return ResourceManager.ExitsCacheDirectory("voice");
+        return ResourceManager.ExistsCacheDirectory("voice");
     }
 
     /// <summary>
@@ -278,13 +278,13 @@ public class Sound : MonoBehaviour
     public bool HasVoiceFile(string voiceKey)
     {
         var path = "voice/" + voiceKey + AppConfig.AssetBundleExtension; // 暗号化配布時にはここで拡張子を指定することとする。
-        if (ResourceManager.ExitsCache(path))
+        if (ResourceManager.ExistsCache(path))
         {
             return true;
         }
 
         var singlePath = "voice/single/" + voiceKey + AppConfig.AssetBundleExtension;
-        return ResourceManager.ExitsCache(singlePath);
+        return ResourceManager.ExistsCache(singlePath);
     }
 
     /// <summary>
@@ -295,7 +295,7 @@ public class Sound : MonoBehaviour
         // The bundle under "voice/" comes first. The "voice/single/" path is returned even when it
         // is not cached, and the caller checks whether it exists.
         var path = "voice/" + voiceKey + AppConfig.AssetBundleExtension;
-        if (ResourceManager.ExitsCache(path))
+        if (ResourceManager.ExistsCache(path))
         {
             return path;
         }
@@ -323,7 +323,7 @@ public class Sound : MonoBehaviour
         }
 
 		var cacheName = GetCacheBgmFileName();
-        if (ResourceManager.ExitsCache(cacheName))
+        if (ResourceManager.ExistsCache(cacheName))
         {
             if (cacheBgmLoader != null)
             {
@@ -345,7 +345,7 @@ public class Sound : MonoBehaviour
         }
 
 		var cacheName = GetCacheSeFileName();
-		if (ResourceManager.ExitsCache(cacheName))
+		if (ResourceManager.ExistsCache(cacheName))
 		{
 			if (cacheSeLoader != null)
 			{
@@ -476,7 +476,7 @@ public class Sound : MonoBehaviour
 
         VoiceData data;
 		var cacheName = GetVoiceCacheName(voiceKey);
-        if (ResourceManager.ExitsCache(cacheName))
+        if (ResourceManager.ExistsCache(cacheName))
 		{
 		    // キャッシュファイル
 			var assetLoader = ResourceManager.LoadAsset(cacheName);
@@ -1313,7 +1313,7 @@ public class Sound : MonoBehaviour
         string bgmText = null;
         // The server copy is read only after UpdateBgmSetting finishes a download. At Awake the
         // built-in Resources copy is used.
-        if (useCache && ResourceManager.ExitsCache(BGM_SETTING_SERVER_PATH))
+        if (useCache && ResourceManager.ExistsCache(BGM_SETTING_SERVER_PATH))
         {
             bgmText = ResourceManager.LoadCacheText(BGM_SETTING_SERVER_PATH);
         }

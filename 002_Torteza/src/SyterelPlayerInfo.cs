@@ -129,13 +129,13 @@ public class SyterelPlayerInfo
 	private void _Pause()
 	{
 		// プレイ時間記録.
-		double sec1 =  DateTime.Now.Subtract(playStartTime).TotalMinutes; 
+		double playMinutes =  DateTime.Now.Subtract(playStartTime).TotalMinutes; 
 		// Adds the minutes since the last resume. For example, resumed at 10:00 and paused at
 		// 10:25 adds 25.0 to the total.
-		double sec2 = GetParamDouble(SyterelPlayerInfo.KEY_PLAY_MINUTES_TOTAL);
+		double totalMinutes = GetParamDouble(SyterelPlayerInfo.KEY_PLAY_MINUTES_TOTAL);
 		
 		// 記録.
-		SetParam(SyterelPlayerInfo.KEY_PLAY_MINUTES_TOTAL, sec2 + sec1);
+		SetParam(SyterelPlayerInfo.KEY_PLAY_MINUTES_TOTAL, totalMinutes + playMinutes);
 		// Stored so the next _Active can measure the gap since the app left the foreground.
 		SetParam(SyterelPlayerInfo.KEY_PAUSE_BEFORE_TIME, DateTime.Now);
 		Save();

@@ -247,7 +247,7 @@ namespace RalviVo
 			if(AccountData[0] == null)
 			{
 				string saveFile		= GetAccountPath() + currentFileName;
-				bool b				= false;
+				bool isLoaded		= false;
 				Storage storage;
 				
 				//------------------------------
@@ -262,8 +262,8 @@ namespace RalviVo
 					for(int i=0; i<Controller.RETRYCOUNT; i++)
 					{
 						// ロードが失敗した場合と再試行処理
-						b		= storage.load();
-						if(b)
+						isLoaded	= storage.load();
+						if(isLoaded)
 						{
 							AccountData[0]	= storage.popString();
 							AccountData[1]	= storage.popString();
@@ -278,7 +278,7 @@ namespace RalviVo
 				//------------------------------
 				// ### 暫定処置 ### 旧アカウントファイル読み込み
 				//------------------------------
-				if(!b)
+				if(!isLoaded)
 				{
 					// Falls back to the older storage folder when the current file could not be
 					// read.

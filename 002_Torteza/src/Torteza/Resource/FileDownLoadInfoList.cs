@@ -66,7 +66,7 @@ namespace Torteza.Resource
 			DeleteTemp();
 
 			// キャッシュからリスト情報をロード.
-			if (ResourceManager.ExitsCache(LIST_FILE_NAME))
+			if (ResourceManager.ExistsCache(LIST_FILE_NAME))
 			{
 				// Set before loading so later list loads compare against the cached list instead
 				// of flagging every file as new.
@@ -84,7 +84,7 @@ namespace Torteza.Resource
 		{
 			// The temp list is only a staging copy of the server list; a leftover one from an
 			// interrupted run is discarded so it never stands in as the current list.
-			if (ResourceManager.ExitsCache(TEMP_FILE_NAME))
+			if (ResourceManager.ExistsCache(TEMP_FILE_NAME))
 			{
 				ResourceManager.DeleteCache(TEMP_FILE_NAME);
 			}

@@ -40,7 +40,7 @@ public static class ResourceManager
 
 	public static byte[] LoadCache(string filename, int offset, int size)
 	{
-		var found = ResourceManager.ExitsCache(filename);
+		var found = ResourceManager.ExistsCache(filename);
 
 		if (found) {
 			var path = GetCachePath() + filename;
@@ -53,7 +53,7 @@ public static class ResourceManager
 
 	public static string LoadCacheText(string filename)
 	{
-		var found = ResourceManager.ExitsCache(filename);
+		var found = ResourceManager.ExistsCache(filename);
 
 		if (found) {
 			var path = GetCachePath() + filename;
@@ -65,7 +65,7 @@ public static class ResourceManager
 
 	public static FileLocalAsyncLoader LoadCacheAsync(string filename, bool usedHashName=false)
 	{
-		var found = ResourceManager.ExitsCache(filename, usedHashName);
+		var found = ResourceManager.ExistsCache(filename, usedHashName);
 
 		if (found) {
 			if (usedHashName) {
@@ -163,16 +163,16 @@ public static class ResourceManager
 			return loader;
 		}else {
 			//ローカルファイル
-			var name2 = name;
+			var resourceName = name;
 			// The fallback strips the bundle extension, since Resources.Load paths carry no
 			// extension.
-			if (name2.EndsWith(AppConfig.AssetBundleExtension)) {
-				name2 = name2.Substring(0, name2.Length - AppConfig.AssetBundleExtension.Length);
+			if (resourceName.EndsWith(AppConfig.AssetBundleExtension)) {
+				resourceName = resourceName.Substring(0, resourceName.Length - AppConfig.AssetBundleExtension.Length);
 			}
 
-			var asset = LoadLocalResources(name2, type);
+			var asset = LoadLocalResources(resourceName, type);
 			if (asset != null) {
-				loader = new Torteza.Resource.AssetLoader.ObjectAssetLoader(name2, asset);
+				loader = new Torteza.Resource.AssetLoader.ObjectAssetLoader(resourceName, asset);
 
 				RegistLoad(loader);
 				return loader;
@@ -475,7 +475,7 @@ public static class ResourceManager
 	}
 
 	//キャッシュ存在確認
-	public static bool ExitsCache(string filename, bool useHashName=false)
+	public static bool ExistsCache(string filename, bool useHashName=false)
 	{
 		var path = GetCachePath() + filename;
 		if (useHashName) {
@@ -500,7 +500,7 @@ public static class ResourceManager
 	}
 
 	//キャッシュディレクトリ存在確認
-	public static bool ExitsCacheDirectory(string dirname)
+	public static bool ExistsCacheDirectory(string dirname)
 	{
 		var path = GetCachePath() + dirname;
 		return Directory.Exists(path);

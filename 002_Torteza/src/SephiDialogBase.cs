@@ -24,7 +24,7 @@ public class SephiDialogBase : MonoBehaviour {
     {
         // The added prefab is destroyed only after the close fade finishes. IsOpen turns false at
         // once.
-        StartTweenAlpha(1, new EventDelegate(delAddPrefab));
+        StartTweenAlpha((int)NGUIHelper.PANEL_ALPHA_GRUPE.CLOSE, new EventDelegate(delAddPrefab));
         IsOpen = false;
     }
 
@@ -55,7 +55,7 @@ public class SephiDialogBase : MonoBehaviour {
     internal void Open(int height, EventDelegate eventDelegate = null)
     {
         gameObject.SetActive(true);
-        StartTweenAlpha(0);
+        StartTweenAlpha((int)NGUIHelper.PANEL_ALPHA_GRUPE.OPEN);
         m_TweenHeight.to = height;
         m_TweenHeight.SetOnFinished(eventDelegate);
         m_TweenHeight.ResetToBeginning();

@@ -89,14 +89,14 @@ public class SephiDialogInheriting : MonoBehaviour
 				{
 					label.text = errorStr[(int)ERROR.ID];
 					SetPage(MODE.ERROR,MODE.ID_INPUT);
-					StartTweenAlpha(1,new EventDelegate(EeventDelegateModeChange));
+					StartTweenAlpha((int)NGUIHelper.PANEL_ALPHA_GRUPE.CLOSE,new EventDelegate(EeventDelegateModeChange));
 				}
 				// Both flags may be set in one frame; the error then wins, and the success page
 				// is not shown.
 				else if(instance.isDone)
 				{
 					SetPage(MODE.SUCCESS,MODE.NONE);
-					StartTweenAlpha(1,new EventDelegate(EeventDelegateModeChange));
+					StartTweenAlpha((int)NGUIHelper.PANEL_ALPHA_GRUPE.CLOSE,new EventDelegate(EeventDelegateModeChange));
 				}
 				break;
 			case MODE.GET_MAIL_CONNECT:
@@ -104,7 +104,7 @@ public class SephiDialogInheriting : MonoBehaviour
 				{
 					label.text = errorStr[(int)ERROR.CONNECT];
 					SetPage(MODE.ERROR,MODE.SELECT);
-					StartTweenAlpha(1,new EventDelegate(EeventDelegateModeChange));
+					StartTweenAlpha((int)NGUIHelper.PANEL_ALPHA_GRUPE.CLOSE,new EventDelegate(EeventDelegateModeChange));
 				}
 				else if(instance.isDone)
 				{
@@ -114,7 +114,7 @@ public class SephiDialogInheriting : MonoBehaviour
 					if(string.IsNullOrEmpty(mailAddr))
 					{
 						SetPage(MODE.INFO,MODE.NONE);
-						StartTweenAlpha(1,new EventDelegate(EeventDelegateModeChange));
+						StartTweenAlpha((int)NGUIHelper.PANEL_ALPHA_GRUPE.CLOSE,new EventDelegate(EeventDelegateModeChange));
 					}else{
 						// Flags are cleared before the next request so the old isDone does not
 						// count as its result.
@@ -142,7 +142,7 @@ public class SephiDialogInheriting : MonoBehaviour
 				{
 					label.text = errorStr[(int)ERROR.CONNECT];
 					SetPage(MODE.ERROR,MODE.MAIL_INPUT);
-					StartTweenAlpha(1,new EventDelegate(EeventDelegateModeChange));
+					StartTweenAlpha((int)NGUIHelper.PANEL_ALPHA_GRUPE.CLOSE,new EventDelegate(EeventDelegateModeChange));
 				}
 				else if(instance.isDone)
 				{
@@ -158,13 +158,13 @@ public class SephiDialogInheriting : MonoBehaviour
 				{
 					label.text = errorStr[(int)ERROR.CONNECT];
 					SetPage(MODE.ERROR,backPage);
-					StartTweenAlpha(1,new EventDelegate(EeventDelegateModeChange));
+					StartTweenAlpha((int)NGUIHelper.PANEL_ALPHA_GRUPE.CLOSE,new EventDelegate(EeventDelegateModeChange));
 				}
 				else if(instance.isDone)
 				{
 					idLabel.text = instance.GetMigrationKey();
 					SetPage(MODE.DISP_ID,MODE.NONE);
-					StartTweenAlpha(1,new EventDelegate(EeventDelegateModeChange));
+					StartTweenAlpha((int)NGUIHelper.PANEL_ALPHA_GRUPE.CLOSE,new EventDelegate(EeventDelegateModeChange));
 				}
 				break;
 			}
@@ -301,7 +301,7 @@ public class SephiDialogInheriting : MonoBehaviour
 
 			if(effectEnable)
 			{
-				StartTweenAlpha(1,new EventDelegate(EeventDelegateModeChange));
+				StartTweenAlpha((int)NGUIHelper.PANEL_ALPHA_GRUPE.CLOSE,new EventDelegate(EeventDelegateModeChange));
 			}
 
 		}
@@ -356,7 +356,7 @@ public class SephiDialogInheriting : MonoBehaviour
 
 		if(isFade)
 		{
-			StartTweenAlpha(0, new EventDelegate(EffectEnd));
+			StartTweenAlpha((int)NGUIHelper.PANEL_ALPHA_GRUPE.OPEN, new EventDelegate(EffectEnd));
 		}
 	}
 

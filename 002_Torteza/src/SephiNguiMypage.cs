@@ -49,7 +49,7 @@ public class SephiNguiMypage : MonoBehaviour
             {
                 // The fade-in runs only when the panel was hidden or is fading out, so calling
                 // Show again does not restart the tween.
-                instance.StartTweenAlpha(0, new EventDelegate(instance.ShowAlphaEnd));
+                instance.StartTweenAlpha((int)NGUIHelper.PANEL_ALPHA_GRUPE.OPEN, new EventDelegate(instance.ShowAlphaEnd));
             }
             instance.baseSprite.gameObject.SetActive(true);
             instance.StartInfoRequest();
@@ -65,7 +65,7 @@ public class SephiNguiMypage : MonoBehaviour
         {
             if (instance.baseSprite.gameObject.activeSelf)
             {
-                instance.StartTweenAlpha(1, new EventDelegate(instance.HideAlphaEnd));
+                instance.StartTweenAlpha((int)NGUIHelper.PANEL_ALPHA_GRUPE.CLOSE, new EventDelegate(instance.HideAlphaEnd));
             }
             else
             {

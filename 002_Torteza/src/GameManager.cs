@@ -267,7 +267,7 @@ public static class GameManager {
 		if (success) {
 			Sound.GetInstance().ClearVoiceCache();
             string name = System.IO.Path.GetFileNameWithoutExtension(fileName);
-            Sound.GetInstance().PlayVoice(name, 0.0f, 1.0f, 0, true);
+            Sound.GetInstance().PlayVoice(name, 0.0f, 1.0f, Sound.VOICE_BGM_STATE_NONE, true);
 		}
 	}
 
